@@ -6,7 +6,6 @@ using System.Text;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using CyUSB;
 
 using Newtonsoft.Json;
 using UFE_DramedorFrontEnd.Config;

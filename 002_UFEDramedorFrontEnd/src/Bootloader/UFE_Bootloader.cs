@@ -9,6 +9,7 @@ using UFE_DramedorFrontEnd.USB;
 
 namespace UFE_DramedorFrontEnd.Bootloader
 {
+    using Thread = System.Threading.Thread;
     // the Cypress CX3 EEProm Bootloader, use to load USB chip firmware
     public class UFE_Bootloader : IDisposable
     {

@@ -144,19 +144,19 @@ namespace UFE_DramedorFrontEnd.Config
 		public UsbParam(Base x_parent, bool x_queueEn, UFE_VersionUpdater x_versionUpdater = null)
 			: base("UsbParam", x_parent, x_versionUpdater)
 		{
-			m_var.Add(new Variable(this, Variable.VarType.UInt32, "Timeout", 0, 0xFFFFFFFF, 32, "1500"));
+			m_var.Add(new Variable(this, Variable.VarType.UInt32, "Timeout", 0, 0xFFFFFFFF, 32, "1500", 0));
 			m_var[0].UnitName = "ms";
-			m_var.Add(new Variable(this, Variable.VarType.Bool, "StopOnTimeout", "True"));
-			m_var.Add(new Variable(this, Variable.VarType.Bool, "AutoResetOnTimeout", "True"));
-			m_var.Add(new Variable(this, Variable.VarType.UInt16, "PacketSize", 32, 12288, 16, "12288"));
+			m_var.Add(new Variable(this, Variable.VarType.Bool, "StopOnTimeout", "True", 0));
+			m_var.Add(new Variable(this, Variable.VarType.Bool, "AutoResetOnTimeout", "True", 0));
+			m_var.Add(new Variable(this, Variable.VarType.UInt16, "PacketSize", 32, 12288, 16, "12288", 0));
 			m_var[3].UnitName = "B";
-			m_var.Add(new Variable(this, Variable.VarType.Byte, "Packets", 1, 32, 8, "8"));
-			m_var.Add(new Variable(this, Variable.VarType.UInt32, "FileLimit", 1, 0xFFFFFFFF, 32, "1024"));
+			m_var.Add(new Variable(this, Variable.VarType.Byte, "Packets", 1, 32, 8, "8", 0));
+			m_var.Add(new Variable(this, Variable.VarType.UInt32, "FileLimit", 1, 0xFFFFFFFF, 32, "1024", 0));
 			m_var[5].UnitName = "KB";
 			// Queues always exists so that index 6 stays valid; without queue support it is only
 			// shown disabled.
 			if (x_queueEn)
-				m_var.Add(new Variable(this, Variable.VarType.Byte, "Queues", 1, 8, 8, "1"));
+				m_var.Add(new Variable(this, Variable.VarType.Byte, "Queues", 1, 8, 8, "1", 0));
 			else
 				m_var.Add(new Variable(this, Variable.VarType.Byte, "Queues", 1, 8, 8, "1", 0, false, false, false, null, Variable.Graphical.Disabled));
 		}

@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace UFE_DramedorFrontEnd.Config
 {
+    using File = System.IO.File;
     /// <summary>
     /// Reads and writes the whole device configuration as XML or JSON, and turns the per-variable
     /// migration results into one message for the user.

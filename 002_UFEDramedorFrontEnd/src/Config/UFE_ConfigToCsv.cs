@@ -7,6 +7,7 @@ using System.Collections.Generic;
 
 namespace UFE_DramedorFrontEnd.Config
 {
+    using File = System.IO.File;
     /// <summary>
     /// Exports all variables as CSV rows sorted by bit position, with "Gap" and "Overlap" marker
     /// rows wherever the bit ranges are not contiguous.

@@ -7,8 +7,8 @@ using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UFE_DramedorFrontEnd.Protocol;
-using UFE_DramedorFrontEnd.Protocol.DeviceIndexList;
-using UFE_DramedorFrontEnd.Protocol.UserSetList;
+using static UFE_DramedorFrontEnd.Protocol.DeviceIndexList;
+using static UFE_DramedorFrontEnd.Protocol.UserSetList;
 
 namespace UFE_DramedorFrontEnd.Config
 {
@@ -152,7 +152,7 @@ namespace UFE_DramedorFrontEnd.Config
                     l_f => VersionIdentifierToJson(l_f))),
                 new JProperty("FirmwareVIds", x_config.FirmwareVIds.Firmwares.Select(
                     l_f => VersionIdentifierToJson(l_f, true))),
-                new JProperty("UserSetCommands", GlobalList.Commands.Select(
+                new JProperty("UserSetCommands", UserSetList.GlobalList.Commands.Select(
                     l_u => new JObject(
                         new JProperty("Index", (int)l_u.Index),
                         new JProperty("Name", l_u.Name)))),
@@ -520,12 +520,12 @@ namespace UFE_DramedorFrontEnd.Config
                 l_descVar.Add("UnitName", x_var.UnitName);
             }
 
-            if (x_var.Behavior != Variable.DataBehavior.None)
+            if (x_var.Behavior != Variable.BehaviorFlags.Saved)
             {
                 l_descVar.Add("Behavior", x_var.Behavior.ToString());
             }
 
-            if (x_var.GraphicalAspect != Variable.Aspect.None)
+            if (x_var.GraphicalAspect != Variable.Graphical.Enabled)
             {
                 JObject l_obj = new JObject(new JProperty("Graphical", x_var.GraphicalAspect.ToString()));
                 l_descVar.Add("Gui", l_obj);

@@ -420,9 +420,8 @@ namespace UFE_DramedorFrontEnd.Config
             {
                 throw new ConfigException($"Enum's underlying type for '{m_enumType}' is not 'int')");
             }
-            // Array.IndexOf with an int[] and a boxed ushort never finds a match, because a boxed
-            // ushort is never equal to an int.
-            int indexOf = Array.IndexOf(valuesArray, x_var);
+            // The value is widened to int: a boxed ushort is never equal to an int.
+            int indexOf = Array.IndexOf(valuesArray, (int)x_var);
             if (indexOf < 0)
             {
                 String names = String.Join(", ", namesArray);

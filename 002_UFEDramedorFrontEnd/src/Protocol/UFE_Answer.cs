@@ -255,7 +255,7 @@ namespace UFE_DramedorFrontEnd.Protocol
 
                         // Frame index counts from 0 per argument word, so words out of order or
                         // dropped are caught here.
-                        if (((currentWord & m_frameIndexMask) >> 16) != nbRead)
+                        if (((currentWord & m_frameIndexMask) >> 17) != nbRead)
                             throw new ProtocolException(string.Format("Error from FPGA 'get config' answer : Wrong frame index received from FPGA : '0x{0:X}' received / '0x{1:X}' expected", (currentWord & m_frameIndexMask), nbRead));
 
                         // Even frames fill the low half of an int and odd frames the high half,

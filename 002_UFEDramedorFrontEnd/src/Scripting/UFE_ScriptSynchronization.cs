@@ -13,6 +13,8 @@ using Microsoft.CSharp;
 
 namespace UFE_DramedorFrontEnd.Scripting
 {
+    using Thread = System.Threading.Thread;
+    using File = System.IO.File;
     /// <summary>
     /// Shared state between the script thread and the UI: status, pause and sleep state, the
     /// timestamped log and the log file name.

@@ -1,9 +1,6 @@
-using CyUSB;
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using UFE_DramedorFrontEnd.Register;
-using UFE_DramedorFrontEnd.Serial;
 using Newtonsoft.Json;
 
 namespace UFE_DramedorFrontEnd.USB
