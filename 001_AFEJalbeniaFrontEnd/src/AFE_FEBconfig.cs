@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UFE_DramedorFrontEnd;
 using UFE_DramedorFrontEnd.Config;
-using UFE_DramedorFrontEnd.Connection;
 using UFE_DramedorFrontEnd.Protocol;
 
 namespace AFE_JalbeniaFrontEnd.src
@@ -379,8 +378,8 @@ namespace AFE_JalbeniaFrontEnd.src
                             // Channels at or above NB_USED_CHANNEL_PER_ASIC would be shown grey.
                             // With the current constants no channel is.
                             Variable.Graphical l_grey = (x_channel < GlobalConst.NB_USED_CHANNEL_PER_ASIC)
-                                                            ? Variable.Graphical.none
-                                                            : Variable.Graphical.grey;
+                                                            ? Variable.Graphical.Enabled
+                                                            : Variable.Graphical.Disabled;
 
                             // DACs4b_trigger
                             byte l_bits = 4;
@@ -391,7 +390,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             // Stride = field width (4), so the 32 channels fill 0..127 with no
                             // gap.
                             ushort l_index = (ushort) (l_bits*x_channel + l_address);
-                            m_var.Add(new Variable(this, Variable.VarType.num, "DAC4bTrigger_t",
+                            m_var.Add(new Variable(this, Variable.VarType.Byte, "DAC4bTrigger_t",
                                                    0,
                                                    15,
                                                    l_bits,
@@ -405,7 +404,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             l_address = 0x80;
                             // Same 4-bit stride: channel 2 occupies bits 136..139.
                             l_index = (ushort) (l_bits * x_channel + l_address);
-                            m_var.Add(new Variable(this, Variable.VarType.num, "DAC4bTrigger", 0,
+                            m_var.Add(new Variable(this, Variable.VarType.Byte, "DAC4bTrigger", 0,
                                                    15, l_bits, "15", l_index, false, false, false,
                                                    null, l_grey));
 
@@ -417,7 +416,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             // The stride is 9, not l_bits, because the enable flag shares the
                             // slot.
                             l_index = (ushort)(9 * x_channel + l_address);
-                            m_var.Add(new Variable(this, Variable.VarType.num, "inputDAC", 0,
+                            m_var.Add(new Variable(this, Variable.VarType.Byte, "inputDAC", 0,
                                                    255, l_bits, "0", l_index, true, false, false,
                                                    null, l_grey));
                             // 0x153 = 331 + 8 is the enable bit right after the channel's 8 DAC
@@ -426,7 +425,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             // The stride must stay 9 so the enable bit follows its own DAC and
                             // does not land on the next channel's.
                             l_index = (ushort)(9 * x_channel + l_address);
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "inputDAC_En",
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "inputDAC_En",
                                                    l_default, l_index, false, false, null, l_grey));
 
                             // CSA adjust
@@ -438,7 +437,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             l_address = 0x26B;
                             // Stride 15 equals the sum of the five fields in the slot.
                             l_index = (ushort) (15*x_channel + l_address);
-                            m_var.Add(new Variable(this, Variable.VarType.num, "HG_Gain", 0,
+                            m_var.Add(new Variable(this, Variable.VarType.Byte, "HG_Gain", 0,
                                                    63, l_bits, "0", l_index, true, false, false,
                                                    null, l_grey));
 
@@ -446,7 +445,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             l_address = 0x277;
                             // 0x277 = 619 + 12, the first bit after the two 6-bit gains.
                             l_index = (ushort)(15 * x_channel + l_address);
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "HG_CTest", "False",
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_CTest", "False",
                                                    l_index, false, false, null, l_grey));
 
                             // LG_Gain
@@ -456,7 +455,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             // The slot keeps the 15-bit stride, so the LG gain stays inside its
                             // own channel slot.
                             l_index = (ushort)(15 * x_channel + l_address);
-                            m_var.Add(new Variable(this, Variable.VarType.num, "LG_Gain", 0,
+                            m_var.Add(new Variable(this, Variable.VarType.Byte, "LG_Gain", 0,
                                                    63, l_bits, "0", l_index, true, false, false,
                                                    null, l_grey));
 
@@ -464,7 +463,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             l_address = 0x278;
                             // 0x278 = 619 + 13, after HG_CTest.
                             l_index = (ushort)(15 * x_channel + l_address);
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "LG_CTest", "False",
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_CTest", "False",
                                     l_index, false, false, null, l_grey));
 
                             // PreAmp Bypass for channels 32
@@ -476,7 +475,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             l_index = (ushort)(15 * x_channel + l_address);
                             // The default is inverted relative to the other flags: bypass is off
                             // ("False") for used channels and on for unused ones.
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "PA_DIS", l_default, l_index,
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "PA_DIS", l_default, l_index,
                                                    false, false, null, l_grey));
 
                             //Discri
@@ -488,7 +487,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             // l_default was reassigned for PA_DIS above, so DiscriMask takes
                             // "False" for used channels. Moving this block above that reassignment
                             // would change its default to "True".
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "DiscriMask", l_default, l_index, true,
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "DiscriMask", l_default, l_index, true,
                                                    false, null, l_grey));
                         }
                     }
@@ -511,151 +510,151 @@ namespace AFE_JalbeniaFrontEnd.src
                         // Power-mode flags are single bits at fixed addresses shared by the whole
                         // ASIC. They fill the gaps left between the per-channel blocks:
                         // 0x100..0x108, 0x129..0x13F, 0x144..0x147 and 0x44B..0x471.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "FastShaperEn", "True", 0x137, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "FastShaperEn", "True", 0x137, false,
+                                               false, null, Variable.Graphical.Invisible));
 
                         // Each "DisPP" flag sits next to its "En" flag. The exact bit order inside
                         // each pair varies between blocks and must match the chip's bit map, not
                         // alphabetical order.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "FastShaperDisPP", "True", 0x138,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "FastShaperDisPP", "True", 0x138,
+                                               false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "FastShaperFollowerDisPP", "True",
-                                               0x136, false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "FastShaperFollowerDisPP", "True",
+                                               0x136, false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DiscriEn", "True", 0x100, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DiscriEn", "True", 0x100, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DiscriDisPP", "True", 0x101, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DiscriDisPP", "True", 0x101, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "Discri_tEn", "True", 0x103, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "Discri_tEn", "True", 0x103, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "Discri_tDisPP", "True", 0x104,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "Discri_tDisPP", "True", 0x104,
+                                               false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DAC4bEn", "True", 0x105, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DAC4bEn", "True", 0x105, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DAC4bDisPP", "True", 0x106, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DAC4bDisPP", "True", 0x106, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DAC4b_tEn", "True", 0x107, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DAC4b_tEn", "True", 0x107, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DAC4b_tDisPP", "True", 0x108,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DAC4b_tDisPP", "True", 0x108,
+                                               false, false, null, Variable.Graphical.Invisible));
 
                         // The 0x44B block starts right after channel 31's gain slot, which ends at
                         // 1098.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "TempEn", "True", 0x44C, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "TempEn", "True", 0x44C, false,
+                                               false, null, Variable.Graphical.Invisible));
 
                         // Here DisPP (0x44B) comes before En (0x44C), the reverse of the
                         // fast-shaper pair.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "TempDisPP", "True", 0x44B, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "TempDisPP", "True", 0x44B, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "BandGapEn", "True", 0x44E, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "BandGapEn", "True", 0x44E, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "BandGapDisPP", "True", 0x44D, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "BandGapDisPP", "True", 0x44D, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DAC10bEn", "True", 0x44F, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DAC10bEn", "True", 0x44F, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DAC10bDisPP", "True", 0x450, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DAC10bDisPP", "True", 0x450, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DAC10b_tEn", "True", 0x451, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DAC10b_tEn", "True", 0x451, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "DAC10b_tDisPP", "True", 0x452, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "DAC10b_tDisPP", "True", 0x452, false,
+                                               false, null, Variable.Graphical.Invisible));
 
                         // 0x46B..0x471 follow the OTAq flags at 0x467..0x46A in GlobalControl and
                         // PowerModes. Together they leave 0x472.. for GlobalControl.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "ProbeOTAqEn", "True", 0x46B, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "ProbeOTAqEn", "True", 0x46B, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "ProbeOTAqDisPP", "True", 0x46C,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "ProbeOTAqDisPP", "True", 0x46C,
+                                               false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "ValEvtRxEn", "True", 0x46E, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "ValEvtRxEn", "True", 0x46E, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "ValEvtRxDisPP", "True", 0x46F,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "ValEvtRxDisPP", "True", 0x46F,
+                                               false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "RazChnRxEn", "True", 0x470, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "RazChnRxEn", "True", 0x470, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "RazChnRxDisPP", "True", 0x471,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "RazChnRxDisPP", "True", 0x471,
+                                               false, false, null, Variable.Graphical.Invisible));
 
                         // HG/LG threshold and peak-detect pairs occupy 0x129..0x131. Bits
                         // 0x132..0x135 in between belong to GlobalControl.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_T_H_En", "True", 0x12A, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_T_H_En", "True", 0x12A, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_T_H_DisPP", "True", 0x129, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_T_H_DisPP", "True", 0x129, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_PdetEn", "True", 0x12F, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_PdetEn", "True", 0x12F, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_PdetDisPP", "True", 0x12E, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_PdetDisPP", "True", 0x12E, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_SlowShaperEn", "True", 0x13f,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_SlowShaperEn", "True", 0x13f,
+                                               false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_SlowShaperDisPP", "True", 0x13E,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_SlowShaperDisPP", "True", 0x13E,
+                                               false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_PA_En", "True", 0x147, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_PA_En", "True", 0x147, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_PA_DisPP", "True", 0x146, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_PA_DisPP", "True", 0x146, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_OTAqEn", "True", 0x467, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_OTAqEn", "True", 0x467, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_OTAqDisPP", "True", 0x468, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_OTAqDisPP", "True", 0x468, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_TH_En", "True", 0x12C, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_TH_En", "True", 0x12C, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_TH_DisPP", "True", 0x12b, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_TH_DisPP", "True", 0x12b, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_PdetEn", "True", 0x131, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_PdetEn", "True", 0x131, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_PdetDisPP", "True", 0x130, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_PdetDisPP", "True", 0x130, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_SlowShaperEn", "True", 0x13a,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_SlowShaperEn", "True", 0x13a,
+                                               false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_SlowShaperDisPP", "True", 0x139,
-                                               false, false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_SlowShaperDisPP", "True", 0x139,
+                                               false, false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_PA_En", "True", 0x145, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_PA_En", "True", 0x145, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_PA_DisPP", "True", 0x144, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_PA_DisPP", "True", 0x144, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_OTAqEn", "True", 0x469, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_OTAqEn", "True", 0x469, false,
+                                               false, null, Variable.Graphical.Invisible));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_OTAqDisPP", "True", 0x46A, false,
-                                               false, null, Variable.Graphical.undefined));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_OTAqDisPP", "True", 0x46A, false,
+                                               false, null, Variable.Graphical.Invisible));
                     }
                 }
 
@@ -676,76 +675,76 @@ namespace AFE_JalbeniaFrontEnd.src
                     {
                         // GlobalControl bits interleave with the PowerModes bits. Any new address
                         // must be checked against both classes and the channel ranges.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "HG_SCAorPeakD", "True", 0x132,
-                                               false, false, null, Variable.Graphical.none));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_SCAorPeakD", "True", 0x132,
+                                               false, false, null, Variable.Graphical.Enabled));
 
                         // 3-bit time constant at 0x140..0x142, range 1 to 7, default 7. The
                         // Association table is indexed only up to 6.
-                        m_var.Add(new Variable(this, Variable.VarType.num, "HG_SH_TimeConstant", 1, 0x7, 3, "7",
-                                               0x140, false, true, false, null, Variable.Graphical.none));
+                        m_var.Add(new Variable(this, Variable.VarType.Byte, "HG_SH_TimeConstant", 1, 0x7, 3, "7",
+                                               0x140, false, true, false, null, Variable.Graphical.Enabled));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_SCAorPeakD", "True", 0x133,
-                                               false, false, null, Variable.Graphical.none));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_SCAorPeakD", "True", 0x133,
+                                               false, false, null, Variable.Graphical.Enabled));
 
                         // 3-bit time constant at 0x13B..0x13D, which lies between the LG
                         // slow-shaper flags at 0x139/0x13A and the HG slow-shaper flags at
                         // 0x13E/0x13F.
-                        m_var.Add(new Variable(this, Variable.VarType.num, "LG_SH_TimeConstant", 1, 0x7, 3, "7",
-                                               0x13b, false, true, false, null, Variable.Graphical.none));
+                        m_var.Add(new Variable(this, Variable.VarType.Byte, "LG_SH_TimeConstant", 1, 0x7, 3, "7",
+                                               0x13b, false, true, false, null, Variable.Graphical.Enabled));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "LG_PA_WeakBias", "False", 0x143, false,
-                                               false, null, Variable.Graphical.grey));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_PA_WeakBias", "False", 0x143, false,
+                                               false, null, Variable.Graphical.Disabled));
 
                         // 10-bit DAC at 0x453..0x45C, range 0 to 1023, default 1023. It is
                         // followed directly by DAC10b_t.
-                        m_var.Add(new Variable(this, Variable.VarType.num16, "DAC10b", 0x00, 0x3ff, 10, "1023", 0x453,
+                        m_var.Add(new Variable(this, Variable.VarType.UInt16, "DAC10b", 0x00, 0x3ff, 10, "1023", 0x453,
                                                true));
 
                         // 0x45D = 0x453 + 10, so the two 10-bit DACs abut: 0x45D..0x466.
-                        m_var.Add(new Variable(this, Variable.VarType.num16, "DAC10b_t", 0x00, 0x3ff, 10, "1023", 0x45D,
+                        m_var.Add(new Variable(this, Variable.VarType.UInt16, "DAC10b_t", 0x00, 0x3ff, 10, "1023", 0x45D,
                                                true));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "TriggerPolarity", "False", 0x475, false,
-                                               false, null, Variable.Graphical.grey));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "TriggerPolarity", "False", 0x475, false,
+                                               false, null, Variable.Graphical.Disabled));
 
                         // 0x477 = 1143 is the highest ASIC bit and sets FEBCONFIG_NB_BITS_PER_ASIC
                         // = 1144.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "En32Trigger", "True", 0x477, false, false));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "En32Trigger", "True", 0x477, false, false));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "EnHitMuxOut", "False", 0x472, false,
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "EnHitMuxOut", "False", 0x472, false,
                                                false));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "EnOR32", "True", 0x473, false, false));
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "EnNOR32", "False", 0x474, false, false));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "EnOR32", "True", 0x473, false, false));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "EnNOR32", "False", 0x474, false, false));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "EnNOR32_t", "False", 0x476, false,
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "EnNOR32_t", "False", 0x476, false,
                                                false));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "InputDAC_4V5ref", "True", 0x14A, false,
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "InputDAC_4V5ref", "True", 0x14A, false,
                                                false));
 
                         // This ASIC-wide input DAC enable at 0x149 is separate from the
                         // per-channel inputDAC_En bits from 339 upward.
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "InputDAC_En", "True", 0x149, false,
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "InputDAC_En", "True", 0x149, false,
                                                false));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "FastShaperOnLG", "False", 0x148, false,
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "FastShaperOnLG", "False", 0x148, false,
                                                false));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "RSorDiscri", "False", 0x102, false,
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "RSorDiscri", "False", 0x102, false,
                                                false));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "SCAweakBias", "False", 0x12d, false,
-                                               false, null, Variable.Graphical.grey));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "SCAweakBias", "False", 0x12d, false,
+                                               false, null, Variable.Graphical.Disabled));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "PeakSensingBypass", "False", 0x134,
-                                               false, false, null, Variable.Graphical.grey));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "PeakSensingBypass", "False", 0x134,
+                                               false, false, null, Variable.Graphical.Disabled));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "SelTrigExtPSC", "False", 0x135, false,
-                                               false, null, Variable.Graphical.grey));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "SelTrigExtPSC", "False", 0x135, false,
+                                               false, null, Variable.Graphical.Disabled));
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "TestbOTAq", "False", 0x46D, false,
-                                               false, null, Variable.Graphical.grey));
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "TestbOTAq", "False", 0x46D, false,
+                                               false, null, Variable.Graphical.Disabled));
                     }
                 }
             }
@@ -908,8 +907,8 @@ namespace AFE_JalbeniaFrontEnd.src
                             // Same used/unused rule as the ASIC channel. With the current
                             // constants no channel is grey.
                             Variable.Graphical l_grey = (x_channel < GlobalConst.NB_USED_CHANNEL_PER_ASIC)
-                                                            ? Variable.Graphical.none
-                                                            : Variable.Graphical.grey;
+                                                            ? Variable.Graphical.Enabled
+                                                            : Variable.Graphical.Disabled;
 
                             // FPGA
                             ushort l_const_nb_channels = GlobalConst.NB_CHANNEL_PER_ASIC;
@@ -919,21 +918,21 @@ namespace AFE_JalbeniaFrontEnd.src
 
                             // HitEn bits: block start + channel. For ASIC 1, channel 3 this is
                             // 100.
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "HitEn", l_default,
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "HitEn", l_default,
                                                    (ushort)(x_channel + l_psel_start_add), false, false, null,
                                                    l_grey));
                             // HG_En bits follow the 32 HitEn bits: ASIC 1, channel 3 gives 97 + 32
                             // + 3 = 132.
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "HG_En", l_default,
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_En", l_default,
                                                    (ushort)(l_const_nb_channels + x_channel + l_psel_start_add), false, false, null,
                                                    l_grey));
                             // LG_En bits follow HG_En: ASIC 1, channel 3 gives 97 + 64 + 3 = 164.
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "LG_En", l_default,
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_En", l_default,
                                                    (ushort)(l_const_nb_channels*2 + x_channel + l_psel_start_add), false, false, null,
                                                    l_grey));
                             // OR96tAdcEn lives outside the 97-bit blocks, in one 96-bit run from
                             // 458: ASIC 2, channel 31 gives 458 + 64 + 31 = 553.
-                            m_var.Add(new Variable(this, Variable.VarType.flag, "OR96tAdcEn", l_default, 
+                            m_var.Add(new Variable(this, Variable.VarType.Bool, "OR96tAdcEn", l_default, 
                                                    (ushort)(458 + l_const_nb_channels*x_asic + x_channel), false, true, null, l_grey));
                         }
                     }
@@ -975,9 +974,9 @@ namespace AFE_JalbeniaFrontEnd.src
                         // 290.
                         ushort l_start_add = (ushort)(l_const_nb_channels * 3 + l_psel_start_add);
 
-                        m_var.Add(new Variable(this, Variable.VarType.flag, "TempEn", "True",
+                        m_var.Add(new Variable(this, Variable.VarType.Bool, "TempEn", "True",
                                                l_start_add,
-                                               false, false, null, Variable.Graphical.none));
+                                               false, false, null, Variable.Graphical.Enabled));
 
                         byte l_bits;
                         ushort l_address;
@@ -998,10 +997,10 @@ namespace AFE_JalbeniaFrontEnd.src
                       });
                         // 12 bits, range 0 to 4095, default 4095. 554 + 12 = 566, where ASIC 1's
                         // LG threshold starts.
-                        m_var.Add(new Variable(this, Variable.VarType.num16, "L1ThresholdHG", 0, 4095, l_bits,
+                        m_var.Add(new Variable(this, Variable.VarType.UInt16, "L1ThresholdHG", 0, 4095, l_bits,
                                                "4095",
-                                               l_address, false, false, false, l_offsetThdHG, Variable.Graphical.none, true,
-                                               Variable.BehaviorFlags.none, l_varUpdateHG));
+                                               l_address, false, false, false, l_offsetThdHG, Variable.Graphical.Enabled, true,
+                                               Variable.BehaviorFlags.Saved, l_varUpdateHG));
 
 
                         UFE_VersionUpdater l_varUpdateLG = new UFE_VersionUpdater(
@@ -1013,10 +1012,10 @@ namespace AFE_JalbeniaFrontEnd.src
                         // LG thresholds sit at 420, 566 and 590. ASIC 2's ends at 601, the last
                         // FPGA bit.
                         l_address = l_offsetThdLG[x_asic];
-                        m_var.Add(new Variable(this, Variable.VarType.num16, "L1ThresholdLG", 0, 4095, l_bits,
+                        m_var.Add(new Variable(this, Variable.VarType.UInt16, "L1ThresholdLG", 0, 4095, l_bits,
                                                "4095",
-                                               l_address, false, false, false, l_offsetThdLG, Variable.Graphical.none, true,
-                                               Variable.BehaviorFlags.none, l_varUpdateLG));
+                                               l_address, false, false, false, l_offsetThdLG, Variable.Graphical.Enabled, true,
+                                               Variable.BehaviorFlags.Saved, l_varUpdateLG));
                     }
                 }
             }
@@ -1074,13 +1073,13 @@ namespace AFE_JalbeniaFrontEnd.src
 
                     // l_address++ passes the current address and then advances it: bits 291, 292,
                     // 293 and 294.
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L0HitLimit", "True", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L0HitLimit", "True", l_address++, false,
                                            false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L0TrigPerCounterEn", "True", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L0TrigPerCounterEn", "True", l_address++, false,
                                            false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1HvEn", "True", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1HvEn", "True", l_address++));
 
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1HaLimit", "True", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1HaLimit", "True", l_address++, false,
                                            false));
 
                     // holds
@@ -1090,16 +1089,16 @@ namespace AFE_JalbeniaFrontEnd.src
                     l_address = 432;
                     // 13 bits, range 1 to 8191, default 65. In 2.5 ns units 65 gives 162.5 ns.
                     // Occupies 432..444.
-                    Variable l_temp = new Variable(this, Variable.VarType.num16, m_holdHG_Delay, 1, 8191, l_bits,
-                                                   "65", l_address, false, false, false, null, Variable.Graphical.none);
+                    Variable l_temp = new Variable(this, Variable.VarType.UInt16, m_holdHG_Delay, 1, 8191, l_bits,
+                                                   "65", l_address, false, false, false, null, Variable.Graphical.Enabled);
                     l_temp.UnitName = "2.5ns";
                     m_var.Add(l_temp);
                     // 445 = 432 + 13, so the LG hold delay directly follows the HG one: 445..457.
                     // It ends just before OR96tAdcEn at 458.
                     l_address = 445;
-                    l_temp = new Variable(this, Variable.VarType.num16, m_holdLG_Delay, 1, 8191, l_bits, "65",
+                    l_temp = new Variable(this, Variable.VarType.UInt16, m_holdLG_Delay, 1, 8191, l_bits, "65",
                                           l_address,
-                                          false, false, false, null, Variable.Graphical.none);
+                                          false, false, false, null, Variable.Graphical.Enabled);
                     l_temp.UnitName = "2.5ns";
                     m_var.Add(l_temp);
 
@@ -1107,108 +1106,108 @@ namespace AFE_JalbeniaFrontEnd.src
                     // ends just before ASIC 0's HG threshold at 325.
                     l_address = 315;
                     l_bits = 10;
-                    l_temp = new Variable(this, Variable.VarType.num16, "L1AdcDelay", 0, 1023, l_bits, "0", l_address,
+                    l_temp = new Variable(this, Variable.VarType.UInt16, "L1AdcDelay", 0, 1023, l_bits, "0", l_address,
                                           false,
-                                          false, false, null, Variable.Graphical.none);
+                                          false, false, null, Variable.Graphical.Enabled);
                     l_temp.UnitName = "10ns";
                     m_var.Add(l_temp);
                     // 337 is the first bit after ASIC 0's HG threshold (325..336).
                     l_address = 337;
                     l_bits = 2;
                     // 2-bit enum at 337..338. The three ThresholdMode values 0 to 2 fit in it.
-                    m_var.Add(new Variable(this, Variable.VarType.enm, "L1ThresholdMode", ThresholdMode.Static.ToString(),
+                    m_var.Add(new Variable(this, Variable.VarType.Enum, "L1ThresholdMode", ThresholdMode.Static.ToString(),
                         typeof(ThresholdMode), l_bits, l_address, false));
                     // The enum takes the address without ++, so the counter is advanced by its
                     // width by hand: the next flag is at 339.
                     l_address += l_bits;
                     // Flags 339..346, one bit each.
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1IthmFast", "True", l_address++));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1ExtSpill", "False", l_address++));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1TrigSync", "False", l_address++));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1OR96_Fast", "True", l_address++));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1AdcCalSync", "False", l_address++));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1AnalogLimit10", "True", l_address++));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L1TriggerLimit10", "True", l_address++));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "ExtGlobalTrig", "True", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1IthmFast", "True", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1ExtSpill", "False", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1TrigSync", "False", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1OR96_Fast", "True", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1AdcCalSync", "False", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1AnalogLimit10", "True", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L1TriggerLimit10", "True", l_address++));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "ExtGlobalTrig", "True", l_address++));
                     l_bits = 6;
                     // 6 bits at 347..352.
-                    m_var.Add(new Variable(this, Variable.VarType.num, "ExtTriggerDelay", 0, 63, l_bits, "0",
+                    m_var.Add(new Variable(this, Variable.VarType.Byte, "ExtTriggerDelay", 0, 63, l_bits, "0",
                                            l_address,
-                                           false, false, false, null, Variable.Graphical.none));
+                                           false, false, false, null, Variable.Graphical.Enabled));
                     // Same manual advance after a multi-bit field: next is 353.
                     l_address += l_bits;
                     // IntGenPeriod 353..368, default 200 in 5 µs units = 1 ms.
                     l_bits = 16;
-                    l_temp = new Variable(this, Variable.VarType.num16,
+                    l_temp = new Variable(this, Variable.VarType.UInt16,
                         "IntGenPeriod", 0, 65535, l_bits, "200", l_address,
-                        false, false, false, null, Variable.Graphical.none);
+                        false, false, false, null, Variable.Graphical.Enabled);
                     m_var.Add(l_temp);
                     l_temp.UnitName = "5us";
                     // 369, the start of L2DoutDelay (16 bits, 369..384).
                     l_address += l_bits;
-                    m_var.Add(new Variable(this, Variable.VarType.num16, 
+                    m_var.Add(new Variable(this, Variable.VarType.UInt16, 
                         "L2DoutDelay", 0, 65535, l_bits, "0", l_address,
-                                           false, false, false, null, Variable.Graphical.grey));
+                                           false, false, false, null, Variable.Graphical.Disabled));
                     // 385. The following flags run 385..398, ending with AdcComputeEn at 398.
                     l_address += l_bits;
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L2RequestMode", "False", l_address++, false,
-                                           false, null, Variable.Graphical.grey));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L2TDMEn", "False", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L2RequestMode", "False", l_address++, false,
+                                           false, null, Variable.Graphical.Disabled));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L2TDMEn", "False", l_address++, false,
                                            false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "L2ChainNextEn", "False", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "L2ChainNextEn", "False", l_address++, false,
                                            false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "HoldDis", "False", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "HoldDis", "False", l_address++, false,
                                            false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "ResetPaDis", "False", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "ResetPaDis", "False", l_address++, false,
                                            false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "ResetPscDis", "False", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "ResetPscDis", "False", l_address++, false,
                                            false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "RazChnDis", "False", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "RazChnDis", "False", l_address++, false,
                                             false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "HoldOnRazChn", "False", l_address++, false, false, null, Variable.Graphical.grey));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "HoldOnRazChn", "False", l_address++, false, false, null, Variable.Graphical.Disabled));
 
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "ComputeOutEn", "False", l_address++, false, false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "BaselineReset", "False", l_address++, false, false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "BaselineOutEn", "False", l_address++, false, false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "CompareOutEn", "True", l_address++, false, false));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "ComputeOutEn", "False", l_address++, false, false));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "BaselineReset", "False", l_address++, false, false));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "BaselineOutEn", "False", l_address++, false, false));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "CompareOutEn", "True", l_address++, false, false));
 
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "HoldLow", "False", l_address++, false,
-                                           false, null, Variable.Graphical.grey));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "AdcComputeEn", "True", l_address++, false,
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "HoldLow", "False", l_address++, false,
+                                           false, null, Variable.Graphical.Disabled));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "AdcComputeEn", "True", l_address++, false,
                                            false));
                     // Absolute address again. The counter stopped at 399, which IndivTriggerDelay
                     // (6 bits, 399..404) fills next, then TimeoutDivider (405..416), then these
                     // flags at 417..419.
-                    m_var.Add(new Variable(this, Variable.VarType.flag,"Or32tADC", "False", 417, false, false));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool,"Or32tADC", "False", 417, false, false));
                     l_bits = 6;
-                    l_temp=new Variable(this, Variable.VarType.num, 
-                        "IndivTriggerDelay", 0, 63, l_bits, "0", 399, false, false, false, null, Variable.Graphical.none);
+                    l_temp=new Variable(this, Variable.VarType.Byte, 
+                        "IndivTriggerDelay", 0, 63, l_bits, "0", 399, false, false, false, null, Variable.Graphical.Enabled);
                     l_temp.UnitName = "2.5ns";
                     m_var.Add(l_temp);
                     l_bits = 12;
                     // 12 bits at 405..416, range 1 to 4095, in 2 ms units. The default of 1 gives
                     // 2 ms.
-                    l_temp=new Variable(this, Variable.VarType.num16,
-                        "TimeoutDivider", 1, 4095, l_bits, "1", 405, false, false, false, null, Variable.Graphical.none);
+                    l_temp=new Variable(this, Variable.VarType.UInt16,
+                        "TimeoutDivider", 1, 4095, l_bits, "1", 405, false, false, false, null, Variable.Graphical.Enabled);
                     l_temp.UnitName = "2ms";
                     m_var.Add(l_temp);
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "ReadoutOnStartSignal", "False", 418, false, false));
-                    m_var.Add(new Variable(this, Variable.VarType.flag, "GtrigStartSignalorSpill", "False", 419, false, false));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "ReadoutOnStartSignal", "False", 418, false, false));
+                    m_var.Add(new Variable(this, Variable.VarType.Bool, "GtrigStartSignalorSpill", "False", 419, false, false));
                     l_bits = 8;
                     // Reserved0 at 295..302. With Debug0 at 303..304, Reserved1 at 305..312 and
                     // Debug1 at 313..314, this closes the gap between L1HaLimit (294) and
                     // L1AdcDelay (315).
-                    m_var.Add(new Variable(this, Variable.VarType.num, "Reserved0", 1, 255, l_bits, "65",
+                    m_var.Add(new Variable(this, Variable.VarType.Byte, "Reserved0", 1, 255, l_bits, "65",
                                            295, false,
-                                           false, false, null, Variable.Graphical.undefined));
-                    m_var.Add(new Variable(this, Variable.VarType.num, "Reserved1", 1, 255, l_bits, "65",
+                                           false, false, null, Variable.Graphical.Invisible));
+                    m_var.Add(new Variable(this, Variable.VarType.Byte, "Reserved1", 1, 255, l_bits, "65",
                                            305, false,
-                                           false, false, null, Variable.Graphical.undefined));
+                                           false, false, null, Variable.Graphical.Invisible));
                     l_bits = 2;
-                    m_var.Add(new Variable(this, Variable.VarType.num, "Debug0", 0, 3, l_bits, "0", 303,
+                    m_var.Add(new Variable(this, Variable.VarType.Byte, "Debug0", 0, 3, l_bits, "0", 303,
                                            false,
                                            false, false));
-                    m_var.Add(new Variable(this, Variable.VarType.num, "Debug1", 0, 3, l_bits, "0", 313,
+                    m_var.Add(new Variable(this, Variable.VarType.Byte, "Debug1", 0, 3, l_bits, "0", 313,
                                            false,
                                            false, false));
                 }
@@ -1240,7 +1239,7 @@ namespace AFE_JalbeniaFrontEnd.src
             {
                 // The assignment inside Add keeps the named field and the list entry pointing at
                 // the same object.
-                this.m_list.Add(m_usbParam = new UsbParam(this));
+                this.m_list.Add(m_usbParam = new UsbParam(this, false));
                 m_list.Add(m_directParam = new DirectParam(this));
                 m_list.Add(m_dataReadoutParam = new DataReadoutParam(this));
                 m_list.Add(m_statusParam = new StatusParam(this));
@@ -1262,37 +1261,37 @@ namespace AFE_JalbeniaFrontEnd.src
                     // Bits 0..6 are transient reset requests. Bits 7..11 are persistent enables.
                     // Bit 15 (FifoDataClear, default "True") completes the set, and bits 12..14
                     // are left undefined.
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "ReadoutSigStartReset",
-                                                       "False", 0x00000000, false, false, null, Variable.Graphical.none, true, Variable.BehaviorFlags.transient));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "SpillCntReset",
-                                                       "False", 0x00000001, false, false, null, Variable.Graphical.none, true, Variable.BehaviorFlags.transient));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "TriggerCntReset",
-                                                       "False", 0x00000002, false, false, null, Variable.Graphical.none, true, Variable.BehaviorFlags.transient));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "L0FifoReset", "False",
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "ReadoutSigStartReset",
+                                                       "False", 0x00000000, false, false, null, Variable.Graphical.Enabled, true, Variable.BehaviorFlags.AutoResetNotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "SpillCntReset",
+                                                       "False", 0x00000001, false, false, null, Variable.Graphical.Enabled, true, Variable.BehaviorFlags.AutoResetNotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "TriggerCntReset",
+                                                       "False", 0x00000002, false, false, null, Variable.Graphical.Enabled, true, Variable.BehaviorFlags.AutoResetNotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "L0FifoReset", "False",
                                                        0x00000003, false, false, null,
-                                                       Variable.Graphical.none, true, Variable.BehaviorFlags.transient));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "L1FifoReset", "False",
+                                                       Variable.Graphical.Enabled, true, Variable.BehaviorFlags.AutoResetNotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "L1FifoReset", "False",
                                                        0x00000004, false,
-                                                       false, null, Variable.Graphical.none, true, Variable.BehaviorFlags.transient));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "L2FifoReset", "False",
+                                                       false, null, Variable.Graphical.Enabled, true, Variable.BehaviorFlags.AutoResetNotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "L2FifoReset", "False",
                                                        0x00000005, false,
-                                                       false, null, Variable.Graphical.none, true, Variable.BehaviorFlags.transient));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "L1AdcReset", "False",
+                                                       false, null, Variable.Graphical.Enabled, true, Variable.BehaviorFlags.AutoResetNotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "L1AdcReset", "False",
                                                        0x00000006, false,
-                                                       false, null, Variable.Graphical.none, true, Variable.BehaviorFlags.transient));
+                                                       false, null, Variable.Graphical.Enabled, true, Variable.BehaviorFlags.AutoResetNotSaved));
                     // Bits 7, 8, 10 and 11 match DataReadoutParam, so both write the same enables
                     // at the same bit positions.
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "GlobalTrigEn", "False",
-                                                       7, false, false, null, Variable.Graphical.none));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "AsicEventEn", "False",
-                                                        8, false, false, null, Variable.Graphical.none));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "HvOn", "False", 
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "GlobalTrigEn", "False",
+                                                       7, false, false, null, Variable.Graphical.Enabled));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "AsicEventEn", "False",
+                                                        8, false, false, null, Variable.Graphical.Enabled));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "HvOn", "False", 
                                                        9, false, false));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "ReadoutEn", "False",
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "ReadoutEn", "False",
                                                        10, false, false));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "InternalGenEn", "False",
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "InternalGenEn", "False",
                                                        11, false, false));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "FifoDataClear", "True",
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "FifoDataClear", "True",
                                                        15, false, false));
                     // Called after all variables are added, so the bit array covers the highest
                     // bit defined, 15.
@@ -1313,14 +1312,14 @@ namespace AFE_JalbeniaFrontEnd.src
                 public DataReadoutParam(Board x_parent)
                     : base("DataReadoutParam", x_parent)
                 {
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "GlobalTrigEn", "False",
-                                                       7, false, false, null, Variable.Graphical.none));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "AsicEventEn", "False",
-                                                        8, false, false, null, Variable.Graphical.none));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "ReadoutEn", "False",
-                                                       10, false, false, null, Variable.Graphical.none));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "InternalGenEn", "False",
-                                                       11, false, false, null, Variable.Graphical.none));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "GlobalTrigEn", "False",
+                                                       7, false, false, null, Variable.Graphical.Enabled));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "AsicEventEn", "False",
+                                                        8, false, false, null, Variable.Graphical.Enabled));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "ReadoutEn", "False",
+                                                       10, false, false, null, Variable.Graphical.Enabled));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "InternalGenEn", "False",
+                                                       11, false, false, null, Variable.Graphical.Enabled));
                     // Must follow the Add calls, as in DirectParam.
                     createBitArray();
                 }
@@ -1339,45 +1338,45 @@ namespace AFE_JalbeniaFrontEnd.src
                 public StatusParam(Board x_parent)
                     : base("StatusParam", x_parent)
                 {
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "GlobalTrigEn", "False",
-                                                       0, false, false, null, Variable.Graphical.grey, true, 
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "AsicEventEn", "False",
-                                                        1, false, false, null, Variable.Graphical.grey, true,
-                                                        Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "L0FifoErr", "False",
-                                                       2, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "L1FifoErr", "False",
-                                                       3, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "L2FifoErr", "False",
-                                                       4, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "DoutMuxErr", "False",
-                                                        5, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "L1AdcErr", "False",
-                                                       6, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "ValidWordAsic0", "False",
-                                                       7, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "ValidWordAsic1", "False",
-                                                       8, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "ValidWordAsic2", "False",
-                                                       9, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "ValidWordFPGA", "False",
-                                                       10, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "HvOn", "False",
-                                                       11, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
-                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.flag, "InternalGenEn", "False",
-                                                       12, false, false, null, Variable.Graphical.grey, true,
-                                                       Variable.BehaviorFlags.readOnly));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "GlobalTrigEn", "False",
+                                                       0, false, false, null, Variable.Graphical.Disabled, true, 
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "AsicEventEn", "False",
+                                                        1, false, false, null, Variable.Graphical.Disabled, true,
+                                                        Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "L0FifoErr", "False",
+                                                       2, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "L1FifoErr", "False",
+                                                       3, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "L2FifoErr", "False",
+                                                       4, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "DoutMuxErr", "False",
+                                                        5, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "L1AdcErr", "False",
+                                                       6, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "ValidWordAsic0", "False",
+                                                       7, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "ValidWordAsic1", "False",
+                                                       8, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "ValidWordAsic2", "False",
+                                                       9, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "ValidWordFPGA", "False",
+                                                       10, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "HvOn", "False",
+                                                       11, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
+                    m_varStruct.m_var.Add(new Variable(this, Variable.VarType.Bool, "InternalGenEn", "False",
+                                                       12, false, false, null, Variable.Graphical.Disabled, true,
+                                                       Variable.BehaviorFlags.NotSaved));
                     // Must follow the Add calls so the array spans bits 0..12.
                     createBitArray();
                 }
@@ -1540,8 +1539,8 @@ namespace AFE_JalbeniaFrontEnd.src
         {
             // The extension check is case-sensitive: "x.JSON" is written as XML.
             UFE_ConfigSerialization.FileFormat l_fileFormat = x_file.EndsWith(".json")
-                ? UFE_ConfigSerialization.FileFormat.json
-                : UFE_ConfigSerialization.FileFormat.xml;
+                ? UFE_ConfigSerialization.FileFormat.JSON
+                : UFE_ConfigSerialization.FileFormat.XML;
             UFE_ConfigSerialization.WriteToFile(this, x_file, l_fileFormat);
         }
 
@@ -1556,8 +1555,8 @@ namespace AFE_JalbeniaFrontEnd.src
             // Same case-sensitive rule as writeToFile, so a file must be read with the extension
             // it was written with.
             UFE_ConfigSerialization.FileFormat l_fileFormat = x_file.EndsWith(".json")
-                ? UFE_ConfigSerialization.FileFormat.json
-                : UFE_ConfigSerialization.FileFormat.xml;
+                ? UFE_ConfigSerialization.FileFormat.JSON
+                : UFE_ConfigSerialization.FileFormat.XML;
             return UFE_ConfigSerialization.ReadFromFile(this, x_file, l_fileFormat, out x_configMigrated);
         }
 

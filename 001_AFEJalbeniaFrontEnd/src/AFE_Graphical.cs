@@ -341,14 +341,14 @@ namespace AFE_JalbeniaFrontEnd.src
 
                     if (x_cfg.m_fpga.getGlobal().m_var[i].Type == Config.Variable.VarType.Bool)
                     {
-                        if (x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect != Config.Variable.Graphical.Hidden)
+                        if (x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect != Config.Variable.Graphical.Invisible)
                         {
                             UFE_ChkBox chk = new UFE_ChkBox(-1, x_cfg.m_fpga.getGlobal().m_var[i].Name, new System.EventHandler(chkFPGA_onCheck), m_form.tabFPGA.Controls, new Point(x, 169 + j % max * 21), true);
-                            chk.Enabled = x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //-- Enable only if read-write mode
+                            chk.Enabled = x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //-- Enable only if read-write mode
                             ++j;
                         }
                     }
-                    else if (x_cfg.m_fpga.getGlobal().m_var[i].Type == Config.Variable.VarType.ThresholdCalcModeList)
+                    else if (x_cfg.m_fpga.getGlobal().m_var[i].Type == Config.Variable.VarType.Enum)
                     {
                         // The threshold-mode list is always added, even for a Hidden variable. Its
                         // text defaults to Static until the config is loaded.
@@ -361,10 +361,10 @@ namespace AFE_JalbeniaFrontEnd.src
                     }
                     else
                     {
-                        if (x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect != Config.Variable.Graphical.Hidden)
+                        if (x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect != Config.Variable.Graphical.Invisible)
                         {
                             UFE_TxtBox txt = new UFE_TxtBox(-1, x_cfg.m_fpga.getGlobal().m_var[i].Name, new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(x, 169 + j % max * 21), (ulong)x_cfg.m_fpga.getGlobal().m_var[i].Max, (ulong)x_cfg.m_fpga.getGlobal().m_var[i].Min, true);
-                            txt.Enabled = x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //--  Enable only if read-write mode
+                            txt.Enabled = x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                             if (x_cfg.m_fpga.getGlobal().m_var[i].UnitName != "") txt.UnitName = x_cfg.m_fpga.getGlobal().m_var[i].UnitName;
                             ++j;
                         }
@@ -434,19 +434,19 @@ namespace AFE_JalbeniaFrontEnd.src
 
                     if (glob.m_var[i].Type == UFE_DramedorFrontEnd.Config.Variable.VarType.Bool)
                     {
-                        if (glob.m_var[i].GraphicalAspect != Config.Variable.Graphical.Hidden)
+                        if (glob.m_var[i].GraphicalAspect != Config.Variable.Graphical.Invisible)
                         {
                             UFE_ChkBox chk = new UFE_ChkBox(-1, glob.m_var[i].Name, new System.EventHandler(chkASIC_onCheck), m_form.tabAsic.Controls, new Point(x, 237 + j % max * 21), true);
-                            chk.Enabled = glob.m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //-- Enable only if read-write mode
+                            chk.Enabled = glob.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //-- Enable only if read-write mode
                             ++j;
                         }
                     }
                     else
                     {
-                        if (glob.m_var[i].GraphicalAspect != Config.Variable.Graphical.Hidden)
+                        if (glob.m_var[i].GraphicalAspect != Config.Variable.Graphical.Invisible)
                         {
                             UFE_TxtBox txt = new UFE_TxtBox(-1, glob.m_var[i].Name, new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(x, 237 + j % max * 21), (ulong)glob.m_var[i].Max, (ulong)glob.m_var[i].Min, true);
-                            txt.Enabled = glob.m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //--  Enable only if read-write mode
+                            txt.Enabled = glob.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                             ++j;
                         }
                     }
@@ -473,7 +473,7 @@ namespace AFE_JalbeniaFrontEnd.src
                     else
                         chk = new UFE_ChkBox(i, statusparam.m_varStruct.m_var[i].Name, null, m_form.groupStatus.Controls, new Point(15, 50 + i * 21), true);
 
-                    chk.Enabled = statusparam.m_varStruct.m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //--  Enable only if read-write mode
+                    chk.Enabled = statusparam.m_varStruct.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                 }
 
                 var directparam = x_cfg.m_board.m_directParam;
@@ -487,7 +487,7 @@ namespace AFE_JalbeniaFrontEnd.src
                     else
                         chk = new UFE_ChkBox(i, directparam.m_varStruct.m_var[i].Name, null, m_form.groupDirectParam.Controls, new Point(15, 50 + i * 21), true);
 
-                    chk.Enabled = directparam.m_varStruct.m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //--  Enable only if read-write mode
+                    chk.Enabled = directparam.m_varStruct.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                 }
 
                 var readoutparam = x_cfg.m_board.m_dataReadoutParam;
@@ -500,7 +500,7 @@ namespace AFE_JalbeniaFrontEnd.src
                     else
                         chk = new UFE_ChkBox(i, readoutparam.m_varStruct.m_var[i].Name, null, m_form.groupReadoutParam.Controls, new Point(15, 20 + i * 21), true);
 
-                    chk.Enabled = readoutparam.m_varStruct.m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //--  Enable only if read-write mode
+                    chk.Enabled = readoutparam.m_varStruct.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                 }
 
                 var usbParam = x_cfg.m_board.m_usbParam;
@@ -514,7 +514,7 @@ namespace AFE_JalbeniaFrontEnd.src
                         else
                             chk = new UFE_ChkBox(-1, usbParam.m_var[i].Name, null, m_form.groupUsbParam.Controls, new Point(28, 21 + i * 21), true);
 
-                        chk.Enabled = usbParam.m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //--  Enable only if read-write mode
+                        chk.Enabled = usbParam.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                     }
                     else
                     {
@@ -524,7 +524,7 @@ namespace AFE_JalbeniaFrontEnd.src
                         else
                             txt = new UFE_TxtBox(-1, usbParam.m_var[i].Name, null, m_form.groupUsbParam.Controls, new Point(28, 21 + i * 21), (ulong)usbParam.m_var[i].Max, (ulong)usbParam.m_var[i].Min, true);
 
-                        txt.Enabled = usbParam.m_var[i].GraphicalAspect == Config.Variable.Graphical.ReadWrite; //--  Enable only if read-write mode
+                        txt.Enabled = usbParam.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                         if(usbParam.m_var[i].UnitName != "")txt.UnitName = usbParam.m_var[i].UnitName;
                     }
                 }
@@ -1203,7 +1203,7 @@ namespace AFE_JalbeniaFrontEnd.src
                         {
                             // Unticking raises the check box handler where ChangeNotify is set,
                             // which marks the file as changed.
-                            if (m_config.m_board.m_directParam.m_varStruct.m_var[varindex].Behavior == Config.Variable.BehaviorFlags.AutoReset)
+                            if (m_config.m_board.m_directParam.m_varStruct.m_var[varindex].Behavior == Config.Variable.BehaviorFlags.AutoResetNotSaved)
                                 chk.Checked = false;
                         }
                 }

@@ -58,7 +58,7 @@ namespace UFE_DramedorFrontEnd
 
         public enum MessageSeverity
         {
-            Warning, Error
+            Warning, Error, Information
         }
 
         /// <summary>

@@ -1,0 +1,137 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using AFE_JalbeniaFrontEnd.src;
+using Xunit;
+
+namespace AFE.Tests
+{
+    /// <summary> Config new/open/save through the main window, and the file rules they rest on. </summary>
+    public class ConfigFileTests
+    {
+        const string Gain = "asics.asic0.channels[3].HG_Gain";
+
+        static string Label(AppHarness x_app)
+        {
+            return x_app.Ui(() => x_app.Form.Controls.Find("lblFileName", true)[0].Text);
+        }
+
+        static string[] RecentFiles(AppHarness x_app)
+        {
+            return x_app.Ui(() => x_app.Form.Menu.MenuItems[0].MenuItems.Cast<MenuItem>()
+                .First(m => m.Text.Contains("Recent")).MenuItems.Cast<MenuItem>().Select(m => m.Text).ToArray());
+        }
+
+        [Fact]
+        public void TabEditSurvivesSaveNewAndOpenInBothFormats()
+        {
+            string l_dir = AppHarness.TempDir();
+            string l_xml = Path.Combine(l_dir, "a.xml"), l_json = Path.Combine(l_dir, "b.json");
+            using (var l_app = new AppHarness())
+            {
+                var l_box = l_app.Ui(() => (TextBox)l_app.Form.Controls.Find("txtHG_Gain_CH3", true)[0]);
+                l_app.Ui(() => l_box.Text = "42");
+                Assert.True(l_app.Form.SaveConfigFile(l_xml));
+                Assert.True(l_app.Form.SaveConfigFile(l_json));
+                Assert.Contains("b.json", Label(l_app));
+                Assert.DoesNotContain("*", Label(l_app));
+
+                foreach (var l_file in new[] { l_xml, l_json })
+                {
+                    l_app.Form.NewConfig();
+                    Assert.Equal("0", l_app.Ui(() => l_box.Text));
+                    Assert.True(l_app.Form.OpenConfigFile(l_file));
+                    Assert.Equal("42", l_app.Ui(() => l_box.Text));
+                    Assert.Equal(42, l_app.Form.GetByteVariable(Gain));
+                }
+            }
+            using (var l_app = new AppHarness())
+                Assert.Equal(new[] { l_json, l_xml }, RecentFiles(l_app).Take(2));
+        }
+
+        [Fact]
+        public void UnsavedEditShowsAndIsOfferedForSavingFirst()
+        {
+            using (var l_app = new AppHarness())
+            {
+                l_app.Form.SetVariable(Gain, 7);
+                l_app.Form.UpdateFormFromConfig();
+                Assert.EndsWith("*", Label(l_app));
+
+                string l_box = l_app.AnswerMessageBox(() => l_app.Form.OpenConfigFile("x.xml"), DialogResult.Cancel);
+                Assert.Contains("save it first", l_box);
+                Assert.Equal(7, l_app.Form.GetByteVariable(Gain));
+
+                l_box = l_app.AnswerMessageBox(() => l_app.Form.NewConfig(), DialogResult.No);
+                Assert.Contains("save it first", l_box);
+                Assert.Equal(0, l_app.Form.GetByteVariable(Gain));
+                Assert.DoesNotContain("*", Label(l_app));
+            }
+        }
+
+        [Fact]
+        public void FileThatIsNoConfigIsReportedAndTheWindowStaysUsable()
+        {
+            string l_empty = Path.Combine(AppHarness.TempDir(), "empty.xml");
+            File.WriteAllText(l_empty, "");
+            using (var l_app = new AppHarness())
+            {
+                bool l_opened = true;
+                string l_box = l_app.AnswerMessageBox(() => l_opened = l_app.Form.OpenConfigFile(l_empty), DialogResult.OK);
+                Assert.Contains("Exception on Xml config. file open", l_box);
+                Assert.False(l_opened);
+                l_app.Form.SetVariable(Gain, 9);
+                Assert.Equal(9, l_app.Form.GetByteVariable(Gain));
+            }
+        }
+
+        /// <summary> Writes the default config, lets x_edit change the XML, and reads it back. </summary>
+        static string ReadEdited(AFE_FEBconfig x_config, System.Action<XmlDocument> x_edit, out bool x_migrated)
+        {
+            string l_file = Path.Combine(AppHarness.TempDir(), "c.xml");
+            x_config.writeToFile(l_file);
+            var l_doc = new XmlDocument();
+            l_doc.Load(l_file);
+            x_edit(l_doc);
+            l_doc.Save(l_file);
+            return x_config.readFromFile(l_file, out x_migrated);
+        }
+
+        [Fact]
+        public void FileRulesForBadMissingAndOlderEntries()
+        {
+            var l_config = new AFE_FEBconfig();
+            var l_hold = l_config.m_fpga.getGlobal().m_var.First(v => v.Name == "L1HoldHG_Delay");
+            bool l_migrated;
+
+            string l_msg = ReadEdited(l_config, d => ((XmlElement)d.SelectSingleNode("//FPGA/GlobalControl")).SetAttribute("L1HoldHG_Delay", "9000"), out l_migrated);
+            Assert.Contains("improper value", l_msg);
+            Assert.Equal("65", l_hold.Value);
+
+            l_hold.Value = "100";
+            l_msg = ReadEdited(l_config, d => ((XmlElement)d.SelectSingleNode("//FPGA/GlobalControl")).RemoveAttribute("L1HoldHG_Delay"), out l_migrated);
+            Assert.Contains("not found in the config file and have been set to their default", l_msg);
+            Assert.Equal("65", l_hold.Value);
+            Assert.False(l_migrated);
+
+            // A 1.0 file named the ASIC blocks Global_Control and held one threshold per ASIC.
+            var l_lg = l_config.m_fpga.getAsic(1).getGlobal().m_var.First(v => v.Name == "L1ThresholdLG");
+            l_msg = ReadEdited(l_config, d =>
+            {
+                d.SelectSingleNode("//INFO").Attributes["File_Version"].Value = "1.0";
+                foreach (XmlElement l_old in d.SelectNodes("//GlobalControl").Cast<XmlElement>().ToList())
+                {
+                    var l_new = d.CreateElement("Global_Control");
+                    foreach (XmlAttribute l_attr in l_old.Attributes)
+                        if (!l_attr.Name.StartsWith("L1Threshold")) l_new.SetAttribute(l_attr.Name, l_attr.Value);
+                    l_old.ParentNode.ReplaceChild(l_new, l_old);
+                }
+                ((XmlElement)d.SelectSingleNode("//FPGA/Global_Control")).SetAttribute("L1Threshold", "1234");
+            }, out l_migrated);
+            Assert.True(l_migrated);
+            Assert.Contains("migrated", l_msg);
+            Assert.Equal("1234", l_lg.Value);
+        }
+    }
+}
