@@ -188,9 +188,9 @@ namespace CyUSB
                 Stopwatch l_watch = Stopwatch.StartNew();
                 while (x_queue.Count == 0 && !gone(x_ep))
                 {
-                    int l_left = l_timeout == Timeout.Infinite ? Timeout.Infinite : l_timeout - (int)l_watch.ElapsedMilliseconds;
-                    if (l_left != Timeout.Infinite && l_left <= 0) break;
-                    Monitor.Wait(m_lock, l_left);
+                    int l_elapsed = (int)l_watch.ElapsedMilliseconds;
+                    if (l_timeout != Timeout.Infinite && l_elapsed >= l_timeout) break;
+                    Monitor.Wait(m_lock, l_timeout == Timeout.Infinite ? Timeout.Infinite : l_timeout - l_elapsed);
                 }
                 if (gone(x_ep)) return fail(x_ep, ref x_len, c_notConnected, c_ntNotConnected, c_usbdGone);
                 if (x_queue.Count == 0) return fail(x_ep, ref x_len, c_timeout, c_ntTimeout, c_usbdCanceled);
