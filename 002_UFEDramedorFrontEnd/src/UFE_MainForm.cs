@@ -205,7 +205,7 @@ namespace UFE_DramedorFrontEnd
             CheckScriptForPendingCancel();
             if (this.InvokeRequired)
             {
-                this.Invoke(x_functionToInvoke);
+                invokeUnwrapped(x_functionToInvoke);
             }
             else
             {
@@ -214,13 +214,30 @@ namespace UFE_DramedorFrontEnd
             ThrowPreviouslyRaisedException();
         }
 
+        /// <summary>
+        /// Mono's Invoke wraps what the call throws in a TargetInvocationException; the caller gets
+        /// the exception itself, as on .NET.
+        /// </summary>
+        private object invokeUnwrapped(Delegate x_function)
+        {
+            try
+            {
+                return this.Invoke(x_function);
+            }
+            catch (System.Reflection.TargetInvocationException ex) when (ex.InnerException != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                throw;
+            }
+        }
+
         public TResult GuiCall<TResult>(Func<TResult> x_functionToInvoke)
         {
             CheckScriptForPendingCancel();
             TResult l_result = default(TResult);
             if (this.InvokeRequired)
             {
-                l_result = (TResult)this.Invoke(x_functionToInvoke);
+                l_result = (TResult)invokeUnwrapped(x_functionToInvoke);
             }
             else
             {

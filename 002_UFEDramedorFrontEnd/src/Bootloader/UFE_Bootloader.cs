@@ -517,10 +517,9 @@ namespace UFE_DramedorFrontEnd.Bootloader
                 {
                     //checking data size to send : min(data_len, MAX_USB_CTRL_SIZE)
                     len = _I2C_CTRL_EP_DATA_LEN;
-                    // This compares against the total length, not what is left, so the last chunk
-                    // can be shorter only when the file is smaller than 128 bytes.
-                    if (len > dataLength)
-                        len = dataLength;
+                    // The last chunk holds what is left of the file.
+                    if (len > dataLength - dataLen)
+                        len = dataLength - dataLen;
 
                     Buffer.BlockCopy(i2cWriteBuffer, dataLen, data, 0, len);
 
