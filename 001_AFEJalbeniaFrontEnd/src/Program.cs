@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("AFE.Tests")]
+
 namespace AFE_JalbeniaFrontEnd.src
 {
     static class Program

@@ -14,7 +14,7 @@ namespace AFE.Tests
 
         static string Label(AppHarness x_app)
         {
-            return x_app.Ui(() => x_app.Form.Controls.Find("lblFileName", true)[0].Text);
+            return x_app.Find<Label>("lblFileName").Text;
         }
 
         static string[] RecentFiles(AppHarness x_app)
@@ -30,7 +30,7 @@ namespace AFE.Tests
             string l_xml = Path.Combine(l_dir, "a.xml"), l_json = Path.Combine(l_dir, "b.json");
             using (var l_app = new AppHarness())
             {
-                var l_box = l_app.Ui(() => (TextBox)l_app.Form.Controls.Find("txtHG_Gain_CH3", true)[0]);
+                var l_box = l_app.Find<TextBox>("txtHG_Gain_CH3");
                 l_app.Ui(() => l_box.Text = "42");
                 Assert.True(l_app.Form.SaveConfigFile(l_xml));
                 Assert.True(l_app.Form.SaveConfigFile(l_json));
@@ -59,12 +59,12 @@ namespace AFE.Tests
                 l_app.Form.UpdateFormFromConfig();
                 Assert.EndsWith("*", Label(l_app));
 
-                string l_box = l_app.AnswerMessageBox(() => l_app.Form.OpenConfigFile("x.xml"), DialogResult.Cancel);
-                Assert.Contains("save it first", l_box);
+                var l_boxes = l_app.Drive(() => l_app.Form.OpenConfigFile("x.xml"), "Cancel");
+                Assert.Contains("save it first", l_boxes[0]);
                 Assert.Equal(7, l_app.Form.GetByteVariable(Gain));
 
-                l_box = l_app.AnswerMessageBox(() => l_app.Form.NewConfig(), DialogResult.No);
-                Assert.Contains("save it first", l_box);
+                l_boxes = l_app.Drive(() => l_app.Form.NewConfig(), "No");
+                Assert.Contains("save it first", l_boxes[0]);
                 Assert.Equal(0, l_app.Form.GetByteVariable(Gain));
                 Assert.DoesNotContain("*", Label(l_app));
             }
@@ -78,8 +78,8 @@ namespace AFE.Tests
             using (var l_app = new AppHarness())
             {
                 bool l_opened = true;
-                string l_box = l_app.AnswerMessageBox(() => l_opened = l_app.Form.OpenConfigFile(l_empty), DialogResult.OK);
-                Assert.Contains("Exception on Xml config. file open", l_box);
+                var l_boxes = l_app.Drive(() => l_opened = l_app.Form.OpenConfigFile(l_empty), "OK");
+                Assert.Contains("Exception on Xml config. file open", l_boxes[0]);
                 Assert.False(l_opened);
                 l_app.Form.SetVariable(Gain, 9);
                 Assert.Equal(9, l_app.Form.GetByteVariable(Gain));
