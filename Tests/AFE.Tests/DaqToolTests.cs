@@ -39,6 +39,16 @@ namespace AFE.Tests
                 Assert.Equal(10ul, l_plot.Data[40][1400]);
                 Assert.False(l_plot.Errors);
                 Assert.Contains("CH40[NB=10]", File.ReadLines(l_ampl).First());
+                // The window's own buttons on that data: next channels, autoscale, copy.
+                bool l_copied = l_app.Ui(() =>
+                {
+                    foreach (string l_button in new[] { "butNext", "butAutoscaleX", "butAutoscaleY", "butCopy" })
+                        ((Button)l_plot.Controls.Find(l_button, true)[0]).PerformClick();
+                    return Clipboard.ContainsImage();
+                });
+                Assert.Equal(new[] { 4, 5, 6, 7 }, l_plot.ChannelPlots.Select(p => (int)p.m_channel));
+                Assert.Equal(10ul, l_plot.Ymax);
+                Assert.True(l_copied);
                 l_app.Ui(() => l_plot.Close());
 
                 l_app.Ui(() => l_app.Find<ComboBox>("cbEdgeType").SelectedItem = "TimeDiff");
