@@ -46,6 +46,7 @@ namespace AFE_JalbeniaFrontEnd.src
             m_graphical.buildDynamicControls(m_config);
             addRowLabels(tabAsic, 5, 48, "DAC4bTrigger_t", "DAC4bTrigger", "inputDAC", "HG_Gain", "LG_Gain", "inputDAC_En", "HG_CTest", "LG_CTest", "PA_DIS", "DiscriMask");
             addRowLabels(tabFPGA, 0, 48, "HitEn", "HG_En", "LG_En", "OR96tAdcEn");
+            addRowLabels(tabFPGA, 0, 119, "TempEn");
             butAsicCopyToAll.Click += m_graphical.butCopyToAll_onClick;
             butFPGACopyToAll.Click += m_graphical.butCopyToAll_onClick;
             setAllTabFromConfig(false);
