@@ -1076,11 +1076,11 @@ namespace AFE_JalbeniaFrontEnd.src
                                     UFE_TxtBox n = (UFE_TxtBox)c;
                                     if (n.ParamName == "L1HoldHG_Delay")
                                     {
-                                        // Writing the FPGA text box fires txtFPGA_onChange, which
-                                        // marks the FPGA tab as changed. The derived hold delay is
-                                        // then saved on the next FPGA tab backup, like a manual
-                                        // edit.
+                                        // Setting Text fires no handler, so the FPGA tab is
+                                        // marked changed here. The derived hold delay is then
+                                        // saved on the next FPGA tab backup, like a manual edit.
                                         n.Text = holdDel.ToString();
+                                        m_changedFPGA = true;
                                         break;
                                     }
                                 }
@@ -1101,6 +1101,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                     if (n.ParamName == "L1HoldLG_Delay")
                                     {
                                         n.Text = holdDel.ToString();
+                                        m_changedFPGA = true;
                                         break;
                                     }
                                 }

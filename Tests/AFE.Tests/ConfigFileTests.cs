@@ -1,5 +1,7 @@
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using AFE_JalbeniaFrontEnd.src;
@@ -31,7 +33,17 @@ namespace AFE.Tests
             using (var l_app = new AppHarness())
             {
                 var l_box = l_app.Find<TextBox>("txtHG_Gain_CH3");
-                l_app.Ui(() => l_box.Text = "42");
+                var l_timeConstant = l_app.Find<TextBox>("txtHG_SH_TimeConstant");
+                l_app.Ui(() =>
+                {
+                    l_box.Text = "42";
+                    // An associated time constant of 4 sets the FPGA hold delay to 40, which an
+                    // FPGA ASIC switch keeps.
+                    l_app.Find<CheckBox>("chkAssociate").Checked = true;
+                    l_timeConstant.Text = "4";
+                    typeof(Control).GetMethod("OnValidating", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(l_timeConstant, new object[] { new CancelEventArgs() });
+                    l_app.Find<ComboBox>("cbFPGAAsicNum").SelectedIndex = 1;
+                });
                 Assert.True(l_app.Form.SaveConfigFile(l_xml));
                 Assert.True(l_app.Form.SaveConfigFile(l_json));
                 Assert.Contains("b.json", Label(l_app));
@@ -44,6 +56,7 @@ namespace AFE.Tests
                     Assert.True(l_app.Form.OpenConfigFile(l_file));
                     Assert.Equal("42", l_app.Ui(() => l_box.Text));
                     Assert.Equal(42, l_app.Form.GetByteVariable(Gain));
+                    Assert.Equal(40, l_app.Form.GetUInt16Variable("fpga.globalcontrol.L1HoldHG_Delay"));
                 }
             }
             using (var l_app = new AppHarness())
@@ -63,6 +76,16 @@ namespace AFE.Tests
                 Assert.Contains("save it first", l_boxes[0]);
                 Assert.Equal(7, l_app.Form.GetByteVariable(Gain));
 
+                // Yes saves what the tab shows: 17 typed over the 7 that the config holds.
+                string l_file = Path.Combine(AppHarness.TempDir(), "first.xml");
+                var l_box = l_app.Find<TextBox>("txtHG_Gain_CH3");
+                l_app.Ui(() => l_box.Text = "17");
+                l_app.Drive(() => l_app.Form.NewConfig(), "Yes", l_file);
+                Assert.True(l_app.Form.OpenConfigFile(l_file));
+                Assert.Equal(17, l_app.Form.GetByteVariable(Gain));
+
+                l_app.Form.SetVariable(Gain, 7);
+                l_app.Form.UpdateFormFromConfig();
                 l_boxes = l_app.Drive(() => l_app.Form.NewConfig(), "No");
                 Assert.Contains("save it first", l_boxes[0]);
                 Assert.Equal(0, l_app.Form.GetByteVariable(Gain));

@@ -123,6 +123,8 @@ namespace UFE_DramedorFrontEnd.File
                     // The new config is created only after a successful save. A failed or
                     // cancelled save leaves everything as it was.
                     case DialogResult.Yes:
+                        // The tabs are copied into the config first, so the file holds the edit.
+                        m_setConfigFromAllTab();
                         retVal = saveFileAs();
                         if (retVal == true)
                         {
