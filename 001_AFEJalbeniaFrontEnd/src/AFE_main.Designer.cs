@@ -432,7 +432,7 @@ namespace AFE_JalbeniaFrontEnd.src
             this.lblBoardId.Name = "lblBoardId";
             this.lblBoardId.Text = "Board ID";
             this.numBoardId.Location = new System.Drawing.Point(485, 6);
-            this.numBoardId.Maximum = new decimal(new int[] { 255, 0, 0, 0 });
+            this.numBoardId.Maximum = new decimal(new int[] { 126, 0, 0, 0 });
             this.numBoardId.Name = "numBoardId";
             this.numBoardId.Size = new System.Drawing.Size(50, 20);
             this.numBoardId.ValueChanged += new System.EventHandler(this.numBoardId_ValueChanged);

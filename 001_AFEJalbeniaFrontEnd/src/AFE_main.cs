@@ -75,12 +75,14 @@ namespace AFE_JalbeniaFrontEnd.src
         //------------------------------------
 
         /// <summary>
-        /// Names the rows of per-channel controls that AFE_Graphical lays out 17 px apart.
+        /// Names the rows of per-channel controls that AFE_Graphical lays out 17 px apart. The
+        /// FPGA tab's boxes start at 60 px, so its labels take a smaller font to show whole there.
         /// </summary>
         private static void addRowLabels(Control x_tab, int x_x, int x_y, params string[] x_names)
         {
             for (int i = 0; i < x_names.Length; i++)
-                x_tab.Controls.Add(new Label { Text = x_names[i], Location = new System.Drawing.Point(x_x, x_y + 17 * i), Size = new System.Drawing.Size(x_x == 0 ? 60 : 100, 15) });
+                x_tab.Controls.Add(new Label { Text = x_names[i], Location = new System.Drawing.Point(x_x, x_y + 17 * i), AutoSize = true,
+                    Font = x_x == 0 ? new System.Drawing.Font(x_tab.Font.FontFamily, 7f) : x_tab.Font });
         }
 
         /// <summary>
@@ -462,6 +464,7 @@ namespace AFE_JalbeniaFrontEnd.src
             if (!l_answerRead && m_usb.Device != null)
                 m_usb.resetEPxInDMA(1);
             m_daqFile.Close();
+            lblXferBytes.Text = "Bytes: " + m_daqThread.XferBytes;
             lblDaqEnd.Text = String.Format("{0} bytes{1}{2}, {3} errors.{4}", m_daqThread.XferBytes, x_timeout ? ", timeout" : "", x_full ? ", file full" : "", m_daqThread.Errors, l_end);
             m_daqThread = null;
             butStopDaq.Enabled = false;
@@ -664,7 +667,7 @@ namespace AFE_JalbeniaFrontEnd.src
                         int[] l_read = m_protocol.getConfig(ConfigDevices[i]);
                         for (int w = 0; w < l_read.Length; w++)
                             if (l_read[w] != l_buffers[i][w])
-                                throw new ProtocolException(String.Format("Verify config: device {0} holds 0x{1:X8} at word {2} where 0x{3:X8} was sent",
+                                throw new ProtocolException(String.Format("Verify config: device {0} holds 0x{1:X8} at word {2} where the window holds 0x{3:X8}",
                                     ConfigDevices[i].Index, l_read[w], w, l_buffers[i][w]));
                     }
                 }
