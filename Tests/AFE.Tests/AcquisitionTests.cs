@@ -24,12 +24,14 @@ namespace AFE.Tests
             Environment.SetEnvironmentVariable("CYUSB_STUB_DAQFILE", null);
         }
 
-        static string Run(AppHarness x_app, string x_file, DaqOptions x_options, bool x_stop)
+        string Run(AppHarness x_app, string x_file, DaqOptions x_options, bool x_stop)
         {
             Assert.Equal(x_file, x_app.Form.StartAcquisition(x_file, x_options, true));
             if (x_stop)
             {
                 Assert.True(x_app.Form.IsTransferingData);
+                // As a user does, stop once the stream has been read.
+                AppHarness.WaitFor(() => x_app.Ui(() => x_app.Find<Label>("lblXferBytes").Text) == "Bytes: " + m_stream.Length, 10000);
                 x_app.Form.StopAcquisition();
             }
             AppHarness.WaitFor(() => !x_app.Form.IsTransferingData, 10000);

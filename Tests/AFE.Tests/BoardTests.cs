@@ -14,11 +14,20 @@ namespace AFE.Tests
         [Fact]
         public void DeviceAndVersionsShowOnStart()
         {
-            using (var l_app = new AppHarness())
+            // The top design's minor version comes from the low 4 bits of the board's answer.
+            Environment.SetEnvironmentVariable("CYUSB_STUB_TOP_VERSION", "3.2");
+            try
             {
-                Assert.Contains("0x0C00", l_app.Ui(() => l_app.Find<ComboBox>("cbDevice").Text));
-                Assert.Equal("Versions (PID/top/hw/lib): 0 / 3.0 / 0 / 1", l_app.Ui(() => l_app.Find<Label>("lblFWversion").Text));
-                Assert.True(l_app.Ui(() => l_app.Find<Button>("butConfigure").Enabled));
+                using (var l_app = new AppHarness())
+                {
+                    Assert.Contains("0x0C00", l_app.Ui(() => l_app.Find<ComboBox>("cbDevice").Text));
+                    Assert.Equal("Versions (PID/top/hw/lib): 0 / 3.2 / 0 / 1", l_app.Ui(() => l_app.Find<Label>("lblFWversion").Text));
+                    Assert.True(l_app.Ui(() => l_app.Find<Button>("butConfigure").Enabled));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CYUSB_STUB_TOP_VERSION", null);
             }
         }
 

@@ -21,26 +21,30 @@ namespace AFE.Tests
                 l_app.ClickMenu("Tools", "Serial debug");
                 var l_serial = l_app.Ui(() => Application.OpenForms.OfType<AFE_DebugSerialForm>().Single());
                 Func<string, Control> l_find = x_name => l_app.Ui(() => l_serial.Controls.Find(x_name, true)[0]);
+                // 1500 bytes are read back as a whole 1024-byte packet and the rest.
+                string l_text = string.Concat(Enumerable.Range(0, 300).Select(i => (i % 100).ToString("D5")));
                 l_app.Ui(() =>
                 {
-                    l_find("txtDebugSerialTX").Text = "hello";
-                    l_find("txtDebugSerialRXLevel").Text = "5";
+                    l_find("txtDebugSerialTX").Text = l_text;
+                    l_find("txtDebugSerialRXLevel").Text = "1500";
                     ((Button)l_find("butDebugSerialSend")).PerformClick();
                     ((Button)l_find("butDebugSerialReceive")).PerformClick();
                 });
-                Assert.Equal("hello", l_app.Ui(() => l_find("txtDebugSerialRX").Text));
+                Assert.Equal(l_text, l_app.Ui(() => l_find("txtDebugSerialRX").Text));
 
                 l_app.Ui(() => ((CheckBox)l_find("chkDebugSerialAutoRX")).Checked = true);
                 l_app.Ui(() => ((Button)l_find("butDebugSerialSend")).PerformClick());
-                AppHarness.WaitFor(() => l_app.Ui(() => l_find("txtDebugSerialRX").Text) == "hellohello", 10000);
+                AppHarness.WaitFor(() => l_app.Ui(() => l_find("txtDebugSerialRX").Text) == l_text + l_text, 10000);
                 l_app.Ui(() => l_serial.Close());
             }
         }
 
+        /// <summary> An image of two sections, x_data less its last word and that word; the checksum covers both. </summary>
         static byte[] Image(string x_signature, uint x_checksumDelta, params uint[] x_data)
         {
-            var l_words = new List<uint> { (uint)x_data.Length, 0x40000000 };
-            l_words.AddRange(x_data);
+            var l_words = new List<uint> { (uint)x_data.Length - 1, 0x40000000 };
+            l_words.AddRange(x_data.Take(x_data.Length - 1));
+            l_words.AddRange(new uint[] { 1, 0x40008000, x_data.Last() });
             l_words.AddRange(new uint[] { 0, 0x40000010, (uint)x_data.Sum(w => (long)w) + x_checksumDelta });
             var l_image = new byte[4 + 4 * l_words.Count];
             System.Text.Encoding.ASCII.GetBytes(x_signature).CopyTo(l_image, 0);
