@@ -108,7 +108,7 @@ namespace AFE_JalbeniaFrontEnd.src
             FilenameIn = x_daqFileIn;
             FilenameOut = x_csvFileOut;
             // A writer supplied through ExtWrite takes precedence, and the output file is only
-            // created when no writer is set yet.
+            // created when no writer is set yet; close() clears the default one after each run.
             if (m_write == null)
             {
                 m_write = (Action<string>)write;
@@ -139,9 +139,9 @@ namespace AFE_JalbeniaFrontEnd.src
             EdgeTypeSelected = EdgeType.None;
             FilenameIn = x_daqFileIn;
             FilenameOut = x_csvFileOut;
-            // A channel equal to NB_CHANNELS is allowed and means "all channels" in the CSV
+            // A channel equal to NbChannels is allowed and means "all channels" in the CSV
             // output. Larger values are rejected here.
-            if (x_channel > NB_CHANNELS) throw new Exception("Channels nb is greater than max allowed channels (" + NB_CHANNELS+")");
+            if (x_channel > NbChannels) throw new Exception("Channels nb is greater than max allowed channels (" + NbChannels+")");
             SelectedChannel = x_channel;
             // With DataHistoOnly set, no file is opened and no close action is installed, so the
             // results stay in DataHisto and NbBinEvents only.
@@ -178,7 +178,7 @@ namespace AFE_JalbeniaFrontEnd.src
             FilenameOut = x_csvFileOut;
             // The same bound as the amplitude histogram applies. SelectedChannel == NbChannels
             // selects the all-channel layout in both the histogram and the error files.
-            if (x_channel > NB_CHANNELS) throw new Exception("Channels nb is greater than max allowed channels (" + NB_CHANNELS + ")");
+            if (x_channel > NbChannels) throw new Exception("Channels nb is greater than max allowed channels (" + NbChannels + ")");
             SelectedChannel = x_channel;
             if ((m_write == null) && (!DataHistoOnly))
             {
@@ -208,6 +208,7 @@ namespace AFE_JalbeniaFrontEnd.src
         private void close()
         {
             m_writer.Close();
+            m_write = null;
             return;
         }
 
@@ -220,7 +221,7 @@ namespace AFE_JalbeniaFrontEnd.src
             ProgressValue = 0;
             if (File.Exists(FilenameIn))
             {
-                BinaryReader reader = new BinaryReader(File.Open(FilenameIn, FileMode.Open));
+                BinaryReader reader = new BinaryReader(File.Open(FilenameIn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
                 long fileSize = new System.IO.FileInfo(FilenameIn).Length;
                 try
                 { 
@@ -440,15 +441,16 @@ namespace AFE_JalbeniaFrontEnd.src
             ProgressValue = 0;
             if (File.Exists(FilenameIn))
             {
-                BinaryReader reader = new BinaryReader(File.Open(FilenameIn, FileMode.Open));
+                BinaryReader reader = new BinaryReader(File.Open(FilenameIn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
                 long fileSize = new System.IO.FileInfo(FilenameIn).Length;
                 try
                 {
                     indexInFile = 0;
                     dataRemaining = true;
-                    // Counters from a previous run are cleared before reading, so each histogram
-                    // covers only this file.
+                    // Counters and error descriptions from a previous run are cleared before
+                    // reading, so each histogram covers only this file.
                     Array.Clear(NbBinEvents, 0, NbBinEvents.Length);
+                    BinErrorDesc.Clear();
                     for (int i = 0; i < NbChannels; i++)
                     {
                         Array.Clear(DataHisto[i], 0, DataHisto[i].Length);
@@ -552,13 +554,14 @@ namespace AFE_JalbeniaFrontEnd.src
             ProgressValue = 0;
             if (File.Exists(FilenameIn))
             {
-                BinaryReader reader = new BinaryReader(File.Open(FilenameIn, FileMode.Open));
+                BinaryReader reader = new BinaryReader(File.Open(FilenameIn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
                 long fileSize = new System.IO.FileInfo(FilenameIn).Length;
                 try
                 {
                     indexInFile = 0;
                     dataRemaining = true;
                     Array.Clear(NbBinEvents, 0, NbBinEvents.Length);
+                    BinErrorDesc.Clear();
                     for (int i = 0; i < NbChannels; i++)
                     {
                         Array.Clear(DataHisto[i], 0, DataHisto[i].Length);

@@ -102,6 +102,20 @@ namespace AFE.Tests
             Assert.True(l_errors);
             Assert.Contains("RISING_AFTER_RISING;1", File.ReadAllText(Path.Combine(m_dir, "edges.ErrorBin.csv")));
 
+            // Again on the same tool, with a clean pair, in a file an acquisition still holds open.
+            l_words = new[] { DaqData.Word(2, 2, 1, 0, 0, 10), DaqData.Word(2, 2, 1, 0, 8, 30) };
+            l_bytes = new byte[l_words.Length * 4];
+            Buffer.BlockCopy(l_words, 0, l_bytes, 0, l_bytes.Length);
+            string l_pair = DaqData.Write(m_dir, "pair.daq", l_bytes), l_pairCsv = Path.Combine(m_dir, "pair.csv");
+            using (new FileStream(l_pair, FileMode.Open, FileAccess.ReadWrite))
+                l_util.startDaqToTimeHisto(l_pair, l_pairCsv, e => l_end = e, AFE_DaqUtil.EdgeType.TimeDiff, 2);
+            Assert.Equal("", l_end);
+            Assert.Equal("Index;CH2[NB=1]", File.ReadLines(l_pairCsv).First());
+            Assert.Null(l_util.writeErrors(out l_errors));
+            Assert.False(l_errors);
+            // The default channel (all) of a 96-channel tool is beyond a 32-channel one.
+            Assert.Throws<Exception>(() => new AFE_DaqUtil(32).startDaqToAmplitudeHisto(l_pair, Path.Combine(m_dir, "ch.csv"), e => l_end = e, AFE_DaqUtil.AmplitudeId.ComputeHG));
+
             new AFE_DaqUtil().startDaqToAmplitudeHisto(Path.Combine(m_dir, "none.daq"), Path.Combine(m_dir, "none.csv"), e => l_end = e, AFE_DaqUtil.AmplitudeId.ComputeHG);
             Assert.Equal("Input file doesn't exist anymore, impossible to convert", l_end);
         }
