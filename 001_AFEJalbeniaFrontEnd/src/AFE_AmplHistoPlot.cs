@@ -411,11 +411,11 @@ namespace AFE_JalbeniaFrontEnd.src
                             MessageBox.Show("Error : Channel number on '" + currentItem + "' is >= " + NbChannels, "User Input Error");
                             return false;
                         }
-                        // Only earlier slots are compared, which is enough to catch any duplicate
-                        // pair among the checked slots.
+                        // Only earlier checked slots are compared, which is enough to catch any
+                        // duplicate pair among the checked slots.
                         for (byte j = 0; j < i; j++)
                         {
-                            if (ChannelPlots[j].m_channel == ChannelPlots[i].m_channel)
+                            if (ChannelPlots[j].m_enabled && ChannelPlots[j].m_channel == ChannelPlots[i].m_channel)
                             {
                                 MessageBox.Show("Error : Channel number on plot" + j + " is the same than on plot" + i, "User Input Error");
                                 return false;
@@ -448,13 +448,19 @@ namespace AFE_JalbeniaFrontEnd.src
                 chart.ChartAreas["ChartArea"].AxisX.Maximum = Xmax;
                 chart.ChartAreas["ChartArea"].AxisX.Minimum = Xmin;
                 chart.ChartAreas["ChartArea"].AxisY.Maximum = Ymax;
-                chart.ChartAreas["ChartArea"].AxisY.Minimum = Ymin;
+                // A log axis cannot start at zero, so its floor is 1 as in autoscaleY; log plots
+                // show each bin as count + 1.
+                chart.ChartAreas["ChartArea"].AxisY.Minimum = Ylog ? Math.Max(Ymin, 1UL) : Ymin;
                 chart.ChartAreas["ChartArea"].AxisY.IsLogarithmic = Ylog;
 
                 // Xmax may be as large as NbBins, one past the last bin, so it is clamped to keep
                 // Data indices in range.
                 int Xrange = Xmax > NbBins ? NbBins : Xmax;
                 string legendText = "Total Bins = ";
+                // Every series first takes its slot's name, so a series renamed below never takes
+                // a name another one still holds, e.g. when two slots swap channels.
+                for (byte i = 0; i < NB_PLOTS; i++)
+                    m_chartSeries[i].Name = "plot" + i;
                 for (byte i = 0; i < NB_PLOTS; i++)
                 {
                     m_chartSeries[i].Enabled = ChannelPlots[i].m_enabled;
@@ -537,8 +543,8 @@ namespace AFE_JalbeniaFrontEnd.src
         }
 
         /// <summary>
-        /// Moves every slot up by NB_PLOTS channels, e.g. 0-3 to 4-7, only when all of them stay
-        /// below NbChannels.
+        /// Moves every checked slot up by NB_PLOTS channels, e.g. 0-3 to 4-7, only when all of them
+        /// stay below NbChannels; unchecked slots are skipped, as in checkTextBoxes.
         /// </summary>
         private void butNext_Click(object sender, EventArgs e)
         {
@@ -547,22 +553,22 @@ namespace AFE_JalbeniaFrontEnd.src
                 byte i;
                 for (i = 0; i < NB_PLOTS; i++)
                 {
-                    // Any slot at NbChannels - NB_PLOTS or above would go out of range, so the
-                    // move is skipped.
-                    if (Convert.ToByte(m_txtCh[i].Text) >= NbChannels - NB_PLOTS)
+                    // Any checked slot at NbChannels - NB_PLOTS or above would go out of range, so
+                    // the move is skipped.
+                    if (m_chkCh[i].Checked && Convert.ToByte(m_txtCh[i].Text) >= NbChannels - NB_PLOTS)
                         break;
                 }
                 if (i == NB_PLOTS)
                 {
                     for (i = 0; i < NB_PLOTS; i++)
-                        m_txtCh[i].Text = (Convert.ToByte(m_txtCh[i].Text) + NB_PLOTS).ToString();
+                        if (m_chkCh[i].Checked) m_txtCh[i].Text = (Convert.ToByte(m_txtCh[i].Text) + NB_PLOTS).ToString();
                     plot();
                 }
             }
         }
 
         /// <summary>
-        /// Moves every slot down by NB_PLOTS channels, only when none would go below zero.
+        /// Moves every checked slot down by NB_PLOTS channels, only when none would go below zero.
         /// </summary>
         private void butPrevious_Click(object sender, EventArgs e)
         {
@@ -571,13 +577,13 @@ namespace AFE_JalbeniaFrontEnd.src
                 byte i;
                 for (i = 0; i < NB_PLOTS; i++)
                 {
-                    if (Convert.ToByte(m_txtCh[i].Text) < NB_PLOTS)
+                    if (m_chkCh[i].Checked && Convert.ToByte(m_txtCh[i].Text) < NB_PLOTS)
                         break;
                 }
                 if (i == NB_PLOTS)
                 {
                     for (i = 0; i < NB_PLOTS; i++)
-                        m_txtCh[i].Text = (Convert.ToByte(m_txtCh[i].Text) - NB_PLOTS).ToString();
+                        if (m_chkCh[i].Checked) m_txtCh[i].Text = (Convert.ToByte(m_txtCh[i].Text) - NB_PLOTS).ToString();
                     plot();
                 }
             }

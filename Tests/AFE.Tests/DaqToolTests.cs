@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
 using AFE_JalbeniaFrontEnd.src;
 using Xunit;
 
@@ -49,6 +50,24 @@ namespace AFE.Tests
                 Assert.Equal(new[] { 4, 5, 6, 7 }, l_plot.ChannelPlots.Select(p => (int)p.m_channel));
                 Assert.Equal(10ul, l_plot.Ymax);
                 Assert.True(l_copied);
+                // Next past an emptied unchecked slot; a slot taking the channel that slot still
+                // names; log on after a linear autoscale (Ymin 0).
+                var l_chart = l_app.Ui(() =>
+                {
+                    Func<string, Control> l_find = n => l_plot.Controls.Find(n, true)[0];
+                    ((CheckBox)l_plot.Controls.Find("chkCh0", true)[3]).Checked = false;
+                    l_find("txtCh3").Text = "";
+                    ((Button)l_find("butNext")).PerformClick();
+                    l_find("txtCh0").Text = "7";
+                    ((CheckBox)l_find("chkLogY")).Checked = false;
+                    ((Button)l_find("butAutoscaleY")).PerformClick();
+                    ((CheckBox)l_find("chkLogY")).Checked = true;
+                    ((Button)l_find("butPlot")).PerformClick();
+                    return (Chart)l_find("chart");
+                });
+                Assert.Equal(new[] { 7, 9, 10 }, l_plot.ChannelPlots.Take(3).Select(p => (int)p.m_channel));
+                Assert.Equal(4, l_chart.Series.Select(s => s.Name).Distinct().Count());
+                Assert.Equal(1.0, l_chart.ChartAreas[0].AxisY.Minimum);
                 l_app.Ui(() => l_plot.Close());
 
                 l_app.Ui(() => l_app.Find<ComboBox>("cbEdgeType").SelectedItem = "TimeDiff");
