@@ -106,9 +106,8 @@ namespace AFE_JalbeniaFrontEnd.src
                         else
                         {
                             timerDebugSerialTimeout.Enabled = false;
-                            // Only reached on uncheck after a reader was created on check; if
-                            // creating it threw, this dereferences null.
-                            m_automaticReader.Dispose();
+                            // No reader exists when creating it threw on check.
+                            m_automaticReader?.Dispose();
                             m_automaticReader = null;
                         }
                     }
