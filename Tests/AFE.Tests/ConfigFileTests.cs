@@ -138,6 +138,14 @@ namespace AFE.Tests
             Assert.Equal("65", l_hold.Value);
             Assert.False(l_migrated);
 
+            // So does a JSON file without it.
+            string l_json = Path.Combine(AppHarness.TempDir(), "c.json");
+            l_hold.Value = "100";
+            l_config.writeToFile(l_json);
+            File.WriteAllText(l_json, File.ReadAllText(l_json).Replace("\"L1HoldHG_Delay\": 100,", ""));
+            Assert.Contains("set to their default", l_config.readFromFile(l_json, out l_migrated));
+            Assert.Equal("65", l_hold.Value);
+
             // A 1.0 file named the ASIC blocks Global_Control and held one threshold per ASIC.
             var l_lg = l_config.m_fpga.getAsic(1).getGlobal().m_var.First(v => v.Name == "L1ThresholdLG");
             l_msg = ReadEdited(l_config, d =>

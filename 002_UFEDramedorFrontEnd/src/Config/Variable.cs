@@ -533,11 +533,16 @@ namespace UFE_DramedorFrontEnd.Config
             {
                 try
                 {
-                    // A missing property gives a null token, so the call below raises
-                    // NullReferenceException. That is wrapped rather than falling back to the
-                    // default, and JSON reads get no name or value migration.
+                    // A missing property is recorded and falls back to the default, as on an XML
+                    // read; JSON reads get no name or value migration.
                     var token = x_jsonObject.GetValue(Name);
-                    Value = token.Value<string>();
+                    if (token == null)
+                    {
+                        m_xmlEntryNotFound.Add(m_parent.TreeName + m_name);
+                        Value = Default;     // restore default
+                    }
+                    else
+                        Value = token.Value<string>();
                 }
                 catch (Exception e)
                 {
