@@ -67,8 +67,9 @@ namespace UFE_DramedorFrontEnd.Config
 		public Param(string x_name, Base x_parent, UFE_VersionUpdater x_versionUpdater = null)
 			: base(x_name, x_parent, x_versionUpdater)
 		{
-			// The structure takes the param's own name and parent.
-			m_varStruct = new VariableStructure(x_name, x_parent, null);
+			// The structure takes the param's own name, parent and version updater, as it is the
+			// one that finds the param's entry in a file.
+			m_varStruct = new VariableStructure(x_name, x_parent, x_versionUpdater);
 		}
 
 		public override void compare(Base x_base)
