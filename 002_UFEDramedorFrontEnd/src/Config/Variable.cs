@@ -589,7 +589,7 @@ namespace UFE_DramedorFrontEnd.Config
             try
             {
                 if (m_bitActiveLow)
-                    valToSend = ~valToSend & ((1u << m_bitSize) - 1u);
+                    valToSend = ~valToSend & (uint)((1UL << m_bitSize) - 1);
                 if (m_bitMsbFirst)
                     for (int i = m_bitSize; i > 0; i--)
                     {
@@ -640,7 +640,7 @@ namespace UFE_DramedorFrontEnd.Config
                         buf |= (ushort)(b ? 1 : 0);
                     }
                 if (m_bitActiveLow == true)
-                    buf = (ushort)(~buf & ((1 << m_bitSize) - 1));
+                    buf = ~buf & (uint)((1UL << m_bitSize) - 1);
                 switch (m_type)
                 {
                     case VarType.UInt16:
