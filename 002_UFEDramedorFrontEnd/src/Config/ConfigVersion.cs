@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 
@@ -59,7 +61,7 @@ namespace UFE_DramedorFrontEnd.Config
 					// Shared for speed, but a DataTable is not thread safe
 					m_dataTable = new DataTable();
 				}
-				x_value = m_dataTable.Compute(ConversionFormula.Replace("value", x_value), string.Empty).ToString();
+				x_value = Convert.ToString(m_dataTable.Compute(ConversionFormula.Replace("value", x_value), string.Empty), CultureInfo.InvariantCulture);
 			}
 
 			return l_converted;

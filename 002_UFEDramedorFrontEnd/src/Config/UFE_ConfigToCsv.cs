@@ -111,10 +111,9 @@ namespace UFE_DramedorFrontEnd.Config
                         l_sb.Append(var.Default ?? "");
                     }
                     writer.WriteLine(l_sb);
-                    // Set from this variable's end even after an overlap. A short variable inside
-                    // a longer one can therefore lower the end and hide the rest of the longer
-                    // range.
-                    l_previousEnd = var.BitArrayIndex  +  var.BitSize;
+                    // Kept at the furthest end so far, so a short variable inside a longer one
+                    // does not hide the rest of the longer range.
+                    l_previousEnd = Math.Max(l_previousEnd, var.BitArrayIndex  +  var.BitSize);
                     l_orderIndex++;
                 }
             }

@@ -88,10 +88,8 @@ namespace UFE_DramedorFrontEnd.Config
                 case VarType.UInt32:
                     if (m_bitSize > 32)
                         throw new ConfigException($"Wrong variable bit size (bitSize>32 for UInt32) construction error for '{TreeName}' (req=2^{x_bitSize})");
-                    // The check compares against 2^(bitSize+1), not 2^bitSize, because + binds
-                    // tighter than <<. For bitSize 4, max may go up to 31, one bit wider than the
-                    // field.
-                    if (m_bitSize < 32 && x_max >= ((uint)1 << m_bitSize + 1))
+                    // max must fit in the field: for bitSize 4, max may go up to 15.
+                    if (m_bitSize < 32 && x_max >= ((uint)1 << m_bitSize))
                         throw new ConfigException($"Wrong variable bit size (max > 2^bitSize) construction error for '{TreeName}' (req=2^{x_bitSize})");
                     // TypeCode.X.GetType() is the type of the TypeCode enum, so this creates a
                     // boxed TypeCode, not a number. The real typed value is stored when Value is
@@ -102,7 +100,7 @@ namespace UFE_DramedorFrontEnd.Config
                 case VarType.UInt16:
                     if (m_bitSize > 16)
                         throw new ConfigException($"Wrong variable bit size (bitSize>16 for UInt16) construction error for '{TreeName}' (req=2^{x_bitSize})");
-                    if (x_max >= ((uint)1 << m_bitSize + 1))
+                    if (x_max >= ((uint)1 << m_bitSize))
                         throw new ConfigException($"Wrong variable bit size (max > 2^bitSize) construction error for '{TreeName}' (req=2^{x_bitSize})");
                     m_obj = Activator.CreateInstance(TypeCode.UInt16.GetType());
                     m_type = x_type;
@@ -110,7 +108,7 @@ namespace UFE_DramedorFrontEnd.Config
                 case VarType.Byte:
                     if (m_bitSize > 8)
                         throw new ConfigException($"Wrong variable bit size (bitSize>8 for Byte) construction error for '{TreeName}' (req=2^{x_bitSize})");
-                    if (x_max >= ((uint)1 << m_bitSize + 1))
+                    if (x_max >= ((uint)1 << m_bitSize))
                         throw new ConfigException($"Wrong variable bit size (max > 2^bitSize) construction error for '{TreeName}' (req=2^{x_bitSize})");
                     m_obj = Activator.CreateInstance(TypeCode.Byte.GetType());
                     m_type = x_type;
@@ -347,12 +345,12 @@ namespace UFE_DramedorFrontEnd.Config
                     case VarType.Enum:
                         try
                         {
-                            // An unknown name makes EnumToUInt return 65535, and the width check
-                            // below rejects it for any bitSize up to 14.
+                            // An unknown name makes EnumToUInt return 65535, the not-found
+                            // marker, which is rejected for any bitSize.
                             UInt16 newVal = EnumToUInt(value);
                             // newVal is unsigned, so the < 0 test never holds. As in the
-                            // constructors, the limit is 2^(bitSize+1).
-                            if (newVal < 0 || newVal >= ((uint)1 << m_bitSize + 1))
+                            // constructors, the limit is 2^bitSize.
+                            if (newVal < 0 || newVal == 65535 || newVal >= ((uint)1 << m_bitSize))
                                 throw new ConfigException($"Out of enum range variable set error for '{m_parent.TreeName + m_name}', req={value}");
                             // Enums keep the member name, not the number, so Value returns the
                             // name unchanged.
