@@ -223,8 +223,8 @@ namespace UFE_DramedorFrontEnd.Protocol
             public int[] getConfig(Byte[] x_buffer, UInt16 x_len, Byte x_nbArgLength, Byte x_device)
             {
                 // Two 16-bit arguments are packed into each int, so an odd x_nbArgLength leaves
-                // its last half-word outside the array.
-                int[] retConfig = new int[x_nbArgLength / 2];
+                // the high half of the last int at zero.
+                int[] retConfig = new int[(x_nbArgLength + 1) / 2];
 
                 // A single-byte length means only an error word came back; x_buffer[0] is one byte
                 // widened to a word, so checkError throws on its header.

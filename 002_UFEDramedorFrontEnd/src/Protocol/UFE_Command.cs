@@ -140,12 +140,13 @@ namespace UFE_DramedorFrontEnd.Protocol
             {
                 // Creation of buffer message
                 Byte[] l_cmd = new Byte[(x_nbArgLength + 2) * sizeof(Int32)];
-                // x_configBuffer may be shorter than x_nbArgLength / 2, but then the loop below
-                // reads past its end and throws IndexOutOfRangeException.
-                if (x_configBuffer.Length > x_nbArgLength / 2)
+                // Two arguments per int, the last one alone when x_nbArgLength is odd.
+                // x_configBuffer may be shorter than (x_nbArgLength + 1) / 2, but then the loop
+                // below reads past its end and throws IndexOutOfRangeException.
+                if (x_configBuffer.Length > (x_nbArgLength + 1) / 2)
                     throw new ProtocolException(string.Format("Data buffer filled from FEBconfig structure has a length '{0}' greater than FPGA firmware config. memory '{1}'",
                         x_configBuffer.Length,
-                        x_nbArgLength / 2));
+                        (x_nbArgLength + 1) / 2));
 
                 UInt32 l_word = (UInt32)(((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_CONFIG) << 16;
                 // x_nbArgLength sits in the low byte of the header so the board knows how many
