@@ -205,12 +205,12 @@ namespace UFE_DramedorFrontEnd.Protocol
                     int l_word = w << l_dataWordSize;
                     for (int a = 0; a < l_dataWordSize; a++)
                     {
-                        l_word |= ((x_configBuffer[l_globalCfgBitCounter]) ? 1 : 0) << a;
-                        l_globalCfgBitCounter++;
                         // When the stream runs out, the word's remaining data bits and all later
                         // words stay 0 apart from their index.
                         if (l_globalCfgBitCounter >= x_configBuffer.Length)
                             break;
+                        l_word |= ((x_configBuffer[l_globalCfgBitCounter]) ? 1 : 0) << a;
+                        l_globalCfgBitCounter++;
                     }
                     if (l_word > l_maxValue)
                         throw new ProtocolException(string.Format("Invalid operation, User Set config word is too big"));
