@@ -46,6 +46,7 @@ namespace UFE_DramedorFrontEnd.Protocol
         private System.Threading.Thread m_serialThread;
         private ThreadCommandParam m_threadCmdParam;
         private System.Threading.AutoResetEvent m_serialThreadEvent;
+        private System.Threading.SemaphoreSlim m_serialThreadCmdFree;
         private Action<string> m_serialThreadExceptionHdl;
         private Action<ThreadCommandParam> m_serialThreadEndHdl;
 
@@ -70,17 +71,18 @@ namespace UFE_DramedorFrontEnd.Protocol
             // the caller does not block waiting for the answer.
             if (m_usb.OnSerial)
             {
-                m_serialThread = new System.Threading.Thread(serialThreadBody);
-                m_serialThread.IsBackground = true;
-                m_serialThread.Priority = System.Threading.ThreadPriority.Highest;
-                m_serialThreadEvent = new AutoResetEvent(false);
-                m_serialThread.Start(); //launch serial thread
-                // Both handlers are checked only after the thread has started, so the exception
-                // leaves a running thread behind.
+                // Both handlers are checked before the thread starts, so a missing one leaves no
+                // thread behind.
                 if (m_serialThreadExceptionHdl == null)
                     throw new ArgumentNullException("m_serialThreadExceptionHdl");
                 if (m_serialThreadEndHdl == null)
                     throw new ArgumentNullException("m_serialThreadEndHdl");
+                m_serialThread = new System.Threading.Thread(serialThreadBody);
+                m_serialThread.IsBackground = true;
+                m_serialThread.Priority = System.Threading.ThreadPriority.Highest;
+                m_serialThreadEvent = new AutoResetEvent(false);
+                m_serialThreadCmdFree = new SemaphoreSlim(1);
+                m_serialThread.Start(); //launch serial thread
             }
 
         }
@@ -256,23 +258,27 @@ namespace UFE_DramedorFrontEnd.Protocol
                 try
                 {
                     m_serialThreadEvent.WaitOne();
-                    switch(m_threadCmdParam.m_cmd)
+                    // The command is copied and its slot freed at once: a start or stop given
+                    // while this one is handled is kept for the next round, not mixed into it.
+                    ThreadCommandParam l_param = m_threadCmdParam;
+                    m_serialThreadCmdFree.Release();
+                    switch(l_param.m_cmd)
                     {
                         case ThreadCmdId.Start:
-                            usbCommand(m_command.startReadout(m_threadCmdParam.m_arg), "Start readout");
+                            usbCommand(m_command.startReadout(l_param.m_arg), "Start readout");
                             // A short pause gives the board time to queue its answer before the
                             // read.
                             System.Threading.Thread.Sleep(2);
-                            m_answer.startReadout(usbAnswer("Start readout"), m_threadCmdParam.m_arg);
+                            m_answer.startReadout(usbAnswer("Start readout"), l_param.m_arg);
                             break;
                         case ThreadCmdId.Stop:
                             usbCommand(m_command.stopReadout(), "Stop readout");
                             System.Threading.Thread.Sleep(2);
-                            m_answer.stopReadout(usbAnswer("Stop readout"), m_threadCmdParam.m_arg);
+                            m_answer.stopReadout(usbAnswer("Stop readout"), l_param.m_arg);
                             break;
                     }
                     // The end handler is called only when the answer passed its checks.
-                    m_serialThreadEndHdl(m_threadCmdParam);
+                    m_serialThreadEndHdl(l_param);
                 }
                 catch (Exception e)
                 {
@@ -285,6 +291,8 @@ namespace UFE_DramedorFrontEnd.Protocol
         {
             if (m_usb.OnSerial)
             {
+                // Waits until the worker has taken the previous command, so none is overwritten.
+                m_serialThreadCmdFree.Wait();
                 m_threadCmdParam.m_cmd = ThreadCmdId.Stop;
                 // The stop word echoes 1 in its argument, so 1 is the value the answer is compared
                 // against.
@@ -310,6 +318,7 @@ namespace UFE_DramedorFrontEnd.Protocol
         {
             if (m_usb.OnSerial)
             {
+                m_serialThreadCmdFree.Wait();
                 m_threadCmdParam.m_cmd = ThreadCmdId.Start;
                 m_threadCmdParam.m_arg = x_arg;
                 m_serialThreadEvent.Set();
