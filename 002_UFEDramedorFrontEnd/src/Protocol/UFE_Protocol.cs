@@ -93,8 +93,8 @@ namespace UFE_DramedorFrontEnd.Protocol
     }
 
     /// <summary>
-    /// Process-wide registry that keeps two DeviceIndex objects from sharing an index; the limit is
-    /// the capacity given at construction.
+    /// Process-wide registry that keeps two DeviceIndex objects from sharing an index; an index
+    /// must be below the capacity given at construction.
     /// </summary>
     public class DeviceIndexList
     {
@@ -107,8 +107,8 @@ namespace UFE_DramedorFrontEnd.Protocol
 
         internal void Add(byte x_index)
         {
-            if (x_index > m_list.Capacity) throw new IndexOutOfRangeException(
-                String.Format("Device index is above maximum of {0}", m_list.Capacity));
+            if (x_index >= m_list.Capacity) throw new IndexOutOfRangeException(
+                String.Format("Device index is above maximum of {0}", m_list.Capacity - 1));
 
             // A duplicate throws when the second DeviceIndex is constructed, and an index stays
             // taken even after its first owner is gone.
@@ -168,8 +168,8 @@ namespace UFE_DramedorFrontEnd.Protocol
 
         internal void Add(UserSetCommand x_userSet)
         {
-            if (x_userSet.Index > m_list.Capacity) throw new IndexOutOfRangeException(
-                String.Format("User Set command index is above maximum of {0}", m_list.Capacity));
+            if (x_userSet.Index >= m_list.Capacity) throw new IndexOutOfRangeException(
+                String.Format("User Set command index is above maximum of {0}", m_list.Capacity - 1));
 
             if (Indexes.Contains(x_userSet.Index)) throw new IndexOutOfRangeException(
                 String.Format("The User Set command index '{0}' is already taken", x_userSet.Index));
