@@ -25,6 +25,8 @@ namespace AFE.Tests
             // Validate: device 2 with bit 3 of the sub-command set, and its fixed code.
             Assert.Equal(0x8004A9CDu, l_cmd.validConfig(2));
             Assert.Equal(0x80060005u, l_cmd.applyConfig(5));
+            // User Set: 12 data bits a word under a 4-bit index; a short stream pads with zeros.
+            Assert.Equal(new ushort[] { 0x0FFF, 0x1001, 0x2000 }, l_cmd.userSetConfig(new System.Collections.BitArray(13, true), 4, 3));
         }
 
         [Fact]
@@ -69,6 +71,8 @@ namespace AFE.Tests
             ushort[] l_args = { 0x1111, 0x2222, 0xBEEF, 0x0001 };
             int[] l_config = l_answer.getConfig(ConfigFrame(2, 1, l_args), 24, 4, 1);
             Assert.Equal(new[] { 0x22221111, 0x0001BEEF }, l_config);
+            // An odd number of arguments leaves the last one alone in the last int.
+            Assert.Equal(new[] { 0x22221111, 0xBEEF }, l_answer.getConfig(ConfigFrame(2, 1, new ushort[] { 0x1111, 0x2222, 0xBEEF }), 20, 3, 1));
 
             Assert.Contains("CRC", Assert.Throws<ProtocolException>(() => l_answer.getConfig(ConfigFrame(2, 1, l_args, 1), 24, 4, 1)).Message);
             Assert.Contains("frame index", Assert.Throws<ProtocolException>(() => l_answer.getConfig(ConfigFrame(2, 1, l_args, 0, 1), 24, 4, 1)).Message);

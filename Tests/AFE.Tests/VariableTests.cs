@@ -46,6 +46,15 @@ namespace AFE.Tests
             l_low.setFromBitArray(l_bits);
             l_enum.setFromBitArray(l_bits);
             Assert.Equal(new[] { "1", "True", "Hit" }, new[] { l_msb.Value, l_low.Value, l_enum.Value });
+
+            // An active-low field keeps all its bits, up to 32.
+            var l_wide = new Variable(s_parent, Variable.VarType.UInt32, "W", 0, uint.MaxValue, 32, "74565", 0, false, true);
+            var l_wideBits = new BitArray(32);
+            l_wide.setToBitArray(ref l_wideBits);
+            Assert.True(l_wideBits[1]);
+            l_wide.Value = "0";
+            l_wide.setFromBitArray(l_wideBits);
+            Assert.Equal("74565", l_wide.Value);
         }
 
         [Fact]
