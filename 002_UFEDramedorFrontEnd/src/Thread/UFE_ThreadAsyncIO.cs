@@ -294,8 +294,8 @@ namespace UFE_DramedorFrontEnd.Thread
 
             try
             {
-                // Only a NullReferenceException is caught and reported to the UI. A
-                // ThreadException thrown by a failed BeginDataXfer leaves this thread uncaught.
+                // A NullReferenceException, or the ThreadException thrown by a failed
+                // BeginDataXfer, is caught and reported to the UI.
                 lockNLoad(cmdBufs, xferBufs, overlaps, pktsInfo);
             }
             catch (NullReferenceException nEx)
@@ -304,12 +304,18 @@ namespace UFE_DramedorFrontEnd.Thread
                 nEx.GetBaseException();
                 threadException();
             }
-
-            // These handles are freed on both the normal and the caught-exception path.
-            hCmdBufs.Free();
-            hXferBufs.Free();
-            hOverlap.Free();
-            hPktsInfo.Free();
+            catch (ThreadException)
+            {
+                threadException();
+            }
+            finally
+            {
+                // These handles are freed on every path, a forced abort included.
+                hCmdBufs.Free();
+                hXferBufs.Free();
+                hOverlap.Free();
+                hPktsInfo.Free();
+            }
 
         }
 
@@ -342,71 +348,81 @@ namespace UFE_DramedorFrontEnd.Thread
             GCHandle[] hOverLaps = new GCHandle[m_EPinQueueSz];
             bool[] bXfers = new bool[m_EPinQueueSz];
 
-            for (i = 0; i < m_EPinQueueSz; ++i)
+            try
             {
-                // init buffers
-                x_cmdBufs[i] = new byte[38 + ((m_usb.EndPointIn.XferMode == XMODE.DIRECT) ? m_EPinBufSz : 0)];
-                x_xferBufs[i] = new byte[m_EPinBufSz];
-                // The overlap buffer must hold both the driver's signal area and a native
-                // OVERLAPPED, so take the larger size.
-                int oSz = System.Math.Max(CyConst.OverlapSignalAllocSize, sizeof(OVERLAPPED));
-                x_overLaps[i] = new byte[oSz];
-                x_pktsInfo[i] = new ISO_PKT_INFO[m_EPinPacketPerTransert];
+                for (i = 0; i < m_EPinQueueSz; ++i)
+                {
+                    // init buffers
+                    x_cmdBufs[i] = new byte[38 + ((m_usb.EndPointIn.XferMode == XMODE.DIRECT) ? m_EPinBufSz : 0)];
+                    x_xferBufs[i] = new byte[m_EPinBufSz];
+                    // The overlap buffer must hold both the driver's signal area and a native
+                    // OVERLAPPED, so take the larger size.
+                    int oSz = System.Math.Max(CyConst.OverlapSignalAllocSize, sizeof(OVERLAPPED));
+                    x_overLaps[i] = new byte[oSz];
+                    x_pktsInfo[i] = new ISO_PKT_INFO[m_EPinPacketPerTransert];
 
-                // pinned to heap = don't destroy while readout of this s
-                hCmdBufs[i] = GCHandle.Alloc(x_cmdBufs[i], GCHandleType.Pinned);
-                hXferBufs[i] = GCHandle.Alloc(x_xferBufs[i], GCHandleType.Pinned);
-                hPktsInfo[i] = GCHandle.Alloc(x_pktsInfo[i], GCHandleType.Pinned);
-                hOverLaps[i] = GCHandle.Alloc(x_overLaps[i], GCHandleType.Pinned);
+                    // pinned to heap = don't destroy while readout of this s
+                    hCmdBufs[i] = GCHandle.Alloc(x_cmdBufs[i], GCHandleType.Pinned);
+                    hXferBufs[i] = GCHandle.Alloc(x_xferBufs[i], GCHandleType.Pinned);
+                    hPktsInfo[i] = GCHandle.Alloc(x_pktsInfo[i], GCHandleType.Pinned);
+                    hOverLaps[i] = GCHandle.Alloc(x_overLaps[i], GCHandleType.Pinned);
 
-                // create struct of type defined in parameter inside overlap var allocated memory
-                OVERLAPPED ov = new OVERLAPPED();
-                // read memory from a block from pointer address of pinned data to structure of type OVERLAPPED
-                ov = (OVERLAPPED)Marshal.PtrToStructure(hOverLaps[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
-                // event is kernel object and is waited via WaitForSingleObject
-                ov.hEvent = PInvoke.CreateEvent(0, 0, 0, 0);
-                // write memory of memory of structure to unmanaged memory in hoverlaps [i]. True = overwrite remaining part of memory if original smaller than hOverlaps[i] 
-                Marshal.StructureToPtr(ov, hOverLaps[i].AddrOfPinnedObject(), true);
-                // initial begin data with bEndpoint type -> success signalled by event here
-                // end point is type of xfer, like bulkiso and this is the is begin data with bulkiso endpoint object
+                    // create struct of type defined in parameter inside overlap var allocated memory
+                    OVERLAPPED ov = new OVERLAPPED();
+                    // read memory from a block from pointer address of pinned data to structure of type OVERLAPPED
+                    ov = (OVERLAPPED)Marshal.PtrToStructure(hOverLaps[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
+                    // event is kernel object and is waited via WaitForSingleObject
+                    ov.hEvent = PInvoke.CreateEvent(0, 0, 0, 0);
+                    // write memory of memory of structure to unmanaged memory in hoverlaps [i]. True = overwrite remaining part of memory if original smaller than hOverlaps[i] 
+                    Marshal.StructureToPtr(ov, hOverLaps[i].AddrOfPinnedObject(), true);
+                    // initial begin data with bEndpoint type -> success signalled by event here
+                    // end point is type of xfer, like bulkiso and this is the is begin data with bulkiso endpoint object
 
-                // size if command sent to firmware, not size to read (is adapted automatically)
-                int cSz = m_EPinBufSz;
+                    // size if command sent to firmware, not size to read (is adapted automatically)
+                    int cSz = m_EPinBufSz;
 
-                // net initiate initiate data transfer i from xferbuffer ib ulk case or set xferbuffer with packet in iso case
-                if (!m_usb.EndPointIn.BeginDataXfer(ref x_cmdBufs[i], ref x_xferBufs[i], ref cSz, ref x_overLaps[i]))
-                    throw new ThreadException("Error while preparing 1st readout transfert");
+                    // net initiate initiate data transfer i from xferbuffer ib ulk case or set xferbuffer with packet in iso case
+                    if (!m_usb.EndPointIn.BeginDataXfer(ref x_cmdBufs[i], ref x_xferBufs[i], ref cSz, ref x_overLaps[i]))
+                        throw new ThreadException("Error while preparing 1st readout transfert");
+                }
+
+                // main loop
+                xferData(x_cmdBufs, x_xferBufs, x_overLaps, x_pktsInfo, hOverLaps, bXfers);
             }
-
-            // main loop
-            xferData(x_cmdBufs, x_xferBufs, x_overLaps, x_pktsInfo, hOverLaps, bXfers);
-
-            // free up the allocated data
-            for (i = 0; i < m_EPinQueueSz; ++i)
+            finally
             {
-                // retrieve close handle and allocated memory
-                OVERLAPPED ov = new OVERLAPPED();
-                // read memory from a block from pointer address of pinned data to structure of type OVERLAPPED
-                ov = (OVERLAPPED)Marshal.PtrToStructure(hOverLaps[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
-                // close event kernel object
-                PInvoke.CloseHandle(ov.hEvent);
+                // Transfers still queued when the loop ends, or when the setup or the loop throws or
+                // is aborted, are recalled first, so the driver writes no more into the buffers
+                // unpinned below. The slots are set up in order, so the release stops at the first
+                // slot that has no handles.
+                m_usb.EndPointIn?.Abort();
+                // free up the allocated data
+                for (i = 0; i < m_EPinQueueSz && hOverLaps[i].IsAllocated; ++i)
+                {
+                    // retrieve close handle and allocated memory
+                    OVERLAPPED ov = new OVERLAPPED();
+                    // read memory from a block from pointer address of pinned data to structure of type OVERLAPPED
+                    ov = (OVERLAPPED)Marshal.PtrToStructure(hOverLaps[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
+                    // close event kernel object
+                    PInvoke.CloseHandle(ov.hEvent);
 
-                // unpin allocated arrays so as to let it be collected by garbage collector
-                hCmdBufs[i].Free();
-                // Unpin only after the loop, since a slot may have been queued and finished until
-                // the run stopped.
-                hXferBufs[i].Free();
-                hPktsInfo[i].Free();
-                hOverLaps[i].Free();
+                    // unpin allocated arrays so as to let it be collected by garbage collector
+                    hCmdBufs[i].Free();
+                    // Unpin only after the loop, since a slot may have been queued and finished until
+                    // the run stopped.
+                    hXferBufs[i].Free();
+                    hPktsInfo[i].Free();
+                    hOverLaps[i].Free();
 
-                x_cmdBufs[i] = null;
-                x_xferBufs[i] = null;
-                x_overLaps[i] = null;
+                    x_cmdBufs[i] = null;
+                    x_xferBufs[i] = null;
+                    x_overLaps[i] = null;
 
+                }
+
+                // run garbage collector routine
+                GC.Collect();
             }
-
-            // run garbage collector routine
-            GC.Collect();
         }
 
         /// <summary>
@@ -434,6 +450,8 @@ namespace UFE_DramedorFrontEnd.Thread
 
             // amount of bytes xferred by endpoint at wait for completion
             int EPInBufferRead = 0;
+            // bytes each slot's finished transfer holds, the only ones written or checked
+            int[] xferLen = new int[m_EPinQueueSz];
 
             // previous counter value in check ram mode
             uint prevVal = 0;
@@ -486,9 +504,14 @@ namespace UFE_DramedorFrontEnd.Thread
                 if (x_xferOk[EPinId])
                 {
                     if (m_usb.EndPointIn.FinishDataXfer(ref x_cmdBufs[EPinId], ref x_xferBufs[EPinId], ref EPInBufferRead, ref x_overLaps[EPinId]))
+                    {
                         m_xferBytes += (uint)EPInBufferRead; // bytes amount xferred / read : += end virtual buffer index
+                        xferLen[EPinId] = EPInBufferRead;
+                    }
                     else
                     {
+                        // a failed transfer holds no data to write
+                        x_xferOk[EPinId] = false;
                         ++m_errors; // count error mostly timeout
                         if (m_checkRAM)
                         {
@@ -518,15 +541,29 @@ namespace UFE_DramedorFrontEnd.Thread
                     // just following order is this : even in a scenario where xfers arrive at same EPinId they are read in order
                     for (int i = EPinId; i < m_EPinQueueSz; ++i)
                     {
+                        // These slots still hold the transfers queued before this round: each is
+                        // waited on as in the loop above, so none keeps the flag of the previous
+                        // round.
+                        evLocal = (OVERLAPPED)Marshal.PtrToStructure(x_handleOverlap[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
+                        x_xferOk[i] = m_usb.EndPointIn.WaitForXfer(evLocal.hEvent, 500);
+                        if (!x_xferOk[i])
+                        {
+                            m_usb.EndPointIn.Abort();
+                            PInvoke.WaitForSingleObject(evLocal.hEvent, 500);
+                        }
                         // Only slots whose wait succeeded are finished here. After a stop, a
                         // failed finish is not counted as an error, because the pending transfers
                         // end early.
                         if (x_xferOk[i])
                         {
                             if (m_usb.EndPointIn.FinishDataXfer(ref x_cmdBufs[i], ref x_xferBufs[i], ref EPInBufferRead, ref x_overLaps[i]))
+                            {
                                 m_xferBytes += (uint)EPInBufferRead; // bytes amount xferred / read : += end virtual buffer index
+                                xferLen[i] = EPInBufferRead;
+                            }
                             else
                             {
+                                x_xferOk[i] = false;
                                 // count error mostly timeout
                                 if (m_bRunning)
                                     ++m_errors; 
@@ -555,7 +592,7 @@ namespace UFE_DramedorFrontEnd.Thread
                             if (m_checkRAM)
                             {
                                 // check amount of buffers
-                                for (int j = 0; j < m_EPinBufSz; j += 4)
+                                for (int j = 0; j < xferLen[i]; j += 4)
                                 {
                                     // type int in fpga = need to convert to uint before calculation
                                     if (bCkrAm)
@@ -591,7 +628,7 @@ namespace UFE_DramedorFrontEnd.Thread
                             }
                             else
                             {
-                                m_file.Write(x_xferBufs[i], 0, m_EPinBufSz);
+                                m_file.Write(x_xferBufs[i], 0, xferLen[i]);
                             }
 
                         }
