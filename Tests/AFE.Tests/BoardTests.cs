@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using UFE_DramedorFrontEnd;
+using UFE_DramedorFrontEnd.USB;
 using Xunit;
 
 namespace AFE.Tests
@@ -10,6 +11,23 @@ namespace AFE.Tests
     public class BoardTests
     {
         const string Gain = "asics.asic1.channels[7].LG_Gain";
+
+        /// <summary> A device list that adds a device of another vendor to the window's. </summary>
+        class OtherVendorList : UFE_IUsbDeviceList, UFE_IUsbDevice
+        {
+            readonly UFE_IUsbDeviceList m_list;
+            public OtherVendorList(UFE_IUsbDeviceList x_list) { m_list = x_list; }
+            public event UsbAddRemoveHandler DeviceAttached { add { } remove { } }
+            public event UsbAddRemoveHandler DeviceRemoved { add { } remove { } }
+            public int Count { get { return m_list.Count + 1; } }
+            public UFE_IUsbDevice this[int x_index] { get { return x_index < m_list.Count ? m_list[x_index] : this; } }
+            public void Dispose() { m_list.Dispose(); }
+            public string FriendlyName { get { return "Other device"; } }
+            public UFE_IUsbTreeNode UsbTree { get { return null; } }
+            public ushort ProductID { get { return 0x0001; } }
+            public ushort VendorID { get { return 0x1234; } }
+            public byte UsbAddress { get { return 2; } }
+        }
 
         [Fact]
         public void DeviceAndVersionsShowOnStart()
@@ -23,6 +41,14 @@ namespace AFE.Tests
                     Assert.Contains("0x0C00", l_app.Ui(() => l_app.Find<ComboBox>("cbDevice").Text));
                     Assert.Equal("Versions (PID/top/hw/lib): 0 / 3.2 / 0 / 1", l_app.Ui(() => l_app.Find<Label>("lblFWversion").Text));
                     Assert.True(l_app.Ui(() => l_app.Find<Button>("butConfigure").Enabled));
+
+                    // A listed device of another vendor is no board: the board selected before is
+                    // dropped, and a handler never added is removed without harm.
+                    var l_usb = l_app.Form.Usb;
+                    l_usb.Devices.DeviceRemoved -= () => { };
+                    typeof(UFE_USB).GetProperty("Devices").SetValue(l_usb, new OtherVendorList(l_usb.Devices));
+                    Assert.Contains("no device", l_app.Ui(() => l_usb.selectDevice(1)));
+                    Assert.False(l_app.Form.HasDevice || l_usb.ReadoutEPIn != null);
                 }
             }
             finally

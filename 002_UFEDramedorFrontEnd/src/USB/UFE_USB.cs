@@ -261,9 +261,11 @@ namespace UFE_DramedorFrontEnd.USB
 
                         name = Device.FriendlyName;
                     }
-                    else m_serial = null;
+                    // Another vendor's device is no board: the previous board's device and
+                    // endpoints are dropped with the rest.
+                    else setNull();
                 }
-                else m_serial = null;
+                else setNull();
             }
 
             // Invoked on every path, including a failed selection, so the caller always learns the

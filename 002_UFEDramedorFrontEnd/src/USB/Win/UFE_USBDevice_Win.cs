@@ -44,7 +44,7 @@ namespace UFE_DramedorFrontEnd.USB.Win
             remove
             {
                 var currHandlerAndCount = GetEventHandlerAndCount(value);
-                if (currHandlerAndCount.Item1 != null)
+                if (currHandlerAndCount?.Item1 != null)
                 {
                     m_cyDeviceList.DeviceAttached -= currHandlerAndCount.Item1;
                     UpdateHandlerCount(value, currHandlerAndCount, -1);
@@ -63,7 +63,7 @@ namespace UFE_DramedorFrontEnd.USB.Win
             remove
             {
                 var currHandlerAndCount = GetEventHandlerAndCount(value);
-                if (currHandlerAndCount.Item1 != null)
+                if (currHandlerAndCount?.Item1 != null)
                 {
                     m_cyDeviceList.DeviceRemoved -= currHandlerAndCount.Item1;
                     // Adds rather than subtracts, so the entry for a removed handler stays in the
