@@ -35,6 +35,16 @@ namespace AFE.Tests
                 l_app.Ui(() => ((CheckBox)l_find("chkDebugSerialAutoRX")).Checked = true);
                 l_app.Ui(() => ((Button)l_find("butDebugSerialSend")).PerformClick());
                 AppHarness.WaitFor(() => l_app.Ui(() => l_find("txtDebugSerialRX").Text) == l_text + l_text, 10000);
+                // Read a byte at a time, characters of more than one byte still come whole.
+                l_app.Ui(() =>
+                {
+                    ((CheckBox)l_find("chkDebugSerialAutoRX")).Checked = false;
+                    l_find("txtDebugSerialRXLevel").Text = "1";
+                    ((CheckBox)l_find("chkDebugSerialAutoRX")).Checked = true;
+                    l_find("txtDebugSerialTX").Text = "µé€";
+                    ((Button)l_find("butDebugSerialSend")).PerformClick();
+                });
+                AppHarness.WaitFor(() => l_app.Ui(() => l_find("txtDebugSerialRX").Text) == l_text + l_text + "µé€", 10000);
                 l_app.Ui(() => l_serial.Close());
             }
         }

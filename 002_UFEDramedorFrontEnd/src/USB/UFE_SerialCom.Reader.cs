@@ -51,6 +51,9 @@ namespace UFE_DramedorFrontEnd.USB
         private void readThread()
         {
             byte[] buffer = new byte[ByteLevel];
+            // The decoder keeps the first bytes of a character split across chunks until the rest
+            // arrives.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             while (true)
             {
                 int count = m_com.Read(buffer, 0, ByteLevel);
@@ -58,8 +61,9 @@ namespace UFE_DramedorFrontEnd.USB
                 // on.
                 if (count < ByteLevel)
                     TimeoutErrorNb++;
-                // A multibyte UTF-8 character split across chunks decodes incorrectly.
-                m_updateText(Encoding.UTF8.GetString(buffer, 0, count));
+                char[] chars = new char[decoder.GetCharCount(buffer, 0, count)];
+                decoder.GetChars(buffer, 0, count, chars, 0);
+                m_updateText(new String(chars));
             }
         }
     }
