@@ -65,14 +65,16 @@ namespace AFE.Tests
                 // The byte limit stops the run; it counts what was read, so the file holds it all.
                 l_app.Form.SetVariable("board.usbparam.FileLimit", 1);
                 Assert.Contains("file full", Run(l_app, Path.Combine(m_dir, "full.daq"), DaqOptions.None, false));
-                // With timeout checks a timeout is counted and the run goes on until stopped.
+                // With timeout checks a timeout is counted, one every Timeout ms also where a
+                // timeout does not stop the run, and the run goes on until stopped.
                 l_app.Form.SetVariable("board.usbparam.FileLimit", 1024);
                 l_app.Form.SetVariable("board.usbparam.Timeout", 200);
+                l_app.Form.SetVariable("board.usbparam.StopOnTimeout", false);
                 Assert.True(l_app.Form.StartAcquisition(Path.Combine(m_dir, "errors.daq"), DaqOptions.TimeoutErrorChecks, true) != null);
                 System.Threading.Thread.Sleep(700);
                 l_app.Form.StopAcquisition();
                 AppHarness.WaitFor(() => !l_app.Form.IsTransferingData, 10000);
-                Assert.Matches(@"^\d+ bytes, [1-9]\d* errors\.", l_app.Ui(() => l_app.Find<Label>("lblDaqEnd").Text));
+                Assert.Matches(@"^\d+ bytes, ([2-9]|\d{2,}) errors\.", l_app.Ui(() => l_app.Find<Label>("lblDaqEnd").Text));
             }
         }
 

@@ -183,9 +183,10 @@ namespace UFE_DramedorFrontEnd.Thread
                 // update statistics
                 Errors += writer.processBufferAndWrite(EPinBuf, EPinByteXfer, false);
                 var delta = DateTime.Now - StartTime;
-                // Bytes per millisecond; the loop keeps going until stop, a full writer or a
-                // timeout.
-                XferRate = (uint)(XferBytes / delta.TotalMilliseconds);
+                // Bytes per millisecond, once some time has passed; the loop keeps going until
+                // stop, a full writer or a timeout.
+                if (delta.TotalMilliseconds > 0)
+                    XferRate = (uint)(XferBytes / delta.TotalMilliseconds);
             }
 
             // Short pauses around the stop request give the device time to finish outgoing data.

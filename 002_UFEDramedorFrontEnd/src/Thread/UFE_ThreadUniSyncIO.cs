@@ -114,7 +114,7 @@ namespace UFE_DramedorFrontEnd.Thread
             m_EPinBufSz = EPinPacketSize * EPinPacketsPerXfer;
 
             // configure the USB endpoint
-            m_usb.ReadoutEPIn.TimeOut = StopOnTimeout ? m_usb.ReadoutEPIn.TimeOut : 1000;
+            m_usb.ReadoutEPIn.TimeOut = EPinTimeout;
             m_usb.ReadoutEPIn.XferSize = m_EPinBufSz;
 
             // reset stats
@@ -198,13 +198,15 @@ namespace UFE_DramedorFrontEnd.Thread
 
                 // evaluate transfer rate
                 var delta = DateTime.Now - StartTime;
-                XferRate = (uint)(XferBytes / delta.TotalMilliseconds);
+                if (delta.TotalMilliseconds > 0)
+                    XferRate = (uint)(XferBytes / delta.TotalMilliseconds);
                 // real time delimited statistics
                 if (realTimeAveraging == m_averaging)
                 {
                     delta = DateTime.Now - realTimeStart;
                     // Windowed rate: bytes since the last window divided by its duration in ms.
-                    RealTimeXferRate = (uint)((XferBytes - realTimeBytes) / delta.TotalMilliseconds);
+                    if (delta.TotalMilliseconds > 0)
+                        RealTimeXferRate = (uint)((XferBytes - realTimeBytes) / delta.TotalMilliseconds);
                     realTimeStart = DateTime.Now;
                     realTimeAveraging = 0;
                     realTimeBytes = XferBytes;
