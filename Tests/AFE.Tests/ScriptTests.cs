@@ -63,6 +63,10 @@ namespace AFE.Tests
                 string l_text = RunScript(l_app, "syntax.cs", "Console.WriteLine(1);\nint x = ;\n", "Compilation error!");
                 Assert.Contains("At (2, ", l_text);
 
+                // A warning alone is no error: the script runs.
+                l_text = RunScript(l_app, "warning.cs", "int unused = 1;\nConsole.WriteLine(\"Ran\");\n", "Done running script");
+                Assert.Contains("Ran", l_text);
+
                 l_text = RunScript(l_app, "missing.cs", "MainForm.SetVariable(\"asics.asic0.channels[3].Nope\", 1);\n", "An error occurred!");
                 Assert.Contains("Variable 'Nope' not found in config", l_text);
             }

@@ -22,8 +22,8 @@ namespace UFE_DramedorFrontEnd.Scripting
 
         /// <summary>
         /// Returns null when the text does not parse or is empty. Integers are read as long or
-        /// ulong and then narrowed by Convert.ChangeType, so "300" for a Byte parses but throws
-        /// OverflowException there.
+        /// ulong and then narrowed by Convert.ChangeType, so "300" for a Byte parses but does not
+        /// fit and also gives null.
         /// </summary>
         public object GetInput()
         {
@@ -78,7 +78,14 @@ namespace UFE_DramedorFrontEnd.Scripting
             }
             else throw new InvalidOperationException("Unsupported type: " + m_valueType);
 
-            return x == null ? x : Convert.ChangeType(x, m_valueType);
+            try
+            {
+                return x == null ? x : Convert.ChangeType(x, m_valueType);
+            }
+            catch (OverflowException)
+            {
+                return null;
+            }
         }
 
         #region EVENTS

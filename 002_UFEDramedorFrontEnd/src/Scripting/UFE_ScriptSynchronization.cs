@@ -334,7 +334,8 @@ namespace UFE_DramedorFrontEnd.Scripting
 
                         Console.WriteLine("Compiling...");
                         var l_results = l_compiler.CompileAssemblyFromSource(l_params, script);
-                        if (l_results.Errors.Count > 0)
+                        // Warnings alone, such as an unused variable, do not stop the script.
+                        if (l_results.Errors.HasErrors)
                         {
                             // Errror(s) occured
                             x_scriptWindow.ScriptSync.Status = ScriptStatus.Idle;
@@ -342,8 +343,8 @@ namespace UFE_DramedorFrontEnd.Scripting
                             foreach (CompilerError err in l_results.Errors)
                             {
                                 Console.WriteLine(String.Format(
-                                    "At ({0}, {1}): error {2} : {3}",
-                                    err.Line - 1, err.Column, err.ErrorNumber, err.ErrorText));
+                                    "At ({0}, {1}): {4} {2} : {3}",
+                                    err.Line - 1, err.Column, err.ErrorNumber, err.ErrorText, err.IsWarning ? "warning" : "error"));
                             }
                             return;
                         }
