@@ -263,7 +263,12 @@ namespace UFE_DramedorFrontEnd
 
         public bool VerifyConfig()
         {
-            return GuiCall(() => DoVerifyConfig());
+            // Pending SetVariable changes go into the form first, as the form is compared.
+            return GuiCall(() =>
+            {
+                UpdateGuiIfNeeded();
+                return DoVerifyConfig();
+            });
         }
 
         public void UpdateFormFromConfig()
@@ -293,11 +298,17 @@ namespace UFE_DramedorFrontEnd
         }
         public bool SaveConfigFile(String x_FileName = null)
         {
-            if (String.IsNullOrEmpty(Path.GetExtension(x_FileName)))
+            // No name keeps null, so the current config file is saved.
+            if (!String.IsNullOrEmpty(x_FileName) && String.IsNullOrEmpty(Path.GetExtension(x_FileName)))
             {
                 x_FileName += ".xml";
             }
-            return GuiCall(() => DoSaveConfigFile(x_FileName));
+            // Pending SetVariable changes go into the form first, as the form is saved.
+            return GuiCall(() =>
+            {
+                UpdateGuiIfNeeded();
+                return DoSaveConfigFile(x_FileName);
+            });
         }
 
         public bool BoardConfigure(SendMode x_mode = SendMode.SendVerifyApply)
@@ -327,7 +338,8 @@ namespace UFE_DramedorFrontEnd
 
         protected string StartAcquisition(String x_FileName = null, UInt16 x_daqOptions = 0, bool l_async = false)
         {
-            if (String.IsNullOrEmpty(Path.GetExtension(x_FileName)))
+            // No name keeps null, for the form to choose the file.
+            if (!String.IsNullOrEmpty(x_FileName) && String.IsNullOrEmpty(Path.GetExtension(x_FileName)))
             {
                 x_FileName += ".daq";
             }

@@ -99,6 +99,11 @@ namespace AFE.Tests
                 // The board reports every device validated once the config is applied.
                 Assert.True(l_app.Form.ReadStatus());
                 Assert.True(new[] { "ValidWordAsic0", "ValidWordAsic1", "ValidWordAsic2", "ValidWordFPGA" }.All(v => l_app.Form.GetBoolVariable("board.statusparam." + v)));
+
+                // A value just set for the ASIC on the tab is compared, not the tab's older one.
+                l_app.Form.SetVariable("asics.asic0.channels[3].HG_Gain", 5);
+                l_boxes = l_app.Drive(() => l_same = l_app.Form.VerifyConfig(), "OK");
+                Assert.Contains("HG_Gain=5", l_boxes.Single());
             }
         }
 

@@ -42,6 +42,8 @@ namespace AFE.Tests
                     "MainForm.OpenConfigFile(\"start.xml\");\n" +
                     "MainForm.SetVariable(\"asics.asic2.channels[9].HG_Gain\", 21);\n" +
                     "MainForm.SetVariable(\"board.directparam.GlobalTrigEn\", true);\n" +
+                    "MainForm.SetVariable(\"asics.asic0.channels[3].HG_Gain\", 22);\n" +
+                    "MainForm.SaveConfigFile();\n" +
                     "MainForm.BoardConfigure();\n" +
                     "MainForm.SetDirectParameters();\n" +
                     "MainForm.ReadStatus();\n" +
@@ -52,6 +54,10 @@ namespace AFE.Tests
                 Assert.Contains("Status = True", l_text);
                 Assert.True(l_app.Form.IsConfigSent);
                 Assert.Contains(Path.Combine(m_dir, "board.cs"), l_app.Ui(() => l_app.MenuItem("Scripts", "Recent").MenuItems[0].Text));
+                // Saved with no name, the file opened holds what the script set.
+                l_app.Form.NewConfig();
+                Assert.True(l_app.Form.OpenConfigFile(Path.Combine(m_dir, "start.xml")));
+                Assert.Equal(22, l_app.Form.GetByteVariable("asics.asic0.channels[3].HG_Gain"));
             }
         }
 
