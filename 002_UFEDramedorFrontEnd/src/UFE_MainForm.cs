@@ -404,7 +404,9 @@ namespace UFE_DramedorFrontEnd
 
         public Int16 GetEnumVariable(string x_qualifiedName)
         {
-            return Convert.ToInt16(GetVariable(x_qualifiedName, Variable.VarType.Enum));
+            // An enum keeps its member name, which the variable turns into its number.
+            string l_name = GetVariable(x_qualifiedName, Variable.VarType.Enum);
+            return GuiCall(() => (Int16)FindVariable(x_qualifiedName, false).EnumToUInt(l_name));
         }
 
         public void SetVariable(string x_qualifiedName, object x_value)

@@ -82,8 +82,11 @@ namespace AFE.Tests
             using (var l_app = new AppHarness())
             {
                 Assert.False(l_app.Form.IsConfigSent);
+                // A mode picked on the FPGA tab stays through a switch of its ASIC and is sent.
+                l_app.Ui(() => { l_app.Find<ComboBox>("cbL1ThresholdMode").SelectedIndex = 1; l_app.Find<ComboBox>("cbFPGAAsicNum").SelectedIndex = 1; });
                 Assert.Contains("done", l_app.Ui(() => { l_app.Find<Button>("butConfigure").PerformClick(); return l_app.Find<Label>("lblStatus").Text; }));
                 Assert.True(l_app.Form.IsConfigSent);
+                Assert.Equal(1, l_app.Form.GetEnumVariable("fpga.globalcontrol.L1ThresholdMode"));
                 Assert.True(l_app.Form.VerifyConfig());
 
                 l_app.Form.SetVariable(Gain, 33);

@@ -16,6 +16,7 @@ namespace UFE_DramedorFrontEnd.Graphical
         private Boolean m_viewText;
         private Label m_lblTxtAdded;
         private Boolean m_connected;        // is false if not connected (for child)
+        private Boolean m_textFromCode;     // is true while Text is set from code
 
         public Int32 Channel
         {
@@ -31,6 +32,21 @@ namespace UFE_DramedorFrontEnd.Graphical
         public String ParamName
         {
             get { return this.m_paramName; }
+        }
+
+        /// <summary>
+        /// Text set from code, as when a tab is loaded from the config, is no change by the user,
+        /// so it does not reach the handler.
+        /// </summary>
+        public override String Text
+        {
+            get { return base.Text; }
+            set
+            {
+                m_textFromCode = true;
+                base.Text = value;
+                m_textFromCode = false;
+            }
         }
 
         public String UnitName
@@ -73,9 +89,9 @@ namespace UFE_DramedorFrontEnd.Graphical
             Size = new Size(15 + (x_nbChar - 1) * 5, 16);
             Location = x_point;
             this.DropDownStyle = ComboBoxStyle.DropDownList;
-            // Click fires when the box is clicked, not when a selection is made. Selection changes
-            // need SelectedIndexChanged.
-            if (x_ev != null) Click += new System.EventHandler(x_ev);
+            // SelectedIndexChanged follows each selection the user makes, with the mouse, the keys
+            // or the wheel; under Mono SelectionChangeCommitted follows the mouse only.
+            if (x_ev != null) SelectedIndexChanged += (x_sender, x_e) => { if (!m_textFromCode) x_ev(x_sender, x_e); };
             x_ctrl.Add(this);
             if (x_viewText)
             {
