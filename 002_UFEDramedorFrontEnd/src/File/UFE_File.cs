@@ -224,7 +224,9 @@ namespace UFE_DramedorFrontEnd.File
                             {
                                 m_updateFileLabel(false);
                                 m_clearGraphicalChangedFlag();
-                                if (openFile(x_file /*default value => open a dialog */ , out l_configMigrated) == true)
+                                // true only once the file is opened too
+                                retVal = openFile(x_file /*default value => open a dialog */ , out l_configMigrated);
+                                if (retVal == true)
                                 {
                                     // The migration flag goes to the file label and the tabs so a
                                     // migrated file can be shown as changed.

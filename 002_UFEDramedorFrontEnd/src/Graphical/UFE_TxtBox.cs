@@ -105,7 +105,7 @@ namespace UFE_DramedorFrontEnd.Graphical
         /// An empty or non-numeric entry is replaced by min, and a value above max is replaced by
         /// max. Each case shows a message and cancels validation so focus stays on the box. The
         /// external handler runs after this in every case, including on valid input, and receives
-        /// the CancelEventArgs as its EventArgs.
+        /// the CancelEventArgs as its EventArgs; the Validating event is raised last.
         /// </summary>
         protected override void OnValidating(System.ComponentModel.CancelEventArgs e)
         {
@@ -134,6 +134,7 @@ namespace UFE_DramedorFrontEnd.Graphical
                 }
             }
             if (m_ev != null) m_ev(this, e);
+            base.OnValidating(e);
         }
     }
 }
