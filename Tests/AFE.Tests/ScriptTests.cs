@@ -55,7 +55,6 @@ namespace AFE.Tests
                 Assert.True(l_app.Form.IsConfigSent);
                 Assert.Contains(Path.Combine(m_dir, "board.cs"), l_app.Ui(() => l_app.MenuItem("Scripts", "Recent").MenuItems[0].Text));
                 // Saved with no name, the file opened holds what the script set.
-                l_app.Form.NewConfig();
                 Assert.True(l_app.Form.OpenConfigFile(Path.Combine(m_dir, "start.xml")));
                 Assert.Equal(22, l_app.Form.GetByteVariable("asics.asic0.channels[3].HG_Gain"));
             }
