@@ -10,6 +10,8 @@ namespace AFE_JalbeniaFrontEnd.src
         private UFE_SerialCom m_debugSerialCom;
         private AutomaticReader m_automaticReader;
         private ushort m_debugSerialTimeoutErrors = 0;
+        // Keeps the first bytes of a character split across two receives until the rest comes.
+        private Decoder m_rxDecoder = Encoding.UTF8.GetDecoder();
 
         public AFE_DebugSerialForm(UFE_USB x_usb)
         {
@@ -51,6 +53,13 @@ namespace AFE_JalbeniaFrontEnd.src
             m_debugSerialCom?.Write(bytes, 0, bytes.Length);
         }
 
+        private string decode(byte[] x_buffer, int x_count)
+        {
+            char[] l_chars = new char[m_rxDecoder.GetCharCount(x_buffer, 0, x_count)];
+            m_rxDecoder.GetChars(x_buffer, 0, x_count, l_chars, 0);
+            return new string(l_chars);
+        }
+
         private void butDebugSerialReceive_Click(object sender, EventArgs e)
         {
             try
@@ -64,9 +73,9 @@ namespace AFE_JalbeniaFrontEnd.src
                 {
                     m_debugSerialTimeoutErrors++;
                     lblDebugSerialTimeoutErrors.Text = "Timeout Errors: " + m_debugSerialTimeoutErrors.ToString();
-                    txtDebugSerialRX.Text += Encoding.UTF8.GetString(buffer, 0, nbRead);
+                    txtDebugSerialRX.Text += decode(buffer, nbRead);
                 }
-                else txtDebugSerialRX.Text += Encoding.UTF8.GetString(buffer);
+                else txtDebugSerialRX.Text += decode(buffer, buffer.Length);
             }
             catch
             {

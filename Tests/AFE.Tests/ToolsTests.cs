@@ -45,6 +45,15 @@ namespace AFE.Tests
                     ((Button)l_find("butDebugSerialSend")).PerformClick();
                 });
                 AppHarness.WaitFor(() => l_app.Ui(() => l_find("txtDebugSerialRX").Text) == l_text + l_text + "µé€", 10000);
+                // So do they on Receive, a byte at a time.
+                l_app.Ui(() => ((CheckBox)l_find("chkDebugSerialAutoRX")).Checked = false);
+                System.Threading.Thread.Sleep(300);
+                l_app.Ui(() =>
+                {
+                    ((Button)l_find("butDebugSerialSend")).PerformClick();
+                    for (int i = 0; i < 7; i++) ((Button)l_find("butDebugSerialReceive")).PerformClick();
+                });
+                Assert.Equal(l_text + l_text + "µé€µé€", l_app.Ui(() => l_find("txtDebugSerialRX").Text));
                 l_app.Ui(() => l_serial.Close());
             }
         }
