@@ -135,15 +135,15 @@ namespace AFE_JalbeniaFrontEnd.src
             /// <summary>
             /// The asic0
             /// </summary>
-            public static DeviceIndexList.DeviceIndex Asic0 = new DeviceIndexList.DeviceIndex(0x00, (byte) 72);
+            public static DeviceIndexList.DeviceIndex Asic0 = new DeviceIndexList.DeviceIndex(0x00, 72);
             /// <summary>
             /// The asic1
             /// </summary>
-            public static DeviceIndexList.DeviceIndex Asic1 = new DeviceIndexList.DeviceIndex(0x01, (byte) 72);
+            public static DeviceIndexList.DeviceIndex Asic1 = new DeviceIndexList.DeviceIndex(0x01, 72);
             /// <summary>
             /// The asic2
             /// </summary>
-            public static DeviceIndexList.DeviceIndex Asic2 = new DeviceIndexList.DeviceIndex(0x02, (byte) 72);
+            public static DeviceIndexList.DeviceIndex Asic2 = new DeviceIndexList.DeviceIndex(0x02, 72);
 
             /// <summary>
             /// Device Ids of the ASICs
@@ -153,7 +153,7 @@ namespace AFE_JalbeniaFrontEnd.src
             /// <summary>
             /// The FPGA
             /// </summary>
-            public static DeviceIndexList.DeviceIndex FPGA = new DeviceIndexList.DeviceIndex(0x03, (byte) 72);
+            public static DeviceIndexList.DeviceIndex FPGA = new DeviceIndexList.DeviceIndex(0x03, 72);
         }
 
         /// <summary>
