@@ -818,7 +818,7 @@ namespace AFE_JalbeniaFrontEnd.src
                 /// <param name="x_asic">The asic number.</param>
                 /// <param name="x_parent">Parent Device.</param>
                 public Asic(byte x_asic, FPGA x_parent)
-                    : base(string.Format(GlobalConst.KEYNAME_ASIC + x_asic), x_parent)
+                    : base(GlobalConst.KEYNAME_ASIC + x_asic, x_parent)
                 {
                     // Kept only for AsicNum.
                     m_asic = x_asic;
