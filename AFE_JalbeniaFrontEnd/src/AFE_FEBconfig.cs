@@ -911,10 +911,9 @@ namespace AFE_JalbeniaFrontEnd.src
                                                             : Variable.Graphical.Disabled;
 
                             // FPGA
-                            ushort l_const_nb_channels = GlobalConst.NB_CHANNEL_PER_ASIC;
                             // Each ASIC owns a 97-bit block (3 × 32 flags + TempEn): ASIC 0 starts
                             // at 0, ASIC 1 at 97, ASIC 2 at 194.
-                            ushort l_psel_start_add = (ushort)((l_const_nb_channels * 3 + 1) * x_asic);
+                            ushort l_psel_start_add = (ushort)((GlobalConst.NB_CHANNEL_PER_ASIC * 3 + 1) * x_asic);
 
                             // HitEn bits: block start + channel. For ASIC 1, channel 3 this is
                             // 100.
@@ -924,16 +923,16 @@ namespace AFE_JalbeniaFrontEnd.src
                             // HG_En bits follow the 32 HitEn bits: ASIC 1, channel 3 gives 97 + 32
                             // + 3 = 132.
                             m_var.Add(new Variable(this, Variable.VarType.Bool, "HG_En", l_default,
-                                                   (ushort)(l_const_nb_channels + x_channel + l_psel_start_add), false, false, null,
+                                                   (ushort)(GlobalConst.NB_CHANNEL_PER_ASIC + x_channel + l_psel_start_add), false, false, null,
                                                    l_grey));
                             // LG_En bits follow HG_En: ASIC 1, channel 3 gives 97 + 64 + 3 = 164.
                             m_var.Add(new Variable(this, Variable.VarType.Bool, "LG_En", l_default,
-                                                   (ushort)(l_const_nb_channels*2 + x_channel + l_psel_start_add), false, false, null,
+                                                   (ushort)(GlobalConst.NB_CHANNEL_PER_ASIC*2 + x_channel + l_psel_start_add), false, false, null,
                                                    l_grey));
                             // OR96tAdcEn lives outside the 97-bit blocks, in one 96-bit run from
                             // 458: ASIC 2, channel 31 gives 458 + 64 + 31 = 553.
                             m_var.Add(new Variable(this, Variable.VarType.Bool, "OR96tAdcEn", l_default, 
-                                                   (ushort)(458 + l_const_nb_channels*x_asic + x_channel), false, true, null, l_grey));
+                                                   (ushort)(458 + GlobalConst.NB_CHANNEL_PER_ASIC*x_asic + x_channel), false, true, null, l_grey));
                         }
                     }
                 }
@@ -967,12 +966,11 @@ namespace AFE_JalbeniaFrontEnd.src
                     {
 
                         // FPGA
-                        ushort l_const_nb_channels = GlobalConst.NB_CHANNEL_PER_ASIC;
                         // Same 97-bit block start as the channels: 0, 97 or 194.
-                        ushort l_psel_start_add = (ushort)((l_const_nb_channels * 3 + 1) * x_asic);
+                        ushort l_psel_start_add = (ushort)((GlobalConst.NB_CHANNEL_PER_ASIC * 3 + 1) * x_asic);
                         // The last bit of the block, after the three 32-bit flag runs: 96, 193 or
                         // 290.
-                        ushort l_start_add = (ushort)(l_const_nb_channels * 3 + l_psel_start_add);
+                        ushort l_start_add = (ushort)(GlobalConst.NB_CHANNEL_PER_ASIC * 3 + l_psel_start_add);
 
                         m_var.Add(new Variable(this, Variable.VarType.Bool, "TempEn", "True",
                                                l_start_add,
