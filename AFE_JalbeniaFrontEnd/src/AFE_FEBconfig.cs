@@ -943,14 +943,14 @@ namespace AFE_JalbeniaFrontEnd.src
                 public class Global : VariableStructure
                 {
                     /// <summary>
-                    /// The l_offset HG_Threshold byte address
+                    /// The HG_Threshold address of each ASIC
                     /// </summary>
-                    private ushort[] l_offsetThdHG = new ushort[] {325, 554, 578};
+                    private ushort[] m_offsetThdHG = new ushort[] {325, 554, 578};
 
                     /// <summary>
-                    /// The l_offset LG_Threshold byte address
+                    /// The LG_Threshold address of each ASIC
                     /// </summary>
-                    private ushort[] l_offsetThdLG = new ushort[] {420, 566, 590};
+                    private ushort[] m_offsetThdLG = new ushort[] {420, 566, 590};
 
                     /// <summary>
                     /// Initializes a new instance of the <see cref="Global" /> class.
@@ -984,7 +984,7 @@ namespace AFE_JalbeniaFrontEnd.src
                         // Thresholds are not in the 97-bit blocks. ASIC 0's HG threshold is at
                         // 325..336, inside the FPGA global area, and ASICs 1 and 2 use 554 and
                         // 578.
-                        l_address = l_offsetThdHG[x_asic];
+                        l_address = m_offsetThdHG[x_asic];
                         // These entries tie the field to the names and paths it had in files of
                         // versions 1.1 and 1.2, so older files can be migrated.
                         UFE_VersionUpdater l_varUpdateHG = new UFE_VersionUpdater(
@@ -997,7 +997,7 @@ namespace AFE_JalbeniaFrontEnd.src
                         // LG threshold starts.
                         m_var.Add(new Variable(this, Variable.VarType.UInt16, "L1ThresholdHG", 0, 4095, l_bits,
                                                "4095",
-                                               l_address, false, false, false, l_offsetThdHG, Variable.Graphical.Enabled, true,
+                                               l_address, false, false, false, m_offsetThdHG, Variable.Graphical.Enabled, true,
                                                Variable.BehaviorFlags.Saved, l_varUpdateHG));
 
 
@@ -1009,10 +1009,10 @@ namespace AFE_JalbeniaFrontEnd.src
                       });
                         // LG thresholds sit at 420, 566 and 590. ASIC 2's ends at 601, the last
                         // FPGA bit.
-                        l_address = l_offsetThdLG[x_asic];
+                        l_address = m_offsetThdLG[x_asic];
                         m_var.Add(new Variable(this, Variable.VarType.UInt16, "L1ThresholdLG", 0, 4095, l_bits,
                                                "4095",
-                                               l_address, false, false, false, l_offsetThdLG, Variable.Graphical.Enabled, true,
+                                               l_address, false, false, false, m_offsetThdLG, Variable.Graphical.Enabled, true,
                                                Variable.BehaviorFlags.Saved, l_varUpdateLG));
                     }
                 }
