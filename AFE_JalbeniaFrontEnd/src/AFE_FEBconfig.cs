@@ -1559,23 +1559,23 @@ namespace AFE_JalbeniaFrontEnd.src
         }
 
         /// <summary> Copy the entire FEBConfig (all asics) </summary>                      
-        public void copy(AFE_FEBconfig l_src)
+        public void copy(AFE_FEBconfig x_src)
         {
             // Copies the Board as well, unlike compare.
-            m_asics.copy(l_src.m_asics);
-            m_fpga.copy(l_src.m_fpga);
-            m_board.copy(l_src.m_board);
+            m_asics.copy(x_src.m_asics);
+            m_fpga.copy(x_src.m_fpga);
+            m_board.copy(x_src.m_board);
         }
 
         /// <summary>
         /// Compare the variables of 2 FEB configurations
         /// </summary>
-        /// <param name="l_src"></param>
-        public void compare(ref AFE_FEBconfig l_src)
+        /// <param name="x_src"></param>
+        public void compare(ref AFE_FEBconfig x_src)
         {
             // Only ASIC and FPGA variables are compared. Board settings and status are left out.
-            m_asics.compare(l_src.m_asics);
-            m_fpga.compare(l_src.m_fpga);
+            m_asics.compare(x_src.m_asics);
+            m_fpga.compare(x_src.m_fpga);
         }
 
         /// <summary> Updates the FEBconfig buffers from the variables </summary>
