@@ -28,11 +28,11 @@ namespace AFE_JalbeniaFrontEnd.src
         public void applyConfig(bool x_fpga)
         {
             // With x_fpga false all three chips are configured together and the FPGA is left out.
-            int x_ConfigDevice = (x_fpga) ?
+            int l_configDevice = (x_fpga) ?
                 AFE_FEBconfig.ConfigDevices.FPGA.Flag
                 :
                 AFE_FEBconfig.ConfigDevices.Asic0.Flag | AFE_FEBconfig.ConfigDevices.Asic1.Flag | AFE_FEBconfig.ConfigDevices.Asic2.Flag;
-            base.applyConfig((byte)x_ConfigDevice);
+            base.applyConfig((byte)l_configDevice);
         }
     }
 }
