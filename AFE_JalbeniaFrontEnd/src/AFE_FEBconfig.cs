@@ -1601,17 +1601,17 @@ namespace AFE_JalbeniaFrontEnd.src
         /// <summary> Updates the configuration variables representations from the buffers </summary>
         public void getVarFromConfigBuffer()
         {
-            BitArray l_setAllUp;
+            BitArray l_bitArray;
             for (byte l_asic = 0; l_asic < m_asics.m_list.Count; l_asic++)
             {
                 // A BitArray built from 36 ints has 1152 bits, 8 more than the ASIC image.
-                l_setAllUp = new BitArray(m_asicsConfigBuffer[l_asic]);
-                m_asics.getAsic(l_asic).setAllFromBitArray(l_setAllUp);
+                l_bitArray = new BitArray(m_asicsConfigBuffer[l_asic]);
+                m_asics.getAsic(l_asic).setAllFromBitArray(l_bitArray);
             }
 
             // The FPGA array is 1152 bits long here, but only bits 0..601 map to variables.
-            l_setAllUp = new BitArray(m_fpgaConfigBuffer);
-            m_fpga.setAllFromBitArray(l_setAllUp);
+            l_bitArray = new BitArray(m_fpgaConfigBuffer);
+            m_fpga.setAllFromBitArray(l_bitArray);
         }
     }
 }
