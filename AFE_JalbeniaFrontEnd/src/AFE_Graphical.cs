@@ -327,8 +327,8 @@ namespace AFE_JalbeniaFrontEnd.src
 
                 // The limits come from ASIC 0's global block. All FPGA ASICs are assumed to share
                 // the same variable ranges.
-                UFE_TxtBox gl = new UFE_TxtBox(100, "L1ThresholdHG", new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(110, 119), (ulong)x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdHG")].Max, (ulong)x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdHG")].Min, true);
-                UFE_TxtBox gl2 = new UFE_TxtBox(100, "L1ThresholdLG", new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(250, 119), (ulong)x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdLG")].Max, (ulong)x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdLG")].Min, true);
+                UFE_TxtBox gl = new UFE_TxtBox(100, "L1ThresholdHG", new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(110, 119), x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdHG")].Max, x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdHG")].Min, true);
+                UFE_TxtBox gl2 = new UFE_TxtBox(100, "L1ThresholdLG", new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(250, 119), x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdLG")].Max, x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdLG")].Min, true);
                                
                 // Controls flow in columns of 12 rows, 21 px apart and 200 px wide. The 13th
                 // visible control (j=12) starts column 2 at x = 260, y = 169. Hidden variables do
@@ -363,7 +363,7 @@ namespace AFE_JalbeniaFrontEnd.src
                     {
                         if (x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect != Config.Variable.Graphical.Invisible)
                         {
-                            UFE_TxtBox txt = new UFE_TxtBox(-1, x_cfg.m_fpga.getGlobal().m_var[i].Name, new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(x, 169 + j % max * 21), (ulong)x_cfg.m_fpga.getGlobal().m_var[i].Max, (ulong)x_cfg.m_fpga.getGlobal().m_var[i].Min, true);
+                            UFE_TxtBox txt = new UFE_TxtBox(-1, x_cfg.m_fpga.getGlobal().m_var[i].Name, new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(x, 169 + j % max * 21), x_cfg.m_fpga.getGlobal().m_var[i].Max, x_cfg.m_fpga.getGlobal().m_var[i].Min, true);
                             txt.Enabled = x_cfg.m_fpga.getGlobal().m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                             if (x_cfg.m_fpga.getGlobal().m_var[i].UnitName != "") txt.UnitName = x_cfg.m_fpga.getGlobal().m_var[i].UnitName;
                             ++j;
@@ -445,7 +445,7 @@ namespace AFE_JalbeniaFrontEnd.src
                     {
                         if (glob.m_var[i].GraphicalAspect != Config.Variable.Graphical.Invisible)
                         {
-                            UFE_TxtBox txt = new UFE_TxtBox(-1, glob.m_var[i].Name, new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(x, 237 + j % max * 21), (ulong)glob.m_var[i].Max, (ulong)glob.m_var[i].Min, true);
+                            UFE_TxtBox txt = new UFE_TxtBox(-1, glob.m_var[i].Name, new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(x, 237 + j % max * 21), glob.m_var[i].Max, glob.m_var[i].Min, true);
                             txt.Enabled = glob.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                             ++j;
                         }
@@ -520,9 +520,9 @@ namespace AFE_JalbeniaFrontEnd.src
                     {
                         UFE_TxtBox txt;
                         if (usbParam.m_var[i].ChangeNotify)
-                            txt = new UFE_TxtBox(-1, usbParam.m_var[i].Name, new System.EventHandler(txtBoard_onChange), m_form.groupUsbParam.Controls, new Point(28, 21 + i * 21), (ulong)usbParam.m_var[i].Max, (ulong)usbParam.m_var[i].Min, true);
+                            txt = new UFE_TxtBox(-1, usbParam.m_var[i].Name, new System.EventHandler(txtBoard_onChange), m_form.groupUsbParam.Controls, new Point(28, 21 + i * 21), usbParam.m_var[i].Max, usbParam.m_var[i].Min, true);
                         else
-                            txt = new UFE_TxtBox(-1, usbParam.m_var[i].Name, null, m_form.groupUsbParam.Controls, new Point(28, 21 + i * 21), (ulong)usbParam.m_var[i].Max, (ulong)usbParam.m_var[i].Min, true);
+                            txt = new UFE_TxtBox(-1, usbParam.m_var[i].Name, null, m_form.groupUsbParam.Controls, new Point(28, 21 + i * 21), usbParam.m_var[i].Max, usbParam.m_var[i].Min, true);
 
                         txt.Enabled = usbParam.m_var[i].GraphicalAspect == Config.Variable.Graphical.Enabled; //--  Enable only if read-write mode
                         if(usbParam.m_var[i].UnitName != "")txt.UnitName = usbParam.m_var[i].UnitName;
