@@ -173,7 +173,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                 setConfigFromFPGATab(m_currentFPGAAsicNum, ref m_config.m_fpga);
 
                             //-- Copy current ASIC FPGA config to all others ---
-                            for (byte i = 0; i < 3; ++i)
+                            for (byte i = 0; i < AFE_FEBconfig.GlobalConst.NB_ASIC; ++i)
                             {
                                 if (i == m_currentFPGAAsicNum) // Don't overwrite the original
                                     continue;
@@ -199,7 +199,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             }
 
                             //-- Copy current ASIC config to all others ---
-                            for (byte i = 0; i < 3; ++i)
+                            for (byte i = 0; i < AFE_FEBconfig.GlobalConst.NB_ASIC; ++i)
                             {
                                 if (i == m_currentAsicNum) // Don't overwrite the original
                                     continue;
@@ -221,7 +221,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                 setConfigFromFPGATab(m_currentFPGAAsicNum, ref m_config.m_fpga);
 
                             //-- Copy current CH config to all others ---
-                            for (byte i = 1; i < 32; ++i)
+                            for (byte i = 1; i < AFE_FEBconfig.GlobalConst.NB_CHANNEL_PER_ASIC; ++i)
                                 m_config.m_fpga.getAsic(m_currentFPGAAsicNum).getChannel(i).copy(m_config.m_fpga.getAsic(m_currentFPGAAsicNum).getChannel(0));
 
                             setFPGATabFromConfig(m_currentFPGAAsicNum, m_config.m_fpga);
@@ -242,7 +242,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             }
 
                             //-- Copy current CH config to all others ---
-                            for (byte i = 1; i < 32; ++i)
+                            for (byte i = 1; i < AFE_FEBconfig.GlobalConst.NB_CHANNEL_PER_ASIC; ++i)
                                 m_config.m_asics.getAsic(m_currentAsicNum).getChannel(i).copy(m_config.m_asics.getAsic(m_currentAsicNum).getChannel(0));
 
                             setAsicTabFromConfig(m_currentAsicNum, m_config.m_asics.getAsic(m_currentAsicNum));
@@ -271,7 +271,7 @@ namespace AFE_JalbeniaFrontEnd.src
                 int i, j;
 
                 //--- Add asic numbers ---
-                for (i = 0; i < 3; ++i)
+                for (i = 0; i < AFE_FEBconfig.GlobalConst.NB_ASIC; ++i)
                 {
                     // Combo items are the strings "0" to "2". cbAsicNum_onChange parses the
                     // selected text back with Convert.ToByte.
@@ -296,7 +296,7 @@ namespace AFE_JalbeniaFrontEnd.src
                 int spacingx = 20;
                 // One label every 4 channels (0, 4, ..., 28) at the same 20 px pitch as the check
                 // boxes. For example, channel 8 sits at x = 60 + 8*20 = 220.
-                for (i = 0; i < 32; i = i + 4)
+                for (i = 0; i < AFE_FEBconfig.GlobalConst.NB_CHANNEL_PER_ASIC; i = i + 4)
                 {
                     Label l = new Label();
                     l.Text = String.Format("{0}", i);
@@ -304,22 +304,22 @@ namespace AFE_JalbeniaFrontEnd.src
                     l.Size = new System.Drawing.Size(30, 14);
                     m_form.tabFPGA.Controls.Add(l);
                 }
-                for (i = 0; i < 32; i++)
+                for (i = 0; i < AFE_FEBconfig.GlobalConst.NB_CHANNEL_PER_ASIC; i++)
                 {
                     UFE_ChkBox chk;
                     chk = new UFE_ChkBox(i, "HitEn", new System.EventHandler(chkFPGA_onCheck), m_form.tabFPGA.Controls, new Point(60 + i * spacingx, 48), false);
 
                     // Always false for 0 to 31, so every channel box stays enabled.
-                    if (i >= 32) chk.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;
 
                     chk = new UFE_ChkBox(i, "HG_En", new System.EventHandler(chkFPGA_onCheck), m_form.tabFPGA.Controls, new Point(60 + i * spacingx, 65), false);
-                    if (i >= 32) chk.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;
 
                     chk = new UFE_ChkBox(i, "LG_En", new System.EventHandler(chkFPGA_onCheck), m_form.tabFPGA.Controls, new Point(60 + i * spacingx, 82), false);
-                    if (i >= 32) chk.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;
 
                     chk = new UFE_ChkBox(i, "OR96tAdcEn", new System.EventHandler(chkFPGA_onCheck), m_form.tabFPGA.Controls, new Point(60 + i * spacingx, 99), false);
-                    if (i >= 32) chk.Enabled = false;                    
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;                    
                 }
 
                 UFE_ChkBox chkStatus;
@@ -374,7 +374,7 @@ namespace AFE_JalbeniaFrontEnd.src
 
                 //--- ASIC CHANNEL PARAM ---
                 spacingx = 28;
-                for (i = 0; i < 32; i = i + 4)
+                for (i = 0; i < AFE_FEBconfig.GlobalConst.NB_CHANNEL_PER_ASIC; i = i + 4)
                 {
                     Label l = new Label();
                     l.Text = String.Format("{0}", i);
@@ -383,44 +383,44 @@ namespace AFE_JalbeniaFrontEnd.src
                     m_form.tabAsic.Controls.Add(l);
                 }
 
-                for (i = 0; i < 32; i++)
+                for (i = 0; i < AFE_FEBconfig.GlobalConst.NB_CHANNEL_PER_ASIC; i++)
                 {
                      UFE_ChkBox chk;
                     // -- Checkbox --
                     chk = new UFE_ChkBox(i, "inputDAC_En", new System.EventHandler(chkASIC_onCheck), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 133), false);
-                    if (i >= 32) chk.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;
                     chk = new UFE_ChkBox(i, "HG_CTest", new System.EventHandler(chkASIC_onCheck), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 150), false);
-                    if (i >= 32) chk.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;
                     chk = new UFE_ChkBox(i, "LG_CTest", new System.EventHandler(chkASIC_onCheck), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 167), false);
-                    if (i >= 32) chk.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;
                     chk = new UFE_ChkBox(i, "PA_DIS", new System.EventHandler(chkASIC_onCheck), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 184), false);
-                    if (i >= 32) chk.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;
                     chk = new UFE_ChkBox(i, "DiscriMask", new System.EventHandler(chkASIC_onCheck), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 201), false);
-                    if (i >= 32) chk.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;
 
                     // Limits are read from ASIC 0 per channel and reused for the boxes that serve
                     // all ASICs.
                     ulong maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("DAC4bTrigger_t")].Max;
                     ulong min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("DAC4bTrigger_t")].Min;
                     UFE_TxtBox txt = new UFE_TxtBox(i, "DAC4bTrigger_t", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 48), maxVal, min, false);
-                    if (i >= 32) txt.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txt.Enabled = false;
                     maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("DAC4bTrigger")].Max;
                     min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("DAC4bTrigger")].Min;
                     UFE_TxtBox txtch = new UFE_TxtBox(i, "DAC4bTrigger", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 65), maxVal, min, false);
-                    if (i >= 32) txtch.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txtch.Enabled = false;
                     maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("inputDAC")].Max;
                     min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("inputDAC")].Min;
                     UFE_TxtBox txtInj = new UFE_TxtBox(i, "inputDAC", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 82), maxVal, min, false);
-                    if (i >= 32) txtInj.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txtInj.Enabled = false;
 
                     maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("HG_Gain")].Max;
                     min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("HG_Gain")].Min;
                     UFE_TxtBox txtVinjHg = new UFE_TxtBox(i, "HG_Gain", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 99), maxVal, min, false);
-                    if (i >= 32) txtVinjHg.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txtVinjHg.Enabled = false;
                     maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("LG_Gain")].Max;
                     min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("LG_Gain")].Min;
                     UFE_TxtBox txtLg = new UFE_TxtBox(i, "LG_Gain", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 116), maxVal, min, false);
-                    if (i >= 32) txtLg.Enabled = false;
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txtLg.Enabled = false;
                 }
 
                 var glob = x_cfg.m_asics.getAsic(0).getGlobalControl();
