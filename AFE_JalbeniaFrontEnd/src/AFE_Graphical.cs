@@ -322,13 +322,13 @@ namespace AFE_JalbeniaFrontEnd.src
                     if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) chk.Enabled = false;                    
                 }
 
-                UFE_ChkBox chkStatus;
-                chkStatus = new UFE_ChkBox(-1, "TempEn", new System.EventHandler(chkFPGA_onCheck), m_form.tabFPGA.Controls, new Point(60 , 119), false);
+                UFE_ChkBox chkTempEn;
+                chkTempEn = new UFE_ChkBox(-1, "TempEn", new System.EventHandler(chkFPGA_onCheck), m_form.tabFPGA.Controls, new Point(60 , 119), false);
 
                 // The limits come from ASIC 0's global block. All FPGA ASICs are assumed to share
                 // the same variable ranges.
-                UFE_TxtBox gl = new UFE_TxtBox(100, "L1ThresholdHG", new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(110, 119), x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdHG")].Max, x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdHG")].Min, true);
-                UFE_TxtBox gl2 = new UFE_TxtBox(100, "L1ThresholdLG", new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(250, 119), x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdLG")].Max, x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdLG")].Min, true);
+                UFE_TxtBox txtThresholdHG = new UFE_TxtBox(100, "L1ThresholdHG", new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(110, 119), x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdHG")].Max, x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdHG")].Min, true);
+                UFE_TxtBox txtThresholdLG = new UFE_TxtBox(100, "L1ThresholdLG", new System.EventHandler(txtFPGA_onChange), m_form.tabFPGA.Controls, new Point(250, 119), x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdLG")].Max, x_cfg.m_fpga.getAsic(0).getGlobal().m_var[x_cfg.m_fpga.getAsic(0).getGlobal().getIndex("L1ThresholdLG")].Min, true);
                                
                 // Controls flow in columns of 12 rows, 21 px apart and 200 px wide. The 13th
                 // visible control (j=12) starts column 2 at x = 260, y = 169. Hidden variables do
@@ -406,8 +406,8 @@ namespace AFE_JalbeniaFrontEnd.src
                     if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txt.Enabled = false;
                     maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("DAC4bTrigger")].Max;
                     min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("DAC4bTrigger")].Min;
-                    UFE_TxtBox txtch = new UFE_TxtBox(i, "DAC4bTrigger", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 65), maxVal, min, false);
-                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txtch.Enabled = false;
+                    UFE_TxtBox txtTrigger = new UFE_TxtBox(i, "DAC4bTrigger", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 65), maxVal, min, false);
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txtTrigger.Enabled = false;
                     maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("inputDAC")].Max;
                     min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("inputDAC")].Min;
                     UFE_TxtBox txtInj = new UFE_TxtBox(i, "inputDAC", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 82), maxVal, min, false);
@@ -415,8 +415,8 @@ namespace AFE_JalbeniaFrontEnd.src
 
                     maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("HG_Gain")].Max;
                     min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("HG_Gain")].Min;
-                    UFE_TxtBox txtVinjHg = new UFE_TxtBox(i, "HG_Gain", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 99), maxVal, min, false);
-                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txtVinjHg.Enabled = false;
+                    UFE_TxtBox txtHg = new UFE_TxtBox(i, "HG_Gain", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 99), maxVal, min, false);
+                    if (i >= AFE_FEBconfig.GlobalConst.NB_USED_CHANNEL_PER_ASIC) txtHg.Enabled = false;
                     maxVal = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("LG_Gain")].Max;
                     min = x_cfg.m_asics.getAsic(0).getChannel((byte)i).m_var[x_cfg.m_asics.getAsic(0).getChannel((byte)i).getIndex("LG_Gain")].Min;
                     UFE_TxtBox txtLg = new UFE_TxtBox(i, "LG_Gain", new System.EventHandler(txtASIC_onChange), m_form.tabAsic.Controls, new Point(110 + i * spacingx, 116), maxVal, min, false);
