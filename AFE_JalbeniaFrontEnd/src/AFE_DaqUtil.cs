@@ -111,12 +111,12 @@ namespace AFE_JalbeniaFrontEnd.src
             // created when no writer is set yet; close() clears the default one after each run.
             if (m_write == null)
             {
-                m_write = (Action<string>)write;
+                m_write = write;
                 m_writer = File.CreateText(x_csvFileOut);
             }
             // An ExtClose action is kept as supplied, and the default close is paired with the
             // default file writer.
-            if (m_close == null) m_close = (Action)close;
+            if (m_close == null) m_close = close;
             if (x_asynchronous)
             {
                 m_tProcess = new Thread(processCsv);
@@ -147,10 +147,10 @@ namespace AFE_JalbeniaFrontEnd.src
             // results stay in DataHisto and NbBinEvents only.
             if ((m_write == null)&&(!DataHistoOnly))
             {
-                m_write = (Action<string>)write;
+                m_write = write;
                 m_writer = File.CreateText(x_csvFileOut);
             }
-            if ((m_close == null) && (!DataHistoOnly)) m_close = (Action)close;
+            if ((m_close == null) && (!DataHistoOnly)) m_close = close;
             if (x_asynchronous)
             {
                 m_tProcess = new Thread(processAmplitudeHisto);
@@ -182,10 +182,10 @@ namespace AFE_JalbeniaFrontEnd.src
             SelectedChannel = x_channel;
             if ((m_write == null) && (!DataHistoOnly))
             {
-                m_write = (Action<string>)write;
+                m_write = write;
                 m_writer = File.CreateText(x_csvFileOut);
             }
-            if ((m_close == null) && (!DataHistoOnly)) m_close = (Action)close;
+            if ((m_close == null) && (!DataHistoOnly)) m_close = close;
             if (x_asynchronous)
             {
                 m_tProcess = new Thread(processTimeHisto);
@@ -604,7 +604,7 @@ namespace AFE_JalbeniaFrontEnd.src
                             {
                                 // For single-edge histograms, only words whose edge bit equals the
                                 // selected EdgeType value (0 rising, 1 falling) are counted.
-                                if ((long)((w >> 15) & mask) != (int)EdgeTypeSelected) continue;
+                                if (((w >> 15) & mask) != (int)EdgeTypeSelected) continue;
                                 mask = ((1 << 7) - 1);
                                 byte chId = (byte)((w >> 21) & mask);
                                 mask = ((1 << 12) - 1);
