@@ -81,7 +81,7 @@ namespace AFE_JalbeniaFrontEnd.src
         /// counters. These arrays are reused and cleared by each histogram run rather than
         /// reallocated.
         /// </summary>
-        public AFE_DaqUtil(byte x_channels=96, string x_csvSeparator=";", ushort x_timeGtrigOverflowPeriod =4000)
+        public AFE_DaqUtil(byte x_channels=NB_CHANNELS, string x_csvSeparator=";", ushort x_timeGtrigOverflowPeriod =TIME_GTRIG_OVERFLOW_PERIOD)
         {
             NbChannels = x_channels;
             NbBins = 4096;
@@ -130,7 +130,7 @@ namespace AFE_JalbeniaFrontEnd.src
             return;
         }
 
-        public void startDaqToAmplitudeHisto(string x_daqFileIn, string x_csvFileOut, Action<string> x_end, AmplitudeId x_amplitude, byte x_channel=(byte)96, ulong x_nbWordToRead = 0, bool x_asynchronous = false)
+        public void startDaqToAmplitudeHisto(string x_daqFileIn, string x_csvFileOut, Action<string> x_end, AmplitudeId x_amplitude, byte x_channel=NB_CHANNELS, ulong x_nbWordToRead = 0, bool x_asynchronous = false)
         {
             if (m_tProcess != null) throw new Exception("An asynchronous conversion is already going on");
             m_nbWordToRead = x_nbWordToRead;
@@ -167,7 +167,7 @@ namespace AFE_JalbeniaFrontEnd.src
             return ;
         }
 
-        public void startDaqToTimeHisto(string x_daqFileIn, string x_csvFileOut, Action<string> x_end, EdgeType x_type, byte x_channel= (byte)96, ulong x_nbWordToRead =0, bool x_asynchronous = false)
+        public void startDaqToTimeHisto(string x_daqFileIn, string x_csvFileOut, Action<string> x_end, EdgeType x_type, byte x_channel= NB_CHANNELS, ulong x_nbWordToRead =0, bool x_asynchronous = false)
         {
             if (m_tProcess != null) throw new Exception("An asynchronous conversion is already going on");
             m_nbWordToRead = x_nbWordToRead;
@@ -638,7 +638,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                         BinErrors[ch][(int)BinErrorType.RISING_AFTER_RISING]++;
                                         // The cap is checked before adding three lines, so the
                                         // list can grow a little beyond 600 entries.
-                                        if (BinErrorDesc.Count < 600)
+                                        if (BinErrorDesc.Count < NB_BIN_ERRORS_MAX)
                                         {
                                             BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                             BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
@@ -687,7 +687,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                                 // although the bits 16-17 relation matched, so the
                                                 // pair is rejected.
                                                 BinErrors[ch][(int)BinErrorType.WRONG_HIT_ID]++;
-                                                if (BinErrorDesc.Count < 600)
+                                                if (BinErrorDesc.Count < NB_BIN_ERRORS_MAX)
                                                 {
                                                     BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                                     BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
@@ -710,7 +710,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                             else
                                             {
                                                 BinErrors[ch][(int)BinErrorType.WRONG_HIT_ID]++;
-                                                if (BinErrorDesc.Count < 600)
+                                                if (BinErrorDesc.Count < NB_BIN_ERRORS_MAX)
                                                 {
                                                     BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                                     BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
@@ -724,7 +724,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                             // apart) cannot be placed in time and is counted
                                             // separately.
                                             BinErrors[ch][(int)BinErrorType.WRONG_TAG_ID]++;
-                                            if (BinErrorDesc.Count < 600)
+                                            if (BinErrorDesc.Count < NB_BIN_ERRORS_MAX)
                                             {
                                                 BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                                 BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
@@ -742,7 +742,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                         // fields are not read, with the time of the previous
                                         // falling edge.
                                         BinErrors[ch][(int)BinErrorType.FALLING_AFTER_FALLING]++;
-                                        if (BinErrorDesc.Count < 600)
+                                        if (BinErrorDesc.Count < NB_BIN_ERRORS_MAX)
                                         {
                                             BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                             BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
