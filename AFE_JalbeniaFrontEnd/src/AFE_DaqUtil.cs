@@ -568,11 +568,11 @@ namespace AFE_JalbeniaFrontEnd.src
                         Array.Clear(BinErrors[i], 0, BinErrors[i].Length);
                     }
                     UInt16 refHit =0;
-                    UInt16 startHit=0;
-                    byte refm_tag = 0;
-                    byte refHit_id=0;
-                    byte m_tag = 0;
-                    byte hit_id = 0;
+                    UInt16 fallingHit=0;
+                    byte refHitId = 0;
+                    byte refTagId=0;
+                    byte hitId = 0;
+                    byte tagId = 0;
                     // inPair is true between a rising edge and the falling edge expected to close
                     // it. The pairing is tracked across all channels together, not per channel.
                     bool inPair = false;
@@ -622,13 +622,13 @@ namespace AFE_JalbeniaFrontEnd.src
                                     byte ch = (byte)((w >> 21) & mask);
                                     mask = ((1 << 12) - 1);
                                     // A rising edge becomes the reference. Its time, bits 16-17
-                                    // (refHit_id) and bits 18-20 (refm_tag) are compared with the
+                                    // (refTagId) and bits 18-20 (refHitId) are compared with the
                                     // next falling edge.
                                     refHit = (UInt16)(w & mask);
                                     mask = ((1 << 2) - 1);
-                                    refHit_id = (byte)((w >> 16) & mask);
+                                    refTagId = (byte)((w >> 16) & mask);
                                     mask = ((1 << 3) - 1);
-                                    refm_tag = (byte)((w >> 18) & mask);
+                                    refHitId = (byte)((w >> 18) & mask);
                                     
                                     // A second rising edge before any falling edge is counted and
                                     // logged on the new word's channel. It replaces the reference,
@@ -642,7 +642,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                         {
                                             BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                             BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
-                                            BinErrorDesc.Add("Rising After Rising" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "RISING" + m_csvSeparator + refHit_id + m_csvSeparator + refm_tag + m_csvSeparator + refHit);
+                                            BinErrorDesc.Add("Rising After Rising" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "RISING" + m_csvSeparator + refTagId + m_csvSeparator + refHitId + m_csvSeparator + refHit);
                                         }
 
                                     }
@@ -651,7 +651,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                         inPair = true;
                                     }
                                     previousVal[1] = previousVal[0];
-                                    previousVal[0] = m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "RISING" + m_csvSeparator + refHit_id + m_csvSeparator + refm_tag + m_csvSeparator + refHit;
+                                    previousVal[0] = m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "RISING" + m_csvSeparator + refTagId + m_csvSeparator + refHitId + m_csvSeparator + refHit;
                                 }
                                 else
                                 {
@@ -660,25 +660,25 @@ namespace AFE_JalbeniaFrontEnd.src
                                     if (inPair)
                                     {
                                         mask = ((1 << 12) - 1);
-                                        startHit = (UInt16)(w & mask);
+                                        fallingHit = (UInt16)(w & mask);
                                         mask = ((1 << 2) - 1);
-                                        hit_id = (byte)((w >> 16) & mask);
+                                        tagId = (byte)((w >> 16) & mask);
                                         mask = ((1 << 3) - 1);
-                                        m_tag = (byte)((w >> 18) & mask);
+                                        hitId = (byte)((w >> 18) & mask);
 
                                         // Bits 16-17 count modulo 4. A falling edge whose value is
                                         // one step ahead of the reference, for example 3 followed
                                         // by 0, crossed one overflow period.
-                                        if (hit_id == ((refHit_id + 1) % 4))
+                                        if (tagId == ((refTagId + 1) % 4))
                                         {
-                                            if (m_tag == refm_tag)
+                                            if (hitId == refHitId)
                                             {
                                                 // In that case the time wrapped, so the difference
                                                 // adds one period. For example, reference 3990 and
                                                 // falling 10 with a period of 4000 gives bin 20. A
                                                 // result of 4096 or more, or below zero, throws and
                                                 // stops the run with the binning message.
-                                                DataHisto[ch][startHit + TimeGtrigOverflowPeriod - refHit]++;
+                                                DataHisto[ch][fallingHit + TimeGtrigOverflowPeriod - refHit]++;
                                                 NbBinEvents[ch]++;
                                             }
                                             else
@@ -691,20 +691,20 @@ namespace AFE_JalbeniaFrontEnd.src
                                                 {
                                                     BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                                     BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
-                                                    BinErrorDesc.Add("Hit ID error" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + hit_id + m_csvSeparator + m_tag + m_csvSeparator + startHit);
+                                                    BinErrorDesc.Add("Hit ID error" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + tagId + m_csvSeparator + hitId + m_csvSeparator + fallingHit);
                                                 }
                                             }
                                         }
-                                        else if (hit_id == refHit_id)
+                                        else if (tagId == refTagId)
                                         {
-                                            if (m_tag == refm_tag)
+                                            if (hitId == refHitId)
                                             {
                                                 // If both edges fall in the same period, the plain
                                                 // difference is used. For example, 100 and 250 give
                                                 // bin 150. A falling time earlier than the reference
                                                 // wraps the 16-bit arithmetic far past NbBins and
                                                 // throws.
-                                                DataHisto[ch][startHit - refHit]++;
+                                                DataHisto[ch][fallingHit - refHit]++;
                                                 NbBinEvents[ch]++;
                                             }
                                             else
@@ -714,7 +714,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                                 {
                                                     BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                                     BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
-                                                    BinErrorDesc.Add("Hit ID error" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + hit_id + m_csvSeparator + m_tag + m_csvSeparator + startHit);
+                                                    BinErrorDesc.Add("Hit ID error" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + tagId + m_csvSeparator + hitId + m_csvSeparator + fallingHit);
                                                 }
                                             }
                                         }
@@ -728,7 +728,7 @@ namespace AFE_JalbeniaFrontEnd.src
                                             {
                                                 BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                                 BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
-                                                BinErrorDesc.Add("Tag ID error" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + hit_id + m_csvSeparator + m_tag + m_csvSeparator + startHit);
+                                                BinErrorDesc.Add("Tag ID error" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + tagId + m_csvSeparator + hitId + m_csvSeparator + fallingHit);
                                             }
                                         }
                                         // The pair is closed whatever the outcome, so the next
@@ -746,11 +746,11 @@ namespace AFE_JalbeniaFrontEnd.src
                                         {
                                             BinErrorDesc.Add("Previous Val-2" + previousVal[1]);
                                             BinErrorDesc.Add("Previous Val-1" + previousVal[0]);
-                                            BinErrorDesc.Add("Falling After falling" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + refHit_id + m_csvSeparator + refm_tag + m_csvSeparator + startHit);
+                                            BinErrorDesc.Add("Falling After falling" + m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + refTagId + m_csvSeparator + refHitId + m_csvSeparator + fallingHit);
                                         }
                                     }
                                     previousVal[1] = previousVal[0];
-                                    previousVal[0] = m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + hit_id + m_csvSeparator + m_tag + m_csvSeparator + startHit;
+                                    previousVal[0] = m_csvSeparator + indexInFile + m_csvSeparator + String.Format("0x{0:X}", w) + m_csvSeparator + ch + m_csvSeparator + "FALLING" + m_csvSeparator + tagId + m_csvSeparator + hitId + m_csvSeparator + fallingHit;
                                 }
                             }
                         }
