@@ -39,7 +39,7 @@ namespace AFE_JalbeniaFrontEnd.src
             NbBins = x_bins;
             // ChannelPlots must exist before SelectedChannel is set below, since its setter writes
             // into the slots.
-            ChannelPlots = new AFE_AmplHistoPlot.ChannelPlot[NB_PLOTS];
+            ChannelPlots = new ChannelPlot[NB_PLOTS];
 
             for (byte plotIndex = 0; plotIndex < ChannelPlots.Length; plotIndex++)
             {
