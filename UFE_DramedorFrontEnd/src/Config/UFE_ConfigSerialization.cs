@@ -120,7 +120,7 @@ namespace UFE_DramedorFrontEnd.Config
                     JObject l_root = JObject.Parse(File.ReadAllText(x_pathname));
                     JToken l_fileVersion = l_root.GetValue("Version");
                     // This throws InvalidCastException if "Children" exists but is not an array.
-                    // If "Version" is missing, line 108 throws instead.
+                    // If "Version" is missing, reading its value below throws instead.
                     JArray l_deviceTokens = (JArray)l_root.GetValue("Children");
                     l_version = new UFE_VersionNumber(l_fileVersion.Value<string>());
                     if (l_version.CompareTo(x_config.Version) <= 0)
