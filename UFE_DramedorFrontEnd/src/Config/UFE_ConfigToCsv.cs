@@ -103,8 +103,7 @@ namespace UFE_DramedorFrontEnd.Config
                     }
                     else if(var.Type == Variable.VarType.Enum)
                     {
-                        ushort l_valeurEntiere = var.EnumToUInt(var.Default);
-                        l_sb.Append(l_valeurEntiere);
+                        l_sb.Append(var.EnumToUInt(var.Default));
                     }
                     else
                     {

@@ -489,8 +489,7 @@ namespace UFE_DramedorFrontEnd.Config
                         // Version updater can migrate variables if found
                         if (VersionUpdater != null)
                         {
-                            bool valueMigrated2 = VersionUpdater.UpdateValue(ref variable, x_xmlVersion);
-                            valueMigrated |= valueMigrated2;
+                            valueMigrated |= VersionUpdater.UpdateValue(ref variable, x_xmlVersion);
                         }
                     }
                     else
