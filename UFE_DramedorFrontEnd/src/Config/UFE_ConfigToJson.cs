@@ -17,7 +17,7 @@ namespace UFE_DramedorFrontEnd.Config
     {
 
         /// <summary> Root element type (used in the $type metadata tag, the namespace + class name) </summary>
-        private const string m_datatRootTypeName = "DramedorFrontEnd.Config.DataRoot";
+        private const string m_dataRootTypeName = "DramedorFrontEnd.Config.DataRoot";
         /// <summary> Leaf element type for data read/write configuration parameters (used in the $type metadata tag, the namespace + class name) </summary>
         private const string m_dataVarListTypeName = "DramedorFrontEnd.Config.DataVarList";
         /// <summary> Array element type for data read/write configuration parameters (used in the $type metadata tag, the namespace + class name) </summary>
@@ -36,20 +36,20 @@ namespace UFE_DramedorFrontEnd.Config
         /// <returns> JSON structure representing the config </returns>
         internal static JObject CreateConfigDataJson(IDataConfig x_config)
         {
-            JArray l_tmp = new JArray();
+            JArray l_deviceArray = new JArray();
 
             foreach (Device l_dev in x_config.Devices)
             {
                 // Each device appends its own JSON to this array, so the output keeps the order of
                 // x_config.Devices.
-                l_dev.writeJson(l_tmp);
+                l_dev.writeJson(l_deviceArray);
             }
 
             JObject l_configObj = new JObject(
-                new JProperty("$type", m_datatRootTypeName),
+                new JProperty("$type", m_dataRootTypeName),
                 new JProperty("Name", x_config.RootName),
                 new JProperty("Version", x_config.Version.ToString()),
-                new JProperty("Children", l_tmp));
+                new JProperty("Children", l_deviceArray));
             return l_configObj;
         }
 
@@ -227,8 +227,8 @@ namespace UFE_DramedorFrontEnd.Config
             IEnumerable<JObject> l_children = null;
             if (x_baseCfg is VariableStructure)
             {
-                VariableStructure l_var = x_baseCfg as VariableStructure;
-                l_children = l_var.m_var.Select((v, i) =>
+                VariableStructure l_varStruct = x_baseCfg as VariableStructure;
+                l_children = l_varStruct.m_var.Select((v, i) =>
                 {
                     int l_bitIncrement = 0; // Check if there's bit increment between two instances of the same structure
                     if (x_secondInstance != null)
@@ -245,13 +245,13 @@ namespace UFE_DramedorFrontEnd.Config
             }
             else if (x_baseCfg is VariableStructureArray)
             {
-                VariableStructureArray l_struct = x_baseCfg as VariableStructureArray;
-                l_children = BaseListToJson(l_struct.m_array);
+                VariableStructureArray l_varStructArray = x_baseCfg as VariableStructureArray;
+                l_children = BaseListToJson(l_varStructArray.m_array);
             }
             else if (x_baseCfg is Device)
             {
-                Device l_arr = x_baseCfg as Device;
-                l_children = BaseListToJson(l_arr.m_list);
+                Device l_device = x_baseCfg as Device;
+                l_children = BaseListToJson(l_device.m_list);
             }
             else if (x_baseCfg is Param)
             {
@@ -273,7 +273,7 @@ namespace UFE_DramedorFrontEnd.Config
         /// <returns> The JSON structure </returns>
         private static List<JObject> BaseListToJson(IReadOnlyList<Base> x_list)
         {
-            List<JObject> l_waitList = new List<JObject>();
+            List<JObject> l_jsonList = new List<JObject>();
 
             // UsbParam elements are never written to the description, neither alone nor as part of
             // a group.
@@ -283,12 +283,12 @@ namespace UFE_DramedorFrontEnd.Config
                 // with their base type. Only the first instance of each group is written, with the
                 // group size as NumInstances. For example, five Channel objects give one entry
                 // with NumInstances = 5.
-                var l_newConfig = x_list.Where(e => e.GetType() == l_elem.GetType()).ToArray();
-                int l_totalInstances = l_newConfig.Length; // Check the nb of instances of the same type
+                var l_instances = x_list.Where(e => e.GetType() == l_elem.GetType()).ToArray();
+                int l_totalInstances = l_instances.Length; // Check the nb of instances of the same type
 
                 // Later instances of a group are skipped here; the first one stands for the whole
                 // group.
-                if (l_totalInstances == 1 || Array.IndexOf(l_newConfig, l_elem) == 0)
+                if (l_totalInstances == 1 || Array.IndexOf(l_instances, l_elem) == 0)
                 {
                     VariableStructure l_secondInstance = null;
                     if (l_totalInstances > 1)
@@ -296,40 +296,40 @@ namespace UFE_DramedorFrontEnd.Config
                         // The second instance is passed only so that per-variable bit increments
                         // can be derived. If it is not a VariableStructure, this is null and no
                         // increment is written.
-                        l_secondInstance = l_newConfig[1] as VariableStructure;
+                        l_secondInstance = l_instances[1] as VariableStructure;
                     }
 
                     JObject l_json = BaseToJson(l_elem, l_totalInstances, l_secondInstance);
 
-                    l_waitList.Add(l_json);
+                    l_jsonList.Add(l_json);
                 }
             }
 
-            return l_waitList;
+            return l_jsonList;
         }
 
         /// <summary> Create a JSON structure with all the properties of a configuration array / list </summary>
         /// 
-        /// <param name="l_baseCfg"> Config object </param>
+        /// <param name="x_baseCfg"> Config object </param>
         /// <param name="x_elements"> Elements of the array to add in the JSON structure </param>
         /// <param name="x_numInstances"> Number of instances of the same array in the configuration </param>
         /// 
         /// <returns> The JSON structure </returns>
-        private static JObject CreateJsonConfigArray(Base l_baseCfg, IEnumerable<JObject> x_elements, int x_numInstances = 1)
+        private static JObject CreateJsonConfigArray(Base x_baseCfg, IEnumerable<JObject> x_elements, int x_numInstances = 1)
         {
             // The mode defaults to ReadWrite. SetParam gives Write and GetParam gives Read; the
             // subclass checks come first, so a type deriving from both would be written as Write.
             DataMode l_mode = DataMode.ReadWrite;
-            if (l_baseCfg is SetParam)
+            if (x_baseCfg is SetParam)
             {
                 l_mode = DataMode.Write;
             }
-            else if (l_baseCfg is GetParam)
+            else if (x_baseCfg is GetParam)
             {
                 l_mode = DataMode.Read;
             }
 
-            Device l_device = l_baseCfg as Device;
+            Device l_device = x_baseCfg as Device;
             DeviceIndex[] l_devIndexes = null;
             bool l_bitArrayMsbFirst = false;
             if (l_device != null)
@@ -354,7 +354,7 @@ namespace UFE_DramedorFrontEnd.Config
                 }
             }
 
-            string l_name = l_baseCfg.Name;
+            string l_name = x_baseCfg.Name;
             if (string.IsNullOrWhiteSpace(l_name))
             {
                 throw new InvalidOperationException("Base config object has no name");
@@ -429,7 +429,7 @@ namespace UFE_DramedorFrontEnd.Config
             {
                 l_guiAdditional = new JObject(new JProperty("SelfNumColumns", 32));
             }
-            else if (l_baseCfg is VariableStructure || l_baseCfg is Param)
+            else if (x_baseCfg is VariableStructure || x_baseCfg is Param)
             {
                 l_guiAdditional = new JObject(new JProperty("ChildrenNumColumns", 4));
             }
@@ -450,7 +450,7 @@ namespace UFE_DramedorFrontEnd.Config
                 l_descArray.Add("Gui", l_guiAdditional);
             }
 
-            AddVersionUpdateToJson(l_descArray, l_baseCfg.VersionUpdater);
+            AddVersionUpdateToJson(l_descArray, x_baseCfg.VersionUpdater);
 
             l_descArray.Add(new JProperty("Children", x_elements));
 
