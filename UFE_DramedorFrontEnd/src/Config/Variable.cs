@@ -440,30 +440,30 @@ namespace UFE_DramedorFrontEnd.Config
         {
             if (m_behavior == BehaviorFlags.Saved)
             {
-                Object var;
+                Object jsonValue;
                 switch (m_type)
                 {
                     case VarType.UInt16:
-                        var = Convert.ToUInt16(Value);
+                        jsonValue = Convert.ToUInt16(Value);
                         break;
                     case VarType.UInt32:
-                        var = Convert.ToUInt32(Value);
+                        jsonValue = Convert.ToUInt32(Value);
                         break;
                     case VarType.Byte:
-                        var = Convert.ToByte(Value);
+                        jsonValue = Convert.ToByte(Value);
                         break;
                     case VarType.Bool:
                         // The bool string is compared to "True", which is Convert.ToString's form
                         // for true. Any other text is written as false.
-                        var = (Value == "True" ? true : false);
+                        jsonValue = (Value == "True" ? true : false);
                         break;
                     case VarType.Enum:
-                        var = Value;
+                        jsonValue = Value;
                         break;
                     default:
                         throw new ConfigException($"Unknown variable type writeJson error for '{TreeName}' (type={m_type})");
                 }
-                x_jsonObj.Add(new JProperty(Name, var));
+                x_jsonObj.Add(new JProperty(Name, jsonValue));
             }
         }
 
@@ -482,20 +482,20 @@ namespace UFE_DramedorFrontEnd.Config
                         attr = VersionUpdater.FindXMLAttribute(x_node, x_xmlVersion);
                         valueMigrated = (attr != null);
                     }
-                    string variable;
+                    string xmlValue;
                     if (attr != null)
                     {
-                        variable = attr.Value;
+                        xmlValue = attr.Value;
                         // Version updater can migrate variables if found
                         if (VersionUpdater != null)
                         {
-                            valueMigrated |= VersionUpdater.UpdateValue(ref variable, x_xmlVersion);
+                            valueMigrated |= VersionUpdater.UpdateValue(ref xmlValue, x_xmlVersion);
                         }
                     }
                     else
                     {
                         m_xmlEntryNotFound.Add(m_parent.TreeName + m_name);
-                        variable = Default;     // restore default
+                        xmlValue = Default;     // restore default
                     }
                     if (valueMigrated)
                     {
@@ -507,7 +507,7 @@ namespace UFE_DramedorFrontEnd.Config
                     // A missing entry is recorded and the default is then set through the same
                     // Value path. A bad value throws ConfigException, is logged as an error and
                     // falls back to the default.
-                    Value = variable;
+                    Value = xmlValue;
                 }
                 catch (Exception e)
                 {

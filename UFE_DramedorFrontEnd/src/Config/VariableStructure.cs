@@ -117,9 +117,9 @@ namespace UFE_DramedorFrontEnd.Config
             // layouts.
             for (byte i = 0; i < m_var.Count; i++)
             {
-                string var = ((VariableStructure)x_base).m_var[i].Value;
-                if (m_var[i].Value != var)
-                    throw new ConfigException($"Comparison Error : variable '{m_var[i].Name}={m_var[i].Value}' of '{TreeName + Name}' is not the equal to '{((VariableStructure)x_base).m_var[i].Name}={var}' of '{x_base.TreeName + x_base.Name}'");
+                string otherValue = ((VariableStructure)x_base).m_var[i].Value;
+                if (m_var[i].Value != otherValue)
+                    throw new ConfigException($"Comparison Error : variable '{m_var[i].Name}={m_var[i].Value}' of '{TreeName + Name}' is not the equal to '{((VariableStructure)x_base).m_var[i].Name}={otherValue}' of '{x_base.TreeName + x_base.Name}'");
             }
         }
     }

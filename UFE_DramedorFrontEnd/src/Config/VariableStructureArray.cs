@@ -39,9 +39,9 @@ namespace UFE_DramedorFrontEnd.Config
         public override void writeXML(XmlWriter x_writer)
         {
             x_writer.WriteStartElement(Name);
-            foreach (VariableStructure var in m_array)
+            foreach (VariableStructure varStruct in m_array)
             {
-                var.writeXML(x_writer);
+                varStruct.writeXML(x_writer);
             }
             x_writer.WriteEndElement();
         }
@@ -54,9 +54,9 @@ namespace UFE_DramedorFrontEnd.Config
         public override void readXML(XmlNode x_node, UFE_VersionNumber x_xmlVersion)
         {
             XmlNode node = FindXMLNode(x_node, x_xmlVersion);
-            foreach (VariableStructure var in m_array)
+            foreach (VariableStructure varStruct in m_array)
             {
-                var.readXML(node, x_xmlVersion);
+                varStruct.readXML(node, x_xmlVersion);
             }
         }
 
@@ -65,28 +65,28 @@ namespace UFE_DramedorFrontEnd.Config
             // All elements read from the same JSON array, and each finds its own object in it
             // through FindJsonObject.
             JArray node = FindJsonArray(x_jsonArray, x_xmlVersion);
-            foreach (VariableStructure var in m_array)
+            foreach (VariableStructure varStruct in m_array)
             {
-                var.readJson(node, x_xmlVersion);
+                varStruct.readJson(node, x_xmlVersion);
             }
         }
 
         public override void setToBitArray(ref BitArray x_bitArray)
         {
-            foreach (VariableStructure varA in m_array)
-                varA.setToBitArray(ref x_bitArray);
+            foreach (VariableStructure varStruct in m_array)
+                varStruct.setToBitArray(ref x_bitArray);
         }
 
         public override void setFromBitArray(BitArray x_bitArray)
         {
-            foreach (VariableStructure varA in m_array)
-                varA.setFromBitArray(x_bitArray);
+            foreach (VariableStructure varStruct in m_array)
+                varStruct.setFromBitArray(x_bitArray);
         }
 
         public override void checkAndClearBitArray(ref BitArray x_bitArray)
         {
-            foreach (VariableStructure varA in m_array)
-                varA.checkAndClearBitArray(ref x_bitArray);
+            foreach (VariableStructure varStruct in m_array)
+                varStruct.checkAndClearBitArray(ref x_bitArray);
         }
 
         public override void compare(Base x_base)
