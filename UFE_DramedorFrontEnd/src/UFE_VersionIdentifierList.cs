@@ -65,7 +65,7 @@ namespace UFE_DramedorFrontEnd
         /// <summary>
         /// Exposed read-only so callers can enumerate but not bypass the duplicate check in Add.
         /// </summary>
-        internal IReadOnlyList<VersionIdentifier> Firmwares { get { return m_list; } }
+        internal IReadOnlyList<VersionIdentifier> Identifiers { get { return m_list; } }
 
         private List<VersionIdentifier> m_list;
 

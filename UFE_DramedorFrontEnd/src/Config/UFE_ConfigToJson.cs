@@ -148,9 +148,9 @@ namespace UFE_DramedorFrontEnd.Config
                 new JProperty("Version", x_config.Version.ToString()),
                 new JProperty("DeviceMemorySize", x_config.DeviceMemorySize),
                 new JProperty("MinFpgaVersion", x_config.MinFpgaVersion.ToString()),
-                new JProperty("HardwareVIds", x_config.HardwareVIds.Firmwares.Select(
+                new JProperty("HardwareVIds", x_config.HardwareVIds.Identifiers.Select(
                     l_f => VersionIdentifierToJson(l_f))),
-                new JProperty("FirmwareVIds", x_config.FirmwareVIds.Firmwares.Select(
+                new JProperty("FirmwareVIds", x_config.FirmwareVIds.Identifiers.Select(
                     l_f => VersionIdentifierToJson(l_f, true))),
                 new JProperty("UserSetCommands", UserSetList.GlobalList.Commands.Select(
                     l_u => new JObject(
