@@ -93,11 +93,10 @@ namespace UFE_DramedorFrontEnd.Protocol
             set
             {
                 //m_nbMaxBoard is the maximum number of allowed boards - so strict comparison here
-                byte nbMaxBoard = Convert.ToByte(m_nbMaxBoard);
                 // Board is copied into the command builder and the answer checker so that headers
                 // are built and verified with the same ID.
-                if (value >= nbMaxBoard)
-                    throw new ProtocolException(string.Format("Current board address '{0}' greater than maximum allowed board (Max={1})", value, nbMaxBoard));
+                if (value >= m_nbMaxBoard)
+                    throw new ProtocolException(string.Format("Current board address '{0}' greater than maximum allowed board (Max={1})", value, m_nbMaxBoard));
 
                 m_board = value;
                 m_answer.Board = value;
@@ -111,21 +110,19 @@ namespace UFE_DramedorFrontEnd.Protocol
         /// </summary>
         private void fillIdle(Byte[] x_buffer)
         {
-            Byte[] l_inc = new Byte[4];
-            l_inc = BitConverter.GetBytes(m_command.idle());
+            Byte[] l_inc = BitConverter.GetBytes(m_command.idle());
             for (int l_fill = 0; l_fill < x_buffer.Length; l_fill++)
                 x_buffer[l_fill] = l_inc[l_fill % sizeof(UInt32)];
         }
 
-        private void putWordToUsbBuf(Byte[] x_buffer, UInt32 x_word, Byte x_byteIndex = (Byte)m_bufferLastWordIndex)
+        private void putWordToUsbBuf(Byte[] x_buffer, UInt32 x_word, Byte x_byteIndex = m_bufferLastWordIndex)
         {
             putWord(x_word, x_buffer, x_byteIndex);
         }
 
         protected static void putWord(UInt32 x_word, Byte[] x_buffer, int x_byteIndex = 0)
         {
-            Byte[] l_inc = new Byte[sizeof(UInt32)];
-            l_inc = BitConverter.GetBytes(x_word);
+            Byte[] l_inc = BitConverter.GetBytes(x_word);
             for (int l_put = 0; l_put < sizeof(UInt32); l_put++)
                 x_buffer[l_put + x_byteIndex] = l_inc[l_put];
         }
