@@ -110,9 +110,9 @@ namespace UFE_DramedorFrontEnd.Protocol
         /// </summary>
         private void fillIdle(Byte[] x_buffer)
         {
-            Byte[] l_inc = BitConverter.GetBytes(m_command.idle());
+            Byte[] l_idleBytes = BitConverter.GetBytes(m_command.idle());
             for (int l_fill = 0; l_fill < x_buffer.Length; l_fill++)
-                x_buffer[l_fill] = l_inc[l_fill % sizeof(UInt32)];
+                x_buffer[l_fill] = l_idleBytes[l_fill % sizeof(UInt32)];
         }
 
         private void putWordToUsbBuf(Byte[] x_buffer, UInt32 x_word, Byte x_byteIndex = m_bufferLastWordIndex)
@@ -122,9 +122,9 @@ namespace UFE_DramedorFrontEnd.Protocol
 
         protected static void putWord(UInt32 x_word, Byte[] x_buffer, int x_byteIndex = 0)
         {
-            Byte[] l_inc = BitConverter.GetBytes(x_word);
+            Byte[] l_wordBytes = BitConverter.GetBytes(x_word);
             for (int l_put = 0; l_put < sizeof(UInt32); l_put++)
-                x_buffer[l_put + x_byteIndex] = l_inc[l_put];
+                x_buffer[l_put + x_byteIndex] = l_wordBytes[l_put];
         }
 
         private UInt32 getWordFromUsbBuf(Byte[] x_buffer, Byte x_byteIndex = 0)
@@ -193,23 +193,23 @@ namespace UFE_DramedorFrontEnd.Protocol
         }
 
         /// <summary>
-        /// Reads exactly l_len bytes, either in one USB transfer or in one serial Read. On return
-        /// l_len holds the count actually received. Any shortfall throws.
+        /// Reads exactly x_len bytes, either in one USB transfer or in one serial Read. On return
+        /// x_len holds the count actually received. Any shortfall throws.
         /// </summary>
-        private Byte[] readUsbBuffer(ref int l_len, string x_str)
+        private Byte[] readUsbBuffer(ref int x_len, string x_str)
         {
-            int l_length = l_len;
-            Byte[] l_rcv = new Byte[l_len];
+            int l_length = x_len;
+            Byte[] l_rcv = new Byte[x_len];
             bool l_validTransfer = false;
 
             Cursor.Current = Cursors.WaitCursor;
 
             if (!m_usb.OnSerial)
-                l_validTransfer = m_usb.ReadoutEPIn.XferData(l_rcv, ref l_len);
+                l_validTransfer = m_usb.ReadoutEPIn.XferData(l_rcv, ref x_len);
             else
             {
-                l_len = m_usb.m_serial.Read(l_rcv, 0, l_length);
-                l_validTransfer = l_len > 0;
+                x_len = m_usb.m_serial.Read(l_rcv, 0, l_length);
+                l_validTransfer = x_len > 0;
             }
 
             Cursor.Current = Cursors.Default;
@@ -230,13 +230,13 @@ namespace UFE_DramedorFrontEnd.Protocol
                 UFE_ICyUsbEndPoint l_epIn = m_usb.OnSerial ? m_usb.SerialComEPIn : m_usb.ReadoutEPIn;
 
                 throw new ProtocolException(string.Format("Endpoint error during '{0}' protocol answer on data transfer from usb to host : timeout or wrong board ID, {1} bytes received ({2} expected), USB status = {3}, {4}, {5:X}",
-                    x_str, l_len, l_length, l_epIn.LastError, l_epIn.NtStatus, l_epIn.UsbdStatus));
+                    x_str, x_len, l_length, l_epIn.LastError, l_epIn.NtStatus, l_epIn.UsbdStatus));
             }
 
-            if (l_len != l_length)
+            if (x_len != l_length)
             {
                 throw new ProtocolException(string.Format("Endpoint error during '{0}' protocol answer on data transfer from usb to host : {1} bytes received ({2} expected)",
-                    x_str, l_len, l_length));
+                    x_str, x_len, l_length));
             }
 
             AllowReconnect = true;
