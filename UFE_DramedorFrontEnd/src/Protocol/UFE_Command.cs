@@ -61,26 +61,26 @@ namespace UFE_DramedorFrontEnd.Protocol
                 // Bit 0 of the DATA_READOUT argument selects stop, so start always clears it; an
                 // argument of 0x0003 is sent as 0x0002.
                 x_arg = (UInt16)(~(UInt16)0x1 & x_arg); // convert easly to uint32
-                l_word = (UInt32)(l_word | x_arg);
+                l_word = l_word | x_arg;
                 return l_word;
             }
             public UInt32 stopReadout()
             {
                 UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.DATA_READOUT) << 16;
                 // Setting bit 0 turns the same DATA_READOUT command into a stop request.
-                l_word = (UInt32)(l_word | 1);
+                l_word = l_word | 1;
                 return l_word;
             }
             public UInt32 firmwareVersion(UInt16 x_arg)
             {
                 UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.FIRMWARE_VERSION) << 16;
-                l_word = (UInt32)(l_word | x_arg);
+                l_word = l_word | x_arg;
                 return l_word;
             }
             public UInt32 setDirectParam(UInt16 x_arg)
             {
                 UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_DIRECT_PARAM) << 16;
-                l_word = (UInt32)(l_word | x_arg);
+                l_word = l_word | x_arg;
                 return l_word;
             }
 
@@ -88,13 +88,13 @@ namespace UFE_DramedorFrontEnd.Protocol
             {
                 // Slot 0 to 7 maps onto command IDs 8 to 15; higher select bits are dropped.
                 UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | ((UInt32)CmdId.USER_SET0 + (x_select & 0x7u))) << 16;
-                l_word = (UInt32)(l_word | x_arg);
+                l_word = l_word | x_arg;
                 return l_word;
             }
             public UInt32 userGet(UInt16 x_addr)
             {
                 UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.USER_GET) << 16;
-                l_word = (UInt32)(l_word | x_addr);
+                l_word = l_word | x_addr;
                 return l_word;
             }
             public UInt32 readStatus()
@@ -148,10 +148,10 @@ namespace UFE_DramedorFrontEnd.Protocol
                         x_configBuffer.Length,
                         (x_nbArgLength + 1) / 2));
 
-                UInt32 l_word = (UInt32)(((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_CONFIG) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_CONFIG) << 16;
                 // x_nbArgLength sits in the low byte of the header so the board knows how many
                 // argument words follow.
-                l_word |= (UInt32)((x_device & 0x7u) << 12) | x_nbArgLength;
+                l_word |= ((x_device & 0x7u) << 12) | x_nbArgLength;
                 putWord(l_word, l_cmd, 0);
                 for (byte nbCfgWrite = 0; nbCfgWrite < x_nbArgLength; nbCfgWrite++)
                 {
@@ -168,7 +168,7 @@ namespace UFE_DramedorFrontEnd.Protocol
                 }
                 l_word = (((UInt32)WordId.CMD_REQ_TRAILER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_CONFIG) << 16;
                 l_word |= (UInt32)x_crc;
-                putWord((UInt32)l_word, l_cmd, (x_nbArgLength + 1) * sizeof(Int32));
+                putWord(l_word, l_cmd, (x_nbArgLength + 1) * sizeof(Int32));
                 return l_cmd;
             }
 
