@@ -243,7 +243,7 @@ namespace UFE_DramedorFrontEnd.Protocol
 
                     // The sub-command field at bits 12 to 14 echoes the requested device and must
                     // match it.
-                    if (((currentWord & m_subCmdIdMask) >> 12) != x_device)
+                    if (((currentWord & m_subCmdIdMask) >> m_subCmdIdShift) != x_device)
                         throw new ProtocolException(string.Format("Error from FPGA 'get config' answer : Wrong sub-cmd ID received from FPGA : '0x{0:X}' received", currentWord));
 
                     for (byte nbRead = 0; nbRead < x_nbArgLength; nbRead++)

@@ -52,12 +52,12 @@ namespace UFE_DramedorFrontEnd.Protocol
             public UInt32 idle()
             {
                 // For board 1 the IDLE word is ((8 << 12) | (1 << 5) | 31) << 16 = 0x803F0000.
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.IDLE) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.IDLE) << m_wordBoardCmdShift;
                 return l_word;
             }
             public UInt32 startReadout(UInt16 x_arg)
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.DATA_READOUT) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.DATA_READOUT) << m_wordBoardCmdShift;
                 // Bit 0 of the DATA_READOUT argument selects stop, so start always clears it; an
                 // argument of 0x0003 is sent as 0x0002.
                 x_arg = (UInt16)(~(UInt16)0x1 & x_arg); // convert easly to uint32
@@ -66,20 +66,20 @@ namespace UFE_DramedorFrontEnd.Protocol
             }
             public UInt32 stopReadout()
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.DATA_READOUT) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.DATA_READOUT) << m_wordBoardCmdShift;
                 // Setting bit 0 turns the same DATA_READOUT command into a stop request.
                 l_word = l_word | 1;
                 return l_word;
             }
             public UInt32 firmwareVersion(UInt16 x_arg)
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.FIRMWARE_VERSION) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.FIRMWARE_VERSION) << m_wordBoardCmdShift;
                 l_word = l_word | x_arg;
                 return l_word;
             }
             public UInt32 setDirectParam(UInt16 x_arg)
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_DIRECT_PARAM) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.SET_DIRECT_PARAM) << m_wordBoardCmdShift;
                 l_word = l_word | x_arg;
                 return l_word;
             }
@@ -87,29 +87,29 @@ namespace UFE_DramedorFrontEnd.Protocol
             public UInt32 userSet(Byte x_select, UInt16 x_arg)
             {
                 // Slot 0 to 7 maps onto command IDs 8 to 15; higher select bits are dropped.
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | ((UInt32)CmdId.USER_SET0 + (x_select & 0x7u))) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | ((UInt32)CmdId.USER_SET0 + (x_select & 0x7u))) << m_wordBoardCmdShift;
                 l_word = l_word | x_arg;
                 return l_word;
             }
             public UInt32 userGet(UInt16 x_addr)
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.USER_GET) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.USER_GET) << m_wordBoardCmdShift;
                 l_word = l_word | x_addr;
                 return l_word;
             }
             public UInt32 readStatus()
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.READ_STATUS) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.READ_STATUS) << m_wordBoardCmdShift;
                 return l_word;
             }
             readonly UInt16[] m_validConfigPwd = { 0x0FA5, 0x0ED8, 0x09CD, 0x076A,
                                                     0x1EC,  0x864,  0xf26, 0x45E};
             public UInt32 validConfig(Byte x_device)
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_CONFIG) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.SET_CONFIG) << m_wordBoardCmdShift;
                 // Bit 3 of the sub-command field marks a validate request, as opposed to a config
                 // upload, which leaves it clear.
-                Int32 l_deviceAndPwd = ((x_device & 0x7) | 0b1000) << 12; //fix code to be valid config command
+                Int32 l_deviceAndPwd = ((x_device & 0x7) | 0b1000) << m_subCmdIdShift; //fix code to be valid config command
                 // Each device slot has its own fixed code in the low 12 bits, and the board echoes
                 // it back for comparison.
                 l_deviceAndPwd |= m_validConfigPwd[x_device & 0x7];
@@ -118,13 +118,13 @@ namespace UFE_DramedorFrontEnd.Protocol
             }
             public UInt32 getConfig(Byte x_device)
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.GET_CONFIG) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.GET_CONFIG) << m_wordBoardCmdShift;
                 l_word |= (UInt32)(x_device & 0x7);
                 return l_word;
             }
             public UInt32 applyConfig(byte x_devices)
             {
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.APPLY_CONFIG) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.APPLY_CONFIG) << m_wordBoardCmdShift;
                 // x_devices is a flag set placed unmasked in the low byte, so several devices can
                 // be applied in one command.
                 l_word |= x_devices;
@@ -148,16 +148,16 @@ namespace UFE_DramedorFrontEnd.Protocol
                         x_configBuffer.Length,
                         (x_nbArgLength + 1) / 2));
 
-                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_CONFIG) << 16;
+                UInt32 l_word = (((UInt32)WordId.CMD_REQ_HEADER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.SET_CONFIG) << m_wordBoardCmdShift;
                 // x_nbArgLength sits in the low byte of the header so the board knows how many
                 // argument words follow.
-                l_word |= ((x_device & 0x7u) << 12) | x_nbArgLength;
+                l_word |= ((x_device & 0x7u) << m_subCmdIdShift) | x_nbArgLength;
                 putWord(l_word, l_cmd, 0);
                 for (byte nbCfgWrite = 0; nbCfgWrite < x_nbArgLength; nbCfgWrite++)
                 {
                     // Argument words carry no board ID; only the frame index identifies their
                     // position.
-                    l_word = (((UInt32)WordId.CMD_REQ_ARGUMENT << 12) | nbCfgWrite) << 16;
+                    l_word = (((UInt32)WordId.CMD_REQ_ARGUMENT << m_wordIdShift) | nbCfgWrite) << m_wordBoardCmdShift;
 
                     if ((nbCfgWrite & 0x1) == 0x0)
                         l_word |= (UInt32)(x_configBuffer[nbCfgWrite >> 1] & 0xFFFF);
@@ -166,7 +166,7 @@ namespace UFE_DramedorFrontEnd.Protocol
 
                     putWord(l_word, l_cmd, (nbCfgWrite + 1) * sizeof(Int32));
                 }
-                l_word = (((UInt32)WordId.CMD_REQ_TRAILER << 12) | ((UInt32)Board << 5) | (UInt32)CmdId.SET_CONFIG) << 16;
+                l_word = (((UInt32)WordId.CMD_REQ_TRAILER << m_wordIdShift) | ((UInt32)Board << m_boardIdShift) | (UInt32)CmdId.SET_CONFIG) << m_wordBoardCmdShift;
                 l_word |= (UInt32)x_crc;
                 putWord(l_word, l_cmd, (x_nbArgLength + 1) * sizeof(Int32));
                 return l_cmd;
