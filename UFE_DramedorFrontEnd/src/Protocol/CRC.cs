@@ -150,7 +150,7 @@ namespace UFE_DramedorFrontEnd.Protocol
                 /* Special case: unreflected data */
                 byte x_byteMessage = m_crcStruct.m_reflectDin == true ?
                     (byte)reflect(x_message[k], 8) :
-                    (byte)x_message[k];
+                    x_message[k];
 
                 // The top byte of the register combined with the next message byte selects the
                 // table entry; the byte cast drops bits above m_size.
