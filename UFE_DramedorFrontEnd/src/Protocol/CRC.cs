@@ -148,13 +148,13 @@ namespace UFE_DramedorFrontEnd.Protocol
             for (int k = 0; k < x_message.Length; k++)
             {
                 /* Special case: unreflected data */
-                byte x_byteMessage = m_crcStruct.m_reflectDin == true ?
+                byte byteMessage = m_crcStruct.m_reflectDin == true ?
                     (byte)reflect(x_message[k], 8) :
                     x_message[k];
 
                 // The top byte of the register combined with the next message byte selects the
                 // table entry; the byte cast drops bits above m_size.
-                data = (byte)(x_byteMessage ^ (remainder >> (m_crcStruct.m_size - 8)));
+                data = (byte)(byteMessage ^ (remainder >> (m_crcStruct.m_size - 8)));
                 remainder = (m_table[data] ^ (remainder << 8));
             }
 
