@@ -409,15 +409,15 @@ namespace UFE_DramedorFrontEnd.USB
                 {
                     // Serial endpoints must be bound here; if the device lacks 0x82 or 0x02 this
                     // throws.
-                    int MaxPacketSize = SerialComEPIn.MaxPacketSize / (SerialComEPIn.SSMaxBurst + 1);
+                    int packetSize = SerialComEPIn.MaxPacketSize / (SerialComEPIn.SSMaxBurst + 1);
                     m_DMAinfo.m_serialComEPIn.m_bufferUSBPacketMultiple = buff[4];
                     m_DMAinfo.m_serialComEPIn.m_bufferNb = buff[5];
-                    m_DMAinfo.m_serialComEPIn.m_bufferSize = (UInt32)(MaxPacketSize * buff[4]);
+                    m_DMAinfo.m_serialComEPIn.m_bufferSize = (UInt32)(packetSize * buff[4]);
 
-                    MaxPacketSize = SerialComEPOut.MaxPacketSize / (SerialComEPOut.SSMaxBurst + 1);
+                    packetSize = SerialComEPOut.MaxPacketSize / (SerialComEPOut.SSMaxBurst + 1);
                     m_DMAinfo.m_serialComEPOut.m_bufferUSBPacketMultiple = buff[6];
                     m_DMAinfo.m_serialComEPOut.m_bufferNb = buff[7];
-                    m_DMAinfo.m_serialComEPOut.m_bufferSize = (UInt32)(MaxPacketSize * buff[6]);
+                    m_DMAinfo.m_serialComEPOut.m_bufferSize = (UInt32)(packetSize * buff[6]);
                 }
                 else
                 {
@@ -492,22 +492,22 @@ namespace UFE_DramedorFrontEnd.USB
 
                 if (isUart)
                 {
-                    int MaxPacketSize = SerialComEPIn.MaxPacketSize / (SerialComEPIn.SSMaxBurst + 1);
+                    int packetSize = SerialComEPIn.MaxPacketSize / (SerialComEPIn.SSMaxBurst + 1);
                     x_str += "UART to USB :\r\n";
                     x_str += string.Format("  - EP = 0x{0:X}\r\n", SerialComEPIn.Address);
-                    x_str += string.Format("  - Packet Size = {0}\r\n", MaxPacketSize);
+                    x_str += string.Format("  - Packet Size = {0}\r\n", packetSize);
                     x_str += string.Format("  - Burst Len = {0}\r\n", SerialComEPIn.SSMaxBurst + 1);
-                    x_str += string.Format("  - Max Packet Size = {0}\r\n", (SerialComEPIn.SSMaxBurst + 1) * MaxPacketSize);
+                    x_str += string.Format("  - Max Packet Size = {0}\r\n", (SerialComEPIn.SSMaxBurst + 1) * packetSize);
                     x_str += string.Format("  - Dma buffer size = {0} x PacketSize = {1}\r\n", m_DMAinfo.m_serialComEPIn.m_bufferUSBPacketMultiple, m_DMAinfo.m_serialComEPIn.m_bufferSize);
                     x_str += string.Format("  - Dma buffers nb = {0}\r\n", m_DMAinfo.m_serialComEPIn.m_bufferNb);
                     x_str += string.Format("  - All Dma size = {0}\r\n", m_DMAinfo.m_serialComEPIn.m_bufferNb * m_DMAinfo.m_serialComEPIn.m_bufferSize);
 
                     x_str += "USB to UART:\r\n";
-                    MaxPacketSize = SerialComEPOut.MaxPacketSize / (SerialComEPOut.SSMaxBurst + 1);
+                    packetSize = SerialComEPOut.MaxPacketSize / (SerialComEPOut.SSMaxBurst + 1);
                     x_str += string.Format("  - EP = 0x{0:X}\r\n", SerialComEPOut.Address);
-                    x_str += string.Format("  - Packet Size = {0}\r\n", MaxPacketSize);
+                    x_str += string.Format("  - Packet Size = {0}\r\n", packetSize);
                     x_str += string.Format("  - Burst Len = {0}\r\n", SerialComEPOut.SSMaxBurst + 1);
-                    x_str += string.Format("  - Max Packet Size = {0}\r\n", (SerialComEPOut.SSMaxBurst + 1) * MaxPacketSize);
+                    x_str += string.Format("  - Max Packet Size = {0}\r\n", (SerialComEPOut.SSMaxBurst + 1) * packetSize);
                     x_str += string.Format("  - Dma buffer size = {0} x PacketSize = {1}\r\n", m_DMAinfo.m_serialComEPOut.m_bufferUSBPacketMultiple, m_DMAinfo.m_serialComEPOut.m_bufferSize);
                     x_str += string.Format("  - Dma buffers nb = {0}\r\n", m_DMAinfo.m_serialComEPOut.m_bufferNb);
                     x_str += string.Format("  - All Dma size = {0}\r\n", m_DMAinfo.m_serialComEPOut.m_bufferNb * m_DMAinfo.m_serialComEPOut.m_bufferSize);
