@@ -174,8 +174,8 @@ namespace UFE_DramedorFrontEnd.Bootloader
             }
 
             //check I2C eeprom specific firmware version
-            m_usb.Device.ControlEndPt.ReqType = (byte)0x40;
-            m_usb.Device.ControlEndPt.Target = (byte)2;
+            m_usb.Device.ControlEndPt.ReqType = 0x40;
+            m_usb.Device.ControlEndPt.Target = 2;
             m_usb.Device.ControlEndPt.ReqCode = (byte)CtrlRequest.FIRMWARE_ID;
             m_usb.Device.ControlEndPt.Value = 0;
             m_usb.Device.ControlEndPt.Index = 0;
