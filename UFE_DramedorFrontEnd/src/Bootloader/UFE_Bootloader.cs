@@ -303,7 +303,7 @@ namespace UFE_DramedorFrontEnd.Bootloader
         {
             int bytesRead = 0;
             int addr, length, len;
-            UInt32 dCsum = 0, iCsum = 0;
+            UInt32 dCsum = 0;
 
             byte[] pImage = new byte[x_file.Length] ;
             byte[] writeBuffer = new byte[_RAM_CTRL_EP_DATA_LEN];
