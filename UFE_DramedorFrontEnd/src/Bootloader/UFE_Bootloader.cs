@@ -222,8 +222,8 @@ namespace UFE_DramedorFrontEnd.Bootloader
             m_usb.Device.ControlEndPt.Index = (ushort)(x_i2cAddr & 0xffff);
 
 
-            int temp = x_len ;
-            if (m_usb.Device.ControlEndPt.Write(x_buf, ref  temp) == false)
+            int xferLength = x_len ;
+            if (m_usb.Device.ControlEndPt.Write(x_buf, ref  xferLength) == false)
             {
                 m_form.Invoke(m_endCb, string.Format("I2C EEPROM firmware programming failed : Ctrl EP write error at i2cAddr={0}", x_i2cAddr));
                 return false;
@@ -231,7 +231,7 @@ namespace UFE_DramedorFrontEnd.Bootloader
 
             // A short transfer counts as a failure even when the control write itself reports
             // success.
-            if (temp != x_len)
+            if (xferLength != x_len)
             {
                 m_form.Invoke(m_endCb, string.Format("I2C EEPROM firmware programming failed : Ctrl EP write length error at i2cAddr={0}", x_i2cAddr));
                 return false;
@@ -361,19 +361,19 @@ namespace UFE_DramedorFrontEnd.Bootloader
                     Buffer.BlockCopy(pImage, bytesRead, writeBuffer, 0, len);
 
                     //transfer to RAM
-                    int tmp = len;
-                    if (m_usb.Device.ControlEndPt.Write(writeBuffer, ref tmp) == false)
+                    int xferLength = len;
+                    if (m_usb.Device.ControlEndPt.Write(writeBuffer, ref xferLength) == false)
                         throw new Exception(String.Format("RAM programming failed : Ctrl EP write error at addr={0}", bytesRead));
 
-                    if (len != tmp)
+                    if (len != xferLength)
                         throw new Exception(String.Format("RAM programming failed : Ctrl EP write length error at addr={0}", bytesRead));
 
                     // Verify
-                    tmp = len ;
-                    if (m_usb.Device.ControlEndPt.Read(cmpBuffer, ref tmp) == false)
+                    xferLength = len ;
+                    if (m_usb.Device.ControlEndPt.Read(cmpBuffer, ref xferLength) == false)
                         throw new Exception(String.Format("RAM programming failed : Ctrl EP write error at addr={0}", bytesRead));
 
-                    if (len != tmp)
+                    if (len != xferLength)
                         throw new Exception(String.Format("RAM programming failed : Ctrl EP write length error at addr={0}", bytesRead));
 
                     for (int j = 0; j < len; j++)
