@@ -11,7 +11,7 @@ namespace UFE_DramedorFrontEnd.Scripting
 		/// <summary>
 		/// Blocks until the predicate returns true.
 		/// </summary>
-		void SleepUntil(Func<bool> l_predicate, bool x_verbose = false);
+		void SleepUntil(Func<bool> x_predicate, bool x_verbose = false);
 		void Pause(bool x_verbose = false);
 		string LogFileName { get; set; }
 		bool CheckPendingCancel();

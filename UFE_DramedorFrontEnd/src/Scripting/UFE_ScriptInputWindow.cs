@@ -30,12 +30,12 @@ namespace UFE_DramedorFrontEnd.Scripting
             // Matching is on the lowercased type name, so "int" covers Int16, Int32 and Int64, and
             // "uint" their unsigned forms.
             string typeStr = m_valueType.Name.ToLower();
-            object x = null;
+            object parsed = null;
 
             if (typeStr == "boolean")
             {
                 bool bRes;
-                if (Boolean.TryParse(textBox.Text, out bRes)) x = bRes;
+                if (Boolean.TryParse(textBox.Text, out bRes)) parsed = bRes;
                 else
                 {
                     // Besides "true" and "false", only 0 and 1 are accepted; any other number
@@ -43,44 +43,44 @@ namespace UFE_DramedorFrontEnd.Scripting
                     int nRes;
                     if (Int32.TryParse(textBox.Text, out nRes))
                     {
-                        if (nRes == 0 || nRes == 1) x = (nRes > 0 ? true : false);
+                        if (nRes == 0 || nRes == 1) parsed = (nRes > 0 ? true : false);
                     }
                 }
             }
             else if (typeStr.StartsWith("int") || typeStr == "sbyte")
             {
                 long nRes;
-                if (Int64.TryParse(textBox.Text, out nRes)) x = nRes;
+                if (Int64.TryParse(textBox.Text, out nRes)) parsed = nRes;
             }
             else if (typeStr.StartsWith("uint") || typeStr == "byte")
             {
                 ulong nRes;
-                if (UInt64.TryParse(textBox.Text, out nRes)) x = nRes;
+                if (UInt64.TryParse(textBox.Text, out nRes)) parsed = nRes;
             }
             else if (typeStr.StartsWith("single") || typeStr.StartsWith("double"))
             {
                 double nRes;
-                if (Double.TryParse(textBox.Text, out nRes)) x = nRes;
+                if (Double.TryParse(textBox.Text, out nRes)) parsed = nRes;
             }
             else if (typeStr == "datetime")
             {
                 DateTime nRes;
-                if (DateTime.TryParse(textBox.Text, out nRes)) x = nRes;
+                if (DateTime.TryParse(textBox.Text, out nRes)) parsed = nRes;
             }
             else if (typeStr == "char")
             {
                 // Exactly one character is required; anything else gives null.
-                if (textBox.Text.Length == 1) x = textBox.Text[0];
+                if (textBox.Text.Length == 1) parsed = textBox.Text[0];
             }
             else if (m_valueType == typeof(string))
             {
-                if (textBox.Text.Length > 0) x = textBox.Text;
+                if (textBox.Text.Length > 0) parsed = textBox.Text;
             }
             else throw new InvalidOperationException("Unsupported type: " + m_valueType);
 
             try
             {
-                return x == null ? x : Convert.ChangeType(x, m_valueType);
+                return parsed == null ? parsed : Convert.ChangeType(parsed, m_valueType);
             }
             catch (OverflowException)
             {

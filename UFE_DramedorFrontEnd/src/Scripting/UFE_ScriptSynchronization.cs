@@ -475,24 +475,24 @@ namespace UFE_DramedorFrontEnd.Scripting
 
             // A line number relative to the script class is automatically added by the C# compiler;
             // the code below uses the index of the respective stack trace's line to override the original issues' line numbers.
-            int n = stackTrace.IndexOf(x_scriptMethName);
-            if (n >= 0)
+            int methIndex = stackTrace.IndexOf(x_scriptMethName);
+            if (methIndex >= 0)
             {
                 int lineNumber = 0;
-                int n2 = stackTrace.IndexOf(".cs:", n + x_scriptMethName.Length);
-                if (n2 > 0)
+                int lineIndex = stackTrace.IndexOf(".cs:", methIndex + x_scriptMethName.Length);
+                if (lineIndex > 0)
                 {
-                    n2 = stackTrace.IndexOfAny(new[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' }, n2);
+                    lineIndex = stackTrace.IndexOfAny(new[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' }, lineIndex);
                     // TryParse of the whole rest of the string fails if there is text after the
                     // digits, and lineNumber then stays 0.
-                    int.TryParse(stackTrace.Substring(n2), out lineNumber);
+                    int.TryParse(stackTrace.Substring(lineIndex), out lineNumber);
                 }
 
                 // Up to the end of the line
                 bool french = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName.ToLowerInvariant() == "fr";
                 string lineString = french ? "ligne" : "line";
                 stackTrace =
-                    stackTrace.Substring(0, n) +
+                    stackTrace.Substring(0, methIndex) +
                     String.Format("{0}: {1} {2}", x_scriptFileName, lineString, lineNumber - 1);
             }
 
@@ -607,15 +607,15 @@ namespace UFE_DramedorFrontEnd.Scripting
         /// Waits until the specified predicate returns true or a cancellation
         /// signal is received (it checks for cancellation every 50 ms).
         /// </summary>
-        /// <param name="l_predicate">
-        /// random characters that won't collide with other variables (as opposed to underscores).
+        /// <param name="x_predicate">
+        /// The condition to wait for.
         /// </param>
         /// <param name="x_verbose">Indicates if text will be printed to the console</param>
-        public void SleepUntil(Func<bool> l_predicate, bool x_verbose = false)
+        public void SleepUntil(Func<bool> x_predicate, bool x_verbose = false)
         {
-            if (l_predicate == null)
+            if (x_predicate == null)
             {
-                throw new ArgumentNullException("l_predicate");
+                throw new ArgumentNullException("x_predicate");
             }
 
             if (x_verbose)
@@ -631,7 +631,7 @@ namespace UFE_DramedorFrontEnd.Scripting
             const int checkInterval = 50;
             // The predicate is called on the script thread at least once, with a check at least
             // every 50 ms.
-            while (!l_predicate())
+            while (!x_predicate())
             {
                 // Sleep
                 Thread.Sleep(checkInterval);
