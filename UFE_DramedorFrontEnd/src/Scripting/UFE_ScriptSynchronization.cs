@@ -504,7 +504,7 @@ namespace UFE_DramedorFrontEnd.Scripting
         }
         #endregion
 
-        #region UFE_IScriptConsole
+        #region UFE_IScriptSynchronization
 
         /// <summary>
         /// The log's file name; is null if no log is to be saved
