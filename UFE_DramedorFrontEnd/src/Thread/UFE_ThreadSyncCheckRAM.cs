@@ -41,28 +41,28 @@ namespace UFE_DramedorFrontEnd.Thread
             m_prevVal = 0;
             // The first word of a session becomes the reference with no comparison.
             m_1st = true;
-            String x_info = "Start=;" + x_startTime.ToString() + "\n;m_EPinBufSz=;m_EPinPacketsPerXfer=\n;" + x_EPinBufSz.ToString() + ";" + x_EPinPacketsPerXfer.ToString() + "\n";
-            x_info += "xferBytes;index(<m_EPinBufSz);byteIndex;val;prevVal;val-prevVal\n";
+            String info = "Start=;" + x_startTime.ToString() + "\n;m_EPinBufSz=;m_EPinPacketsPerXfer=\n;" + x_EPinBufSz.ToString() + ";" + x_EPinPacketsPerXfer.ToString() + "\n";
+            info += "xferBytes;index(<m_EPinBufSz);byteIndex;val;prevVal;val-prevVal\n";
             // Text is stored as UTF-16 bytes, two per char, not encoded text.
-            byte[] buffer = new byte[x_info.Length * sizeof(char)];
-            Buffer.BlockCopy(x_info.ToCharArray(), 0, buffer, 0, buffer.Length);
+            byte[] buffer = new byte[info.Length * sizeof(char)];
+            Buffer.BlockCopy(info.ToCharArray(), 0, buffer, 0, buffer.Length);
             m_file.Write(buffer, 0, buffer.Length);    // write start time and header
         }
 
         public virtual void onXferFinished()
         {
             DateTime d = DateTime.Now;
-            String x_info = "End=;" + d.ToString() + "\nXferBytes=;" + m_xferBytes().ToString() + "\n";
-            byte[] buffer = new byte[x_info.Length * sizeof(char)];
-            Buffer.BlockCopy(x_info.ToCharArray(), 0, buffer, 0, buffer.Length);
+            String info = "End=;" + d.ToString() + "\nXferBytes=;" + m_xferBytes().ToString() + "\n";
+            byte[] buffer = new byte[info.Length * sizeof(char)];
+            Buffer.BlockCopy(info.ToCharArray(), 0, buffer, 0, buffer.Length);
             m_file.Write(buffer, 0, buffer.Length);
         }
 
         public virtual void onTimeoutError()
         {
-            String x_info = m_xferBytes().ToString() + ";;;XFER not finished\n";
-            byte[] buffer = new byte[x_info.Length * sizeof(char)];
-            Buffer.BlockCopy(x_info.ToCharArray(), 0, buffer, 0, buffer.Length);
+            String info = m_xferBytes().ToString() + ";;;XFER not finished\n";
+            byte[] buffer = new byte[info.Length * sizeof(char)];
+            Buffer.BlockCopy(info.ToCharArray(), 0, buffer, 0, buffer.Length);
             m_file.Write(buffer, 0, buffer.Length);
         }
 
@@ -85,9 +85,9 @@ namespace UFE_DramedorFrontEnd.Thread
                         // Absolute stream position: the counter already includes this buffer, so
                         // its length is subtracted, then g is added back.
                         UInt64 byteIndex = m_xferBytes() - (uint)x_len + (uint)g;
-                        String x_info = m_xferBytes().ToString() + ";" + g.ToString() + ";" + byteIndex.ToString() + ";" + val.ToString() + ";" + m_prevVal.ToString() + ";" + delta.ToString() + "\n";
-                        byte[] buffer = new byte[x_info.Length * sizeof(char)];
-                        Buffer.BlockCopy(x_info.ToCharArray(), 0, buffer, 0, buffer.Length);
+                        String info = m_xferBytes().ToString() + ";" + g.ToString() + ";" + byteIndex.ToString() + ";" + val.ToString() + ";" + m_prevVal.ToString() + ";" + delta.ToString() + "\n";
+                        byte[] buffer = new byte[info.Length * sizeof(char)];
+                        Buffer.BlockCopy(info.ToCharArray(), 0, buffer, 0, buffer.Length);
                         m_file.Write(buffer, 0, buffer.Length);
                     }
                     // Resynchronizes on the received value, so one gap is logged once, not
