@@ -140,7 +140,7 @@ namespace UFE_DramedorFrontEnd.Thread
                 throw new InvalidOperationException("The Synchronous Writer passed to the thread is not of expected type or is null");
             }
 
-            int EPinByteXfer = m_EPinBufSz; ;
+            int EPinByteXfer = m_EPinBufSz;
             bool timeout = false;
             // reset statistics
             Errors = 0;
@@ -152,7 +152,7 @@ namespace UFE_DramedorFrontEnd.Thread
             // allocate an OverlapXferData (with syncXferData, an array is sufficient!)
             byte[] EPinBuf = new byte[EPinPacketsPerXfer * m_usb.ReadoutEPIn.MaxPacketSize];
 
-            m_writer.onXferStarting(() => XferBytes, StartTime, (int)EPinBufSz, EPinPacketsPerXfer);
+            m_writer.onXferStarting(() => XferBytes, StartTime, EPinBufSz, EPinPacketsPerXfer);
 
             // process data
             while (m_running)
