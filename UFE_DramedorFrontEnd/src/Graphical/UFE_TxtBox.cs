@@ -81,7 +81,7 @@ namespace UFE_DramedorFrontEnd.Graphical
             // Width grows 5 pixels per extra digit from a 15-pixel base. Three digits give 25
             // pixels.
             Size = new Size(15 + (nbCharToMax - 1) * 5, 16);
-            MaxLength = (Int32)nbCharToMax;
+            MaxLength = nbCharToMax;
             Location = x_point;
             m_ev = x_ev;
             CausesValidation = true;
