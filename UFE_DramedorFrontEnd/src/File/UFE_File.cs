@@ -90,12 +90,12 @@ namespace UFE_DramedorFrontEnd.File
         }
         #endregion
         /* XML */
-        public static Boolean readXmlAttribute(String l_attr, ref String l_value, XmlNode x_node)
+        public static Boolean readXmlAttribute(String x_attr, ref String x_value, XmlNode x_node)
         {
             Boolean found = true;
             try
             {
-                l_value = x_node.Attributes[l_attr].Value;
+                x_value = x_node.Attributes[x_attr].Value;
             }
             catch (Exception e)
             {
@@ -378,10 +378,10 @@ namespace UFE_DramedorFrontEnd.File
                 {
                     // RecentFiles and every Recent0 to Recent7 attribute must exist. Otherwise the
                     // null dereference ends all reading, including the folders and Misc.
-                    XmlNode xmlNode1 = xmlDoc.SelectSingleNode("Config").SelectSingleNode("UFE").SelectSingleNode("RecentFiles");
+                    XmlNode xmlRecentFilesNode = xmlDoc.SelectSingleNode("Config").SelectSingleNode("UFE").SelectSingleNode("RecentFiles");
                     for (System.Byte i = 0; i < m_nbRecentFiles; i++)
                     {
-                        String fileName = xmlNode1.Attributes[string.Format("Recent{0}", i)].Value;
+                        String fileName = xmlRecentFilesNode.Attributes[string.Format("Recent{0}", i)].Value;
                         if (fileName != "")
                         {
                             MenuItem menuTemp = new MenuItem();
@@ -394,14 +394,14 @@ namespace UFE_DramedorFrontEnd.File
                 }
                 if (m_menuRecentScriptsClick != null)
                 {
-                    XmlNode xmlNode2 = xmlDoc.SelectSingleNode("Config").SelectSingleNode("UFE").SelectSingleNode("RecentScriptFiles");
+                    XmlNode xmlRecentScriptsNode = xmlDoc.SelectSingleNode("Config").SelectSingleNode("UFE").SelectSingleNode("RecentScriptFiles");
                     // RecentScriptFiles may be missing, and updateMenuRecent creates it on the
                     // first use.
-                    if (xmlNode2 != null)
+                    if (xmlRecentScriptsNode != null)
                     {
                         for (System.Byte i = 0; i < m_nbRecentFiles; i++)
                         {
-                            string fileName = xmlNode2.Attributes[string.Format("Recent{0}", i)].Value;
+                            string fileName = xmlRecentScriptsNode.Attributes[string.Format("Recent{0}", i)].Value;
                             if (fileName != "")
                             {
                                 MenuItem menuTemp = new MenuItem();
@@ -430,8 +430,8 @@ namespace UFE_DramedorFrontEnd.File
                 // Application part
                 if (m_appConfigReadCallback != null)
                 {
-                    XmlNode testNode = xmlDoc.SelectSingleNode("Config").SelectSingleNode("Application");
-                    m_appConfigReadCallback(ref testNode);
+                    XmlNode xmlAppNode = xmlDoc.SelectSingleNode("Config").SelectSingleNode("Application");
+                    m_appConfigReadCallback(ref xmlAppNode);
                 }
             }
             catch (Exception ex)
