@@ -29,8 +29,8 @@ namespace UFE_DramedorFrontEnd.File
         private Dictionary<string, string> m_lastDirectories = new Dictionary<string, string>();
 
         /// <summary>
-        /// This size also sets how many Recent{n} attributes the app config holds. updateMenuRecent
-        /// separately checks a literal 8, so the two must stay equal.
+        /// This size also sets how many Recent{n} attributes the app config holds, and how many
+        /// entries updateMenuRecent keeps.
         /// </summary>
         private const Byte m_nbRecentFiles = 8;
         private const String m_filesFilter = "XML config Files (.xml)|*.xml|JSON config Files (.json)|*.json|All Files (*.*)|*.*";
@@ -543,7 +543,7 @@ namespace UFE_DramedorFrontEnd.File
                     if (x_fileNameIn == x_menuRecentItems.MenuItems[i].Text) break;
                 }
                 if (i == menuItemsCount) i = -1;
-                if ((x_menuRecentItems.MenuItems.Count < 8) && (i == -1))       // limited to 8 entries and if not already existing
+                if ((x_menuRecentItems.MenuItems.Count < m_nbRecentFiles) && (i == -1))       // limited to 8 entries and if not already existing
                 {
                     MenuItem menuTemp = new MenuItem();
                     menuTemp.Index = x_menuRecentItems.MenuItems.Count;
