@@ -336,7 +336,7 @@ namespace UFE_DramedorFrontEnd
             });
         }
 
-        protected string StartAcquisition(String x_FileName = null, UInt16 x_daqOptions = 0, bool l_async = false)
+        protected string StartAcquisition(String x_FileName = null, UInt16 x_daqOptions = 0, bool x_async = false)
         {
             // No name keeps null, for the form to choose the file.
             if (!String.IsNullOrEmpty(x_FileName) && String.IsNullOrEmpty(Path.GetExtension(x_FileName)))
@@ -354,9 +354,9 @@ namespace UFE_DramedorFrontEnd
                 Console.WriteLine("Writing to DAQ file: " + l_fullFileName);
             }
 
-            // Unless l_async is set, the call blocks until the transfer ends. That wait only
+            // Unless x_async is set, the call blocks until the transfer ends. That wait only
             // happens while a script window is open.
-            if (l_fullFileName != null && !l_async)
+            if (l_fullFileName != null && !x_async)
             {
                 WaitForEndOfTransfer(false);
             }
@@ -500,9 +500,9 @@ namespace UFE_DramedorFrontEnd
                     throw new ArgumentException(formatErrorFunc(l_elementInPath, "is a variable and doesn't have children"));
                 }
 
-                var l_baseVarName = formatElementFunc(l_strPrepareFunc(l_elementInPath));
+                var l_nameAndIndex = formatElementFunc(l_strPrepareFunc(l_elementInPath));
 
-                var l_varName = l_baseVarName.Item1;
+                var l_varName = l_nameAndIndex.Item1;
                 if (l_obj is Device)
                 {
                     var l_device = (Device)l_obj;
@@ -522,7 +522,7 @@ namespace UFE_DramedorFrontEnd
                     l_obj = l_childObj;
                 }
 
-                var l_isIndexed = l_baseVarName.Item2.HasValue;
+                var l_isIndexed = l_nameAndIndex.Item2.HasValue;
                 var l_list = l_obj as VariableStructureArray;
                 // An index is required exactly when the element is a VariableStructureArray, and
                 // is rejected on anything else.
@@ -539,7 +539,7 @@ namespace UFE_DramedorFrontEnd
                 }
                 if (l_list != null)
                 {
-                    int l_indexVal = l_baseVarName.Item2.Value;
+                    int l_indexVal = l_nameAndIndex.Item2.Value;
                     // An index past the end gives null and is reported as "not found in config"
                     // rather than as an index error.
                     l_obj = l_list.m_array.ElementAtOrDefault(l_indexVal);
@@ -610,10 +610,10 @@ namespace UFE_DramedorFrontEnd
         /// </summary>
         private static void FlagForRaisedException(Exception x_exception)
         {
-            var l_mainFom = m_scriptWindow?.MainForm;
-            if(l_mainFom != null && l_mainFom.m_scriptPendingException == null)
+            var l_mainForm = m_scriptWindow?.MainForm;
+            if(l_mainForm != null && l_mainForm.m_scriptPendingException == null)
             {
-                l_mainFom.m_scriptPendingException = x_exception;
+                l_mainForm.m_scriptPendingException = x_exception;
             }
         }
 
