@@ -518,8 +518,7 @@ namespace UFE_DramedorFrontEnd
                     // Plain objects are searched by public field name, with or without an "m_"
                     // prefix, so "channels" also matches a field named m_Channels.
                     var l_field = l_obj.GetType().GetFields().FirstOrDefault(f => l_strPrepareFunc(f.Name) == l_varName || l_strPrepareFunc(f.Name) == ("m_" + l_varName));
-                    var l_childObj = l_field != null ? l_field.GetValue(l_obj) : null;
-                    l_obj = l_childObj;
+                    l_obj = l_field != null ? l_field.GetValue(l_obj) : null;
                 }
 
                 var l_isIndexed = l_nameAndIndex.Item2.HasValue;
