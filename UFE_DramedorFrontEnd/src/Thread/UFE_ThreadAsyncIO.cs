@@ -457,7 +457,7 @@ namespace UFE_DramedorFrontEnd.Thread
             uint prevVal = 0;
 
             // first counter value not yet read
-            bool bCkrAm = true;
+            bool bFirstVal = true;
 
             // reset errors
             m_errors = 0;
@@ -595,11 +595,11 @@ namespace UFE_DramedorFrontEnd.Thread
                                 for (int j = 0; j < xferLen[i]; j += 4)
                                 {
                                     // type int in fpga = need to convert to uint before calculation
-                                    if (bCkrAm)
+                                    if (bFirstVal)
                                     {
                                         // init buffer counting at first count
                                         prevVal = BitConverter.ToUInt32(x_xferBufs[i], 0);
-                                        bCkrAm = false;
+                                        bFirstVal = false;
                                     }
                                     else
                                     {
