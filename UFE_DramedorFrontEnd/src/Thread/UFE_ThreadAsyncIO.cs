@@ -368,9 +368,8 @@ namespace UFE_DramedorFrontEnd.Thread
                     hOverLaps[i] = GCHandle.Alloc(x_overLaps[i], GCHandleType.Pinned);
 
                     // create struct of type defined in parameter inside overlap var allocated memory
-                    OVERLAPPED ov = new OVERLAPPED();
                     // read memory from a block from pointer address of pinned data to structure of type OVERLAPPED
-                    ov = (OVERLAPPED)Marshal.PtrToStructure(hOverLaps[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
+                    OVERLAPPED ov = (OVERLAPPED)Marshal.PtrToStructure(hOverLaps[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
                     // event is kernel object and is waited via WaitForSingleObject
                     ov.hEvent = PInvoke.CreateEvent(0, 0, 0, 0);
                     // write memory of memory of structure to unmanaged memory in hoverlaps [i]. True = overwrite remaining part of memory if original smaller than hOverlaps[i] 
@@ -400,9 +399,8 @@ namespace UFE_DramedorFrontEnd.Thread
                 for (i = 0; i < m_EPinQueueSz && hOverLaps[i].IsAllocated; ++i)
                 {
                     // retrieve close handle and allocated memory
-                    OVERLAPPED ov = new OVERLAPPED();
                     // read memory from a block from pointer address of pinned data to structure of type OVERLAPPED
-                    ov = (OVERLAPPED)Marshal.PtrToStructure(hOverLaps[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
+                    OVERLAPPED ov = (OVERLAPPED)Marshal.PtrToStructure(hOverLaps[i].AddrOfPinnedObject(), typeof(OVERLAPPED));
                     // close event kernel object
                     PInvoke.CloseHandle(ov.hEvent);
 
