@@ -91,8 +91,8 @@ namespace UFE_DramedorFrontEnd.Config
         public abstract void readJson(JArray x_jsonArray, UFE_VersionNumber x_xmlVersion);
 
         /// <summary> Copy values of an existing structure </summary>
-        /// <param name="l_src"> Copy structure </param>
-        public abstract void copy(Base l_src);
+        /// <param name="x_src"> Copy structure </param>
+        public abstract void copy(Base x_src);
 
         /// <summary> Used to generate a configuration bitstream from this configuration structure </summary>
         /// <param name="x_bitArray"> Reference to the configuration bitstream </param>

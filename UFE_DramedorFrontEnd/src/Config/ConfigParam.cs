@@ -111,12 +111,12 @@ namespace UFE_DramedorFrontEnd.Config
 		{
 			m_varStruct.readJson(x_jsonArray, x_xmlVersion);
 		}
-		public override void copy(Base l_src)
+		public override void copy(Base x_src)
 		{
-			if (!(l_src is Param))
-				throw new ConfigException(string.Format("Copy source '{0}' incompatible with Param '{1}'", l_src.TreeName + l_src.Name, TreeName + Name));
+			if (!(x_src is Param))
+				throw new ConfigException(string.Format("Copy source '{0}' incompatible with Param '{1}'", x_src.TreeName + x_src.Name, TreeName + Name));
 
-			m_varStruct.copy(((Param)l_src).m_varStruct);
+			m_varStruct.copy(((Param)x_src).m_varStruct);
 		}
 		public override void setFromBitArray(BitArray x_bitArray)
 		{

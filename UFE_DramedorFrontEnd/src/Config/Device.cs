@@ -112,12 +112,12 @@ namespace UFE_DramedorFrontEnd.Config
 		/// Children are paired by index, so source and target must share the same layout; a shorter
 		/// source list throws on indexing.
 		/// </summary>
-		public override void copy(Base l_src)
+		public override void copy(Base x_src)
 		{
-			if (!(l_src is Device))
-				throw new ConfigException(string.Format("Copy source '{0}' incompatible with device '{1}'", l_src.TreeName + l_src.Name, TreeName + Name));
+			if (!(x_src is Device))
+				throw new ConfigException(string.Format("Copy source '{0}' incompatible with device '{1}'", x_src.TreeName + x_src.Name, TreeName + Name));
 			for (int l_i = 0; l_i < m_list.Count; l_i++)
-				m_list[l_i].copy(((Device)l_src).m_list[l_i]);
+				m_list[l_i].copy(((Device)x_src).m_list[l_i]);
 		}
 		public override void setToBitArray(ref BitArray x_bitArray)
 		{

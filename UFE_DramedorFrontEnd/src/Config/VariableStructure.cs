@@ -24,10 +24,10 @@ namespace UFE_DramedorFrontEnd.Config
         /// this is never null here, so the check never fires. A source of another type fails at the
         /// cast instead, with InvalidCastException.
         /// </summary>
-        public override void copy(Base l_src)
+        public override void copy(Base x_src)
         {
-            if (this == null) throw new ConfigException($"Copy source '{l_src.TreeName + l_src.Name}' incompatible with Variable Structure '{TreeName + Name}'");
-            for (int i = 0; i < m_var.Count; i++) m_var[i].Value = ((VariableStructure)l_src).m_var[i].Value;
+            if (this == null) throw new ConfigException($"Copy source '{x_src.TreeName + x_src.Name}' incompatible with Variable Structure '{TreeName + Name}'");
+            for (int i = 0; i < m_var.Count; i++) m_var[i].Value = ((VariableStructure)x_src).m_var[i].Value;
         }
 
         /// <summary>

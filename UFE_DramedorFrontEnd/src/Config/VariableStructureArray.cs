@@ -19,13 +19,13 @@ namespace UFE_DramedorFrontEnd.Config
         public VariableStructureArray(String x_name, Base x_parent, UFE_VersionUpdater x_versionUpdater = null)
             : base(x_name, x_parent, x_versionUpdater) { }
 
-        public override void copy(Base l_src)
+        public override void copy(Base x_src)
         {
-            if (this == null) throw new ConfigException($"Copy source '{l_src.TreeName + l_src.Name}' incompatible with Variable Structure Array '{TreeName + Name}'");
+            if (this == null) throw new ConfigException($"Copy source '{x_src.TreeName + x_src.Name}' incompatible with Variable Structure Array '{TreeName + Name}'");
             // Copies element by element. The source array must be at least as long, or the
             // indexing throws.
             for (int i = 0; i < m_array.Length; i++)
-                m_array[i].copy(((VariableStructureArray)l_src).m_array[i]);
+                m_array[i].copy(((VariableStructureArray)x_src).m_array[i]);
         }
 
         public override void setDefault()
